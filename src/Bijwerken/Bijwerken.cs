@@ -156,7 +156,18 @@ namespace VeltaVan.Bijwerken
 
         void Start() { StartCoroutine(Kijk()); }
 
-        string FeedBestand { get { return "https://updates.example/" + (IsMac ? "mac.json" : "linux.json"); } }
+        /// De host van de feed en de pakketten; VELTAVAN_UPDATES wijst hem elders heen, zoals
+        /// VELTAVAN_SERVER de spelserver.
+        static string FeedHost
+        {
+            get
+            {
+                string env = Environment.GetEnvironmentVariable("VELTAVAN_UPDATES");
+                return string.IsNullOrWhiteSpace(env) ? "https://updates.example" : env.Trim().TrimEnd('/');
+            }
+        }
+
+        string FeedBestand { get { return FeedHost + "/" + (IsMac ? "mac.json" : "linux.json"); } }
 
         IEnumerator Kijk()
         {
@@ -224,7 +235,7 @@ namespace VeltaVan.Bijwerken
         /// dan wordt het bestand weggegooid.
         IEnumerator Download(string pakket, string doel, Action<bool> klaar)
         {
-            using (UnityWebRequest verzoek = UnityWebRequest.Get($"https://updates.example/{pakket}?v={Uri.EscapeDataString(_aanbod.Versie)}"))
+            using (UnityWebRequest verzoek = UnityWebRequest.Get($"{FeedHost}/{pakket}?v={Uri.EscapeDataString(_aanbod.Versie)}"))
             {
                 // An aborted transfer removes the partial file, so no half package stays behind
                 // under the final name.

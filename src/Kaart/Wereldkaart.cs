@@ -749,6 +749,23 @@ namespace VeltaVan.Kaart
         /// <summary>Of een stip door de actieve filters heen komt.</summary>
         public bool StipZichtbaar(StadPunt s) => StipDoorFilter(s);
 
+        /// <summary>
+        /// Formaat, regio, specialiteit en rust gelden de stad zelf; product, corruptie en
+        /// rivaliteit haar land, dat dan bekend moet zijn.
+        /// </summary>
+        bool StipDoorFilter(StadPunt s)
+        {
+            if (FilterFormaat.Count > 0 && !FilterFormaat.Contains(s.formaat)) return false;
+            if (FilterRegio.Count > 0 && !FilterRegio.Contains(s.continent_id)) return false;
+            if (FilterSpecialiteit.Count > 0 && (s.specialiteiten == null || !s.specialiteiten.Any(FilterSpecialiteit.Contains))) return false;
+            // Same thresholds as the districts: little supervision below 35, anonymous from 65.
+            if (FilterWeinigToezicht && s.toezicht >= 35) return false;
+            if (FilterAnoniem && s.anonimiteit < 65) return false;
+            if (FilterProduct.Count == 0 && FilterCorruptie == "" && FilterRivaliteit == "") return true;
+            var land = s.land_id == null ? null : LandVan(s.land_id);
+            return land != null && LandDoorFilter(land);
+        }
+
         /// <summary>De tinten en wat ze betekenen. Elke aanroep bouwt opnieuw op,
         /// het is kleine data.</summary>
         public IEnumerable<(Color kleur, string naam)> Legenda()

@@ -1,7 +1,7 @@
 namespace VeltaVan.Straat
 {
     /// Wat een kant van een tegel is.
-    public enum Kant : byte { Weg, Dicht, Steeg, Gracht }
+    public enum Kant : byte { Weg, Dicht, Steeg, Gracht, Buiten }
 
     /// Het soort stad.
     public enum Stadstype : byte

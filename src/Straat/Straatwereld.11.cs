@@ -374,7 +374,7 @@ namespace VeltaVan.Straat
         /// </summary>
         private static float PlintKans(CelBeeld cb, string spec)
         {
-            if (cb.Landelijk || cb.Type == Stadstype.Platteland)
+            if (cb.Landelijk)
             {
                 return 0f;
             }

@@ -14,7 +14,7 @@ namespace VeltaVan.Straat
             // A block narrower or shallower than 10 units, or one with no street side at all, has
             // no room for a plot of its own.
             bool laan = b.Veld.width < 10f || b.Veld.height < 10f
-                     || System.Array.IndexOf(b.Kanten, Kant.Straat) < 0;
+                     || System.Array.IndexOf(b.Kanten, Kant.Weg) < 0;
             bool midden = _grootCel.ContainsKey(new Vector2Int(i, j));
             var cb = CelBeeldVan(i, j);
 
@@ -64,9 +64,9 @@ namespace VeltaVan.Straat
                         });
                         break;
                     case "parkeerplaats":
-                        // A multi-storey garage goes only outside business cells, on large cells
+                        // A multi-storey garage goes only outside the financial district, on large cells
                         // below 0.75 or size-2 cells below 0.5; everything else gets an open lot.
-                        if (cb.Type != Celtype.Zakelijk && (cb.Grootte >= 3 && cb.Ligging < 0.75f
+                        if (b.Wijk?.Wijk.specialiteit != "financieel_district" && (cb.Grootte >= 3 && cb.Ligging < 0.75f
                                                          || cb.Grootte == 2 && cb.Ligging < 0.5f))
                         {
                             Kavelplek(b, p, plek, r, 30f, 24f, cb, (vak, langs, n, e) =>
@@ -261,6 +261,9 @@ namespace VeltaVan.Straat
             return k;
         }
 
+        // De kosten van kant e naar het doel; de rekening staat in ic.bdg.
+        static float KantAfstand(Blok b, Vector2 doel, int e) => new ic { b = b, doel = doel }.bdg(e);
+
         void StoepPunt(Blok b, int e, Vector2 doel, out Vector2 punt, out Vector2 langs, out Vector2 uit)
         {
             var binnen = b.Binnen;
@@ -367,7 +370,7 @@ namespace VeltaVan.Straat
                     n = nabij;
                 }
                 for (int k = 0; k < 4; k++)
-                    if (n.Kanten[k] != Kant.Straat) continue;
+                    if (n.Kanten[k] != Kant.Weg) continue;
                     else
                     {
                         StoepPunt(n, k, doel, out var v, out var l, out var m);

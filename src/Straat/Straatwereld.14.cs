@@ -314,7 +314,7 @@ namespace VeltaVan.Straat
                         Kist(boven, pos, r, 0.25f, 0.25f, 0f, 0.9f, Hex("2a3a2a"), Hex("223022"));
                         break;
                     case 13:
-                        Voertuig(boven, licht, StraatVoertuigen.Soort.Wrak, pos, r, p.Kleur.a > 0f ? p.Kleur : Hex("6a3a2a"), false, false, false);
+                        Voertuig(boven, licht, StraatVoertuigen.Soort.Scooter, pos, r, p.Kleur.a > 0f ? p.Kleur : Hex("6a3a2a"), false, false, false);
                         break;
                     case 14:
                         Figuur(boven, pos, r, 1f, Maal(p.Kleur, 0.6f), Maal(p.Kleur, 1.3f), 0f, 0f);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using VeltaVan.Net;
-using VeltaVan.Rig;
 using VeltaVan.Ui;
 using UnityEngine;
 using Random = System.Random;

@@ -206,6 +206,35 @@ namespace VeltaVan.Straat {
             }
         }
         private float Licht(Vector2 normaalUv) => 0.8f + 0.42f * Vector2.Dot(UitRaster(normaalUv), Maan);
+
+        // Een gedraaid kavel draait om het midden van zijn rechthoek, Draai graden tegen de klok in.
+        private void ZetDraai(in Kavel k) {
+            _gm = k.R.center;
+            _gc = Mathf.Cos(k.Draai * Mathf.Deg2Rad);
+            _gs = Mathf.Sin(k.Draai * Mathf.Deg2Rad);
+        }
+        private void GeenDraai() { _gc = 1f; _gs = 0f; }
+        /// Een rasterpunt door de draaiing van het kavel naar het tekenpunt.
+        private Vector2 G(Vector2 p) => UitRaster(_gm) + GN(p - _gm);
+        /// Een rastervector (normaal) door de draaiing naar wereldmeters.
+        private Vector2 GN(Vector2 n) => UitRaster(new Vector2(n.x * _gc - n.y * _gs, n.x * _gs + n.y * _gc));
+        private float LichtG(Vector2 normaalUv) => Licht(NaarRaster(GN(normaalUv)));
+        private void RechthoekG(Bouwer b, Rect r, UnityEngine.Color kleur, Vector2 schuif = default) {
+            b.Quad(G(Hoek(r, 0)) + schuif, G(Hoek(r, 3)) + schuif, G(Hoek(r, 2)) + schuif, G(Hoek(r, 1)) + schuif, kleur);
+        }
+        /// Hoek i van de rechthoek; zijde i loopt van hoek i naar i + 1 en heeft normaal Normalen[i].
+        private static Vector2 Hoek(Rect r, int i) => i switch {
+            0 => r.min, 1 => new Vector2(r.xMax, r.yMin), 2 => r.max, _ => new Vector2(r.xMin, r.yMax),
+        };
+
+        // DakVorm 2 is plat; 1 en een niet gezette vorm krijgen een schuin dak.
+        private static bool IsPlatDak(Kavel k) => k.DakVorm == DakPlat;
+        // De nok van een schuin dak: de helling loopt zo'n 40 graden op over de halve korte zijde.
+        private static float Nokhoogte(Rect r) => Mathf.Min(r.width, r.height) * 0.42f;
+        // De getekende gevelhoogte: een wolkenkrabber wordt samengedrukt getekend (TorenHoogte).
+        private static float VisHoogte(Kavel k) => k.Vorm == VormWolkenkrabber ? TorenHoogte(k) : k.Hoogte;
+        // Het hoogste punt van het pand: voet, gevel en bij een schuin dak de nok.
+        private static float Nok(Kavel k) => k.Voet + VisHoogte(k) + (IsPlatDak(k) ? 0f : Nokhoogte(k.R));
         private void Dak(Bouwer b, Kavel k, System.Random r) {
             UnityEngine.Color basis = Nacht(k.Dak, 0.6f);
             if (IsPlatDak(k)) { PlatDak(b, k, basis, r); return; }

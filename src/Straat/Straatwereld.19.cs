@@ -544,7 +544,7 @@ namespace VeltaVan.Straat
                             Vector2 p = m + zs * (((float)zak.NextDouble() - 0.5f) * 7f) + n * (1.2f + (float)zak.NextDouble() * 2.2f);
                             Vector2 maakt = (m - p).normalized;
                             Figuur(vast, p, (maakt + zs * (float)(zak.NextDouble() - 0.5)).normalized,
-                                   1f, SfeerKleur(z.sfeer, i2, zak), Hex("3a3630"));
+                                   1f, SfeerKleur(z.sfeer, i2, zak), Hex("3a3630"), 0f, 0f);
                             aantal++;
                         }
 
@@ -557,14 +557,14 @@ namespace VeltaVan.Straat
                             for (int q = 0; q < (n3); q++)
                             {
                                 Vector2 p = m + zs * (1.6f + q * 0.95f) + n * (1.1f + (float)zak.NextDouble() * 0.25f);
-                                Figuur(vast, p, -zs, 1f, SfeerKleur(z.sfeer, q + 7, zak), Hex("3a3630"));
+                                Figuur(vast, p, -zs, 1f, SfeerKleur(z.sfeer, q + 7, zak), Hex("3a3630"), 0f, 0f);
                                 aantal++;
                             }
 
                             if (z.soort == "club")
                             {
                                 // portier en een koord langs de rij
-                                Figuur(vast, m - zs * 0.9f + n * 0.9f, n, 1.12f, Hex("0b0b0d"), Hex("0b0b0d"));
+                                Figuur(vast, m - zs * 0.9f + n * 0.9f, n, 1.12f, Hex("0b0b0d"), Hex("0b0b0d"), 0f, 0f);
                                 // The rope runs from just beside the door to the end of the queue,
                                 // using the same 0.95 spacing as the queue.
                                 Vector2 A = m + zs * 0.8f + n * 0.6f, B = m + zs * (1.6f + n3 * 0.95f) + n * 0.6f;

@@ -286,10 +286,10 @@ namespace VeltaVan.Straat {
 				?? Shader.Find("VeltaVan/Straat");
 			// Ground draws first (queue 1990) and ignores depth; the screen layer draws last over
 			// everything.
-			_matGrond = Materiaal(shader, false, CompareFunction.Always, 1990, false, 0f);
-			_matVast = Materiaal(shader, true, CompareFunction.LessEqual, 2000, true, 0f);
-			_matLicht = Materiaal(shader, false, CompareFunction.LessEqual, 3000, false, -1f);
-			_matScherm = Materiaal(shader, false, CompareFunction.Always, 4000, false, 0f);
+			_matGrond = Materiaal(false, CompareFunction.Always, 1990, false, 0f, shader);
+			_matVast = Materiaal(true, CompareFunction.LessEqual, 2000, true, 0f, shader);
+			_matLicht = Materiaal(false, CompareFunction.LessEqual, 3000, false, -1f, shader);
+			_matScherm = Materiaal(false, CompareFunction.Always, 4000, false, 0f, shader);
 		}
 		Material MateriaalVoor(int laag) {
 			if (laag == 0) return _matGrond;

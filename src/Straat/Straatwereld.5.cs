@@ -234,10 +234,13 @@ namespace VeltaVan.Straat
         static float TVan(Rect f, int e, Vector2 p, float marge) =>
             Mathf.Clamp(e is 0 or 2 ? p.x - f.xMin : p.y - f.yMin, marge, Mathf.Max(marge, Lengte(f, e) - marge));
 
+        // DakVorm van een plat dak (1 is schuin).
+        const byte DakPlat = 2;
+
         void Grond(GrootVlak gv, Rect r, byte soort, string kleur = null)
             => gv.Kavels.Add(new Kavel { R = r, Soort = soort, Dak = kleur == null ? default : Hex(kleur) });
 
-        void Hal(GrootVlak gv, Rect r, float hoogte, string gevel, float raam, byte vorm = 0, byte dak = (byte)Dak.Plat, string dakKleur = "6a6864")
+        void Hal(GrootVlak gv, Rect r, float hoogte, string gevel, float raam, byte vorm = 0, byte dak = DakPlat, string dakKleur = "6a6864")
             => gv.Kavels.Add(new Kavel
                 {
                     R = r, Soort = 0, Hoogte = hoogte, Gevel = Hex(gevel), Raam = raam,
@@ -275,11 +278,11 @@ namespace VeltaVan.Straat
             // layout, whichever cell triggers the design.
             var rnd = new System.Random(Hash(gv.G.id ?? ""));
 
-            // Only sides with a depth of at most 26 are candidates. If none qualify, First()
-            // throws.
-            var rand = Enumerable.Range(0, 4).Where(e => Diepte(f, e) <= 26f).ToList();
-            float Afstand(int e) => e == 0 || e == 2 ? Mathf.Abs(f.height - hart.y) : Mathf.Abs(f.width - hart.x);
-            // The front is the candidate side whose measure is closest to the town heart.
+            // Every side of the field is a candidate: the road stays round a site (GrootKant).
+            var rand = Enumerable.Range(0, 4).ToList();
+            // The distance from the town heart to the middle of side e.
+            float Afstand(int e) => (Pt(f, e, Lengte(f, e) / 2f, 0f) - hart).magnitude;
+            // The front is the side closest to the town heart.
             gv.Voor = rand.OrderBy(Afstand).First();
             gv.Buiten = (gv.Voor + 2) % 4;
             switch (gv.G.soort)
@@ -311,22 +314,22 @@ namespace VeltaVan.Straat
             float len = Lengte(f, e), dp = Diepte(f, e);
             float foot = TVan(f, e, gv.Punt, 30f);
 
-            Grond(gv, f, (byte)Grondvlak.Vloer, "7a7874");
+            Grond(gv, f, StraatBotsing.Land, "7a7874");
             // The strip depth is 20% of the depth, kept between 16 and 30.
             float strip = Mathf.Clamp(dp * 0.2f, 16f, 30f);
-            Grond(gv, Vak(f, opp, 0, len, 0, 5), (byte)Grondvlak.Gras);
-            Grond(gv, Vak(f, opp, 2, len - 2, 5, 5 + strip), (byte)Grondvlak.Vloer, "3a3c40");   // baan
-            Grond(gv, Vak(f, opp, 0, len, 5 + strip, 10 + strip), (byte)Grondvlak.Gras);
+            Grond(gv, Vak(f, opp, 0, len, 0, 5), StraatBotsing.Groen);
+            Grond(gv, Vak(f, opp, 2, len - 2, 5, 5 + strip), StraatBotsing.Land, "3a3c40");   // baan
+            Grond(gv, Vak(f, opp, 0, len, 5 + strip, 10 + strip), StraatBotsing.Groen);
             float mid = 5f + strip / 2;
             for (float x = 14; x < len - 14; x += 15)                       // markeringen
-                P(gv, (byte)Prop.Verkeer, Pt(f, opp, x, mid), Langs(opp), 7f);
+                P(gv, PropBaanstreep, Pt(f, opp, x, mid), Langs(opp), 7f);
             foreach (float x in new[] { 7f, len - 7f })                     // hulplicht aan beide kanten
                 for (int s = -3; s <= 3; s++)
-                    P(gv, (byte)Prop.Verkeer, Pt(f, opp, x, mid + s * strip * 0.12f), Langs(opp), 5f);
+                    P(gv, PropBaanstreep, Pt(f, opp, x, mid + s * strip * 0.12f), Langs(opp), 5f);
             for (float x = 4; x < len - 3; x += 9)                          // landingslichten
             {
-                P(gv, (byte)Prop.Landing, Pt(f, opp, x, 5f + 0.8f), Langs(opp), 1f);
-                P(gv, (byte)Prop.Landing, Pt(f, opp, x, 5f + strip - 0.8f), Langs(opp), 1f);
+                P(gv, PropBaanlicht, Pt(f, opp, x, 5f + 0.8f), Langs(opp), 1f);
+                P(gv, PropBaanlicht, Pt(f, opp, x, 5f + strip - 0.8f), Langs(opp), 1f);
             }
 
             float term = Mathf.Clamp(dp * 0.26f, 14, 24);
@@ -344,34 +347,34 @@ namespace VeltaVan.Straat
             // middle.
             if (plaat <= 0f) p0 = foot0 + pl / 2 + 8f;
 
-            Hal(gv, Vak(f, e, foot0, foot0 + pl, 7f, 7f + term), 12f, "4c6274", 0.8f, 0, (byte)Dak.Plat, "8a8e92");
+            Hal(gv, Vak(f, e, foot0, foot0 + pl, 7f, 7f + term), 12f, "4c6274", 0.8f, 0, DakPlat, "8a8e92");
             float mid2 = foot0 + pl / 2;
             // rest is the depth left between the runway band and the terminal.
             float rest = dp - (10f + strip) - (7f + term);
             if (rest > 34f)                                                 // satelliet boven de hal
                 Hal(gv, Vak(f, e, mid2 - 5, mid2 + 5, 7f + term, 7f + term + 16f),
-                    7f, "4c6274", 0.7f, 0, (byte)Dak.Plat, "8a8e92");
+                    7f, "4c6274", 0.7f, 0, DakPlat, "8a8e92");
             if (plaat > 0f)
-                Hal(gv, Vak(f, e, p0, p0 + plaat, 7f, 7f + term), 9f, "6a6e72", 0.06f, 1, (byte)Dak.Plat, "6a6864");
+                Hal(gv, Vak(f, e, p0, p0 + plaat, 7f, 7f + term), 9f, "6a6e72", 0.06f, 1, DakPlat, "6a6864");
 
             float kant = 7f + term + Mathf.Min(20f, rest * 0.5f);
             if (rest > 22f)
             {
                 foreach (var (o, tint) in new[] { (-16f, "d8dce4"), (16f, "c8ccd4") })
-                    P(gv, (byte)Prop.Vaandel, Pt(f, e, mid2 + o, kant), Normalen[e], 1f,
+                    P(gv, PropVliegtuig, Pt(f, e, mid2 + o, kant), Normalen[e], 1f,
                         Kleur(r, "e8e8e4", tint, "f0ece0"));
                 if (len > 160 && plaat > 0f)
-                    P(gv, (byte)Prop.Vaandel, Pt(f, e, p0 + plaat / 2, kant), Normalen[e], 1.15f,
+                    P(gv, PropVliegtuig, Pt(f, e, p0 + plaat / 2, kant), Normalen[e], 1.15f,
                         Kleur(r, "d8d4cc", "e8e8e4"));
             }
-            float fl = rechts ? foot0 + pl - 4 : foot0 + 4;                 // vlaggenmast bij de entree
-            P(gv, (byte)Prop.VlagMast, Pt(f, e, fl, 7f + term + 5f), Langs(e), 30f);
+            float fl = rechts ? foot0 + pl - 4 : foot0 + 4;                 // verkeerstoren bij de entree
+            P(gv, PropVerkeerstoren, Pt(f, e, fl, 7f + term + 5f), Langs(e), 30f);
 
             for (int i = 0; i < 4; i++)                                      // auto's voor de terminal
-                P(gv, (byte)Prop.Auto, Pt(f, e, foot0 + 8 + i * 7, 3), Langs(e), 1f,
+                P(gv, PropAuto, Pt(f, e, foot0 + 8 + i * 7, 3), Langs(e), 1f,
                     Hex(i % 2 == 0 ? "c8a82a" : "2a2a2a"));
 
-            P(gv, (byte)Prop.Band, Pt(f, e, foot + 3, 5), Langs(e), 1f); // bagageband
+            P(gv, PropKoffers, Pt(f, e, foot + 3, 5), Langs(e), 1f); // bagageband
             Marker(gv, "bagagehal", foot);
             Marker(gv, "vrachtloods", p0 + plaat / 2);
         }
@@ -384,13 +387,13 @@ namespace VeltaVan.Straat
             float len = Lengte(f, e), dp = Diepte(f, e);
             float foot = TVan(f, e, gv.Punt, 20f);
 
-            Grond(gv, f, (byte)Grondvlak.Plein);
+            Grond(gv, f, StraatBotsing.Plein);
             float deck = Mathf.Max(18f, dp * 0.36f);
-            gv.Kavels.Add(new Kavel { R = Vak(f, por, -6, len + 6, 0, deck), Soort = (byte)Grondvlak.Water });
-            P(gv, (byte)Prop.Boei, Pt(f, por, len * 0.5f, deck * 0.5f), Langs(por),
+            gv.Kavels.Add(new Kavel { R = Vak(f, por, -6, len + 6, 0, deck), Soort = StraatBotsing.Water });
+            P(gv, PropSchip, Pt(f, por, len * 0.5f, deck * 0.5f), Langs(por),
                 Mathf.Min(len * 0.62f, PlekStraal), Kleur(r, "2a3a5a", "5a2a2a", "2a4a3a"));
             for (float x = 22; x < len - 14; x += 34)
-                P(gv, (byte)Prop.Pier, Pt(f, por, x, deck + 2), Naar(por), 1f,
+                P(gv, PropHavenkraan, Pt(f, por, x, deck + 2), Naar(por), 1f,
                     Kleur(r, "a8742a", "8a3a2a", "3a5a7a"));
 
             float eerste = deck + 7;
@@ -404,7 +407,7 @@ namespace VeltaVan.Straat
                     gv.Kavels.Add(new Kavel
                     {
                         R = Vak(f, por, t, t + 12.2f, d0, d0 + TerugNa), Soort = 0,
-                        Vorm = (byte)Gebouw.Doos, DakVorm = (byte)Dak.Plat, Hoogte = 2.6f * r.Next(1, 4),
+                        Vorm = VormContainer, DakVorm = DakPlat, Hoogte = 2.6f * r.Next(1, 4),
                         Dak = Kleur(r, "8a2a22", "2a5a8a", "3a7a4a", "a8742a", "6a6a6a", "7a3a6a"),
                         Raam = 0.001f, Plek = "haven"
                     });
@@ -412,11 +415,11 @@ namespace VeltaVan.Straat
 
             // The sheds fill the depth left after the container rows, at least 8.
             float rand = Mathf.Max(8f, dp - einde - 10);                    // loodsen aan weerszijden van de entree
-            Hal(gv, Vak(f, e, 6, Mathf.Max(20f, foot - 12), 6, 6 + rand), 9f, "6a6e72", 0.05f, 1, (byte)Dak.Plat);
-            Hal(gv, Vak(f, e, Mathf.Min(len - 20f, foot + 12), len - 6, 6, 6 + rand), 9f, "5e6266", 0.05f, 1, (byte)Dak.Plat);
+            Hal(gv, Vak(f, e, 6, Mathf.Max(20f, foot - 12), 6, 6 + rand), 9f, "6a6e72", 0.05f, 1, DakPlat);
+            Hal(gv, Vak(f, e, Mathf.Min(len - 20f, foot + 12), len - 6, 6, 6 + rand), 9f, "5e6266", 0.05f, 1, DakPlat);
 
-            P(gv, (byte)Prop.Vuurboot, Pt(f, e, foot - 3f, 2f), Langs(e), 1f);  // schip in de entree
-            P(gv, (byte)Prop.Kraan, Pt(f, e, foot + 4f, 9f), Naar(e), 1f,
+            P(gv, PropSlagboom, Pt(f, e, foot - 3f, 2f), Langs(e), 1f);  // slagboom in de entree
+            P(gv, PropVrachtwagen, Pt(f, e, foot + 4f, 9f), Naar(e), 1f,
                 Kleur(r, "3a4a6a", "6a2a2a", "c8c4b8"));
 
             Marker(gv, "kade", foot);
@@ -429,13 +432,13 @@ namespace VeltaVan.Straat
             float len = Lengte(f, e), dp = Diepte(f, e);
             float foot = TVan(f, e, gv.Punt, 26f);
 
-            Grond(gv, f, (byte)Grondvlak.Vloer, "5a554e");
-            Grond(gv, Vak(f, e, 0, len, 0, 8f), (byte)Grondvlak.Plein);
+            Grond(gv, f, StraatBotsing.Land, "5a554e");
+            Grond(gv, Vak(f, e, 0, len, 0, 8f), StraatBotsing.Plein);
 
             float hl = Mathf.Min(46f, len * 0.42f);
             float hd = Mathf.Clamp(dp * 0.3f, 12f, 18f);
             float hal = Mathf.Clamp(foot - hl / 2, 4f, len - 4 - hl);
-            Hal(gv, Vak(f, e, hal, hal + hl, 8, 8 + hd), 13f, "b0a084", 0.7f, 0, (byte)Dak.Plat, "5a6a6a");
+            Hal(gv, Vak(f, e, hal, hal + hl, 8, 8 + hd), 13f, "b0a084", 0.7f, 0, DakPlat, "5a6a6a");
 
             float limiet = dp - (8 + hd) - 3;                               // ruimte achter de hal
             float d0 = 3f;
@@ -448,15 +451,15 @@ namespace VeltaVan.Straat
                 {
                     const float spoorbaan = 6f;
                     if (d0 + spoorbaan > limiet) break;
-                    Grond(gv, Vak(f, per, 0, len, d0, d0 + spoorbaan), (byte)Grondvlak.Plein);
+                    Grond(gv, Vak(f, per, 0, len, d0, d0 + spoorbaan), StraatBotsing.Plein);
                     for (float x = 6; x < len - 4; x += 12)
-                        P(gv, (byte)Prop.Spoor, Pt(f, per, x, d0 + spoorbaan / 2), Langs(per), spoorbaan);
+                        P(gv, PropSpoor, Pt(f, per, x, d0 + spoorbaan / 2), Langs(per), spoorbaan);
                     d0 += spoorbaan;
                 }
                 else                                                        // perron
                 {
                     for (float x = 0; x < len; x += 12)
-                        P(gv, (byte)Prop.Lamp, Pt(f, per, Mathf.Min(x + 6, len - 6), d0 + LaanStoep),
+                        P(gv, PropPerronkap, Pt(f, per, Mathf.Min(x + 6, len - 6), d0 + LaanStoep),
                             Langs(per), 12);
                     if (treinen < 2 && r.NextDouble() < 0.6)                // soms een trein langs het perron
                     {
@@ -466,7 +469,7 @@ namespace VeltaVan.Straat
                         // Carriages are 18 long, 19 apart, and stop before the far end.
                         float tt = 6f + (float)r.NextDouble() * Mathf.Max(1, len - 90);
                         for (int s = 0; s < 4 && tt + s * 19 + 18 < len - 2; s++)
-                            P(gv, (byte)Prop.Trein, Pt(f, per, tt + s * 19 + 9, d0 + LaanStoep), Langs(per), 18, t);
+                            P(gv, PropTrein, Pt(f, per, tt + s * 19 + 9, d0 + LaanStoep), Langs(per), 18, t);
                     }
                     d0 += 3.6f;
                 }
@@ -477,16 +480,16 @@ namespace VeltaVan.Straat
             bool links = hal > len - (hal + hl);                            // stallingsdak op de kant
             float sl = links ? Mathf.Max(3f, hal - 34) : hal + hl + 3;  //   met de meeste ruimte
             float sr = links ? hal - 3 : Mathf.Min(len - 3, hal + hl + 34f);
-            Grond(gv, Vak(f, e, sl, sr, 0, Mathf.Min(8 + hd, 20)), (byte)Grondvlak.Plein);
+            Grond(gv, Vak(f, e, sl, sr, 0, Mathf.Min(8 + hd, 20)), StraatBotsing.Plein);
             for (int i = 0; i < 3; i++)
                 for (float x = sl + 3.5f; x < sr - 3; x += 7)
-                    P(gv, (byte)Prop.Zuil, Pt(f, e, x, 3 + i * 3.2f), Langs(e), 6);
-            for (float x = sl + 2; x < sr - 1.5f; x += 2.2f)                // bewegwijzering onder het dak
-                P(gv, (byte)Prop.Bord, Pt(f, e, x, 13.8f), Naar(e), 1f,
+                    P(gv, PropFietsenrek, Pt(f, e, x, 3 + i * 3.2f), Langs(e), 6);
+            for (float x = sl + 2; x < sr - 1.5f; x += 2.2f)                // scooters onder het dak
+                P(gv, PropScooter, Pt(f, e, x, 13.8f), Naar(e), 1f,
                     Color.HSVToRGB((float)r.NextDouble(), 0.45f, 0.5f));
 
             for (int i = 0; i < 3; i++)                                     // kaartjesautomaten
-                P(gv, (byte)Prop.Automaat, Pt(f, e, hal + 6 + i * 12, 1.2f), Langs(e), 1f);
+                P(gv, PropPin, Pt(f, e, hal + 6 + i * 12, 1.2f), Langs(e), 1f);
 
             Marker(gv, "stationshal", hal + hl / 2);
             Marker(gv, "stationsstalling", (sl + sr) / 2);
@@ -500,35 +503,35 @@ namespace VeltaVan.Straat
             float len = Lengte(f, e), dp = Diepte(f, e);
             float foot = TVan(f, e, gv.Punt, 22f);
 
-            Grond(gv, f, (byte)Grondvlak.Gras);
-            Grond(gv, Vak(f, e, 0, len, 0, 7), (byte)Grondvlak.Plein);
+            Grond(gv, f, StraatBotsing.Groen);
+            Grond(gv, Vak(f, e, 0, len, 0, 7), StraatBotsing.Plein);
 
             float toren = Mathf.Min(34f, len * 0.35f);
             float th = Mathf.Clamp(foot - toren / 2, 4, len - 4 - toren);
             float thk = Mathf.Min(26f, dp * 0.45f);
-            Hal(gv, Vak(f, e, th, th + toren, 9, 9 + thk), 42f, "34495e", 0.65f, 0, (byte)Dak.Plat, "3a4048");
+            Hal(gv, Vak(f, e, th, th + toren, 9, 9 + thk), 42f, "34495e", 0.65f, 0, DakPlat, "3a4048");
 
             // The same side rule as the station decides where the lower building goes.
             bool links = th > len - (th + toren);
             float sl = links ? Mathf.Max(4f, th - 44) : th + toren + 8;
             float sr = links ? th - 8 : Mathf.Min(len - 4, th + toren + 44f);
             if (sr - sl > ZoomMax)
-                Hal(gv, Vak(f, e, sl, sr, 12, 12 + Mathf.Min(20, dp * 0.35f)), 20f, "3e5a6e", 0.6f, 0, (byte)Dak.Plat, "3a4048");
+                Hal(gv, Vak(f, e, sl, sr, 12, 12 + Mathf.Min(20, dp * 0.35f)), 20f, "3e5a6e", 0.6f, 0, DakPlat, "3a4048");
 
             Hal(gv, Vak(f, opp, 6, Mathf.Min(len - 6, 46), 5, 5 + Mathf.Min(16, dp * 0.25f)),
-                7f, "50565c", 0.001f, 0, (byte)Dak.Plat, "4a4e52");
+                7f, "50565c", 0.001f, 0, DakPlat, "4a4e52");
 
             if (dp > DoelwittenVerversen)                                   // water aan de achterkant
                 gv.Kavels.Add(new Kavel
                 {
-                    R = Vak(f, opp, len * 0.6f, len * 0.6f + 20, 6, 18), Soort = (byte)Grondvlak.Water
+                    R = Vak(f, opp, len * 0.6f, len * 0.6f + 20, 6, 18), Soort = StraatBotsing.Water
                 });
 
             for (int i = 0; i < 8; i++)                                     // dambord
-                P(gv, (byte)Prop.Tegel, Pt(f, e, 6 + i * (len - 12) / 7f, 8.5f + (i % 2) * 2),
+                P(gv, PropBoom, Pt(f, e, 6 + i * (len - 12) / 7f, 8.5f + (i % 2) * 2),
                     Langs(e), 2.4f);
             for (int i = 0; i < 5; i++)                                     // auto's voor het gebouw
-                P(gv, (byte)Prop.Auto, Pt(f, e, sl + 3 + i * 5f, 4), Naar(e), 1f,
+                P(gv, PropAuto, Pt(f, e, sl + 3 + i * 5f, 4), Naar(e), 1f,
                     Color.HSVToRGB((float)r.NextDouble(), 0.3f, 0.45f));
 
             Marker(gv, "serverhal", th + toren / 2);

@@ -48,10 +48,10 @@ namespace VeltaVan.Straat
             // ambulances at rr+5 and rr+9.
             float l = lang * 0.12f, rr = lang * 0.78f;
             Hal(gv, Vak(rc, v, l, rr, 9f, Mathf.Max(20f, breed * 0.72f)), 24f, "d4d4cc", 0.75f, 0, 2, "8a8e8a");
-            P(gv, 70, Pt(rc, v, (l + rr) / 2, 8.6f), Normalen[v]);
+            P(gv, 70, Pt(rc, v, (l + rr) / 2, 8.6f), Normalen[v], 1f);
             P(gv, 69, Pt(rc, p, lang * 0.85f, Mathf.Min(10f, breed * 0.12f)), Langs(p), 7f);
-            P(gv, 73, Pt(rc, v, rr + 5, 6), Naar(v));
-            P(gv, 73, Pt(rc, v, rr + 9, 6), Naar(v));
+            P(gv, 73, Pt(rc, v, rr + 5, 6), Naar(v), 1f);
+            P(gv, 73, Pt(rc, v, rr + 9, 6), Naar(v), 1f);
             // The marker stays 4 inside the building ends.
             Marker(gv, "ziekenhuisapotheek", Mathf.Clamp(raak, l + 4, rr - 4));
         }
@@ -305,7 +305,7 @@ namespace VeltaVan.Straat
                     boven.Z = 0f;
                     break;
                 case 71: // container
-                    Voertuig(boven, licht, StraatVoertuigen.Soort.Container, pos, r, p.Kleur.a > 0 ? p.Kleur : Hex("c8c4b8"), false, false, false);
+                    Voertuig(boven, licht, StraatVoertuigen.Soort.Vrachtwagen, pos, r, p.Kleur.a > 0 ? p.Kleur : Hex("c8c4b8"), false, false, false);
                     break;
                 case 72:
                     {
@@ -442,7 +442,7 @@ namespace VeltaVan.Straat
                     Blok b = BlokOp(i, j);
                     foreach (Kavel k in b.Kavels)
                     {
-                        if (k.Soort != Kavel.Gebouw || k.Zaak == null) continue;
+                        if (k.Soort != StraatBotsing.Gebouw || k.Zaak == null) continue;
                         Rect krimp = Krimp(k.R, -1.5f);  // iets ruimer, de muur hoort er nog bij
                         // Each plot is tried at three heights: ridge, half height and ground. This
                         // lets a ray that grazes a roof, crosses a wall or lands by the door still

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using VeltaVan.Data;
 using VeltaVan.Ui;
-using VeltaVan.Voertuigen;
 using UnityEngine;
 using UnityEngine.Rendering;
 

@@ -152,7 +152,7 @@ namespace VeltaVan.Straat
                     }
                 }
             }
-            if (uit.Soort != StraatGebaren.Soort.Geen)
+            if (uit.Soort != StraatGebaren.Soort.Niets)
             {
                 Ray straal = _cam.ScreenPointToRay(new Vector3(uit.Plek.x, uit.Plek.y, 0f));
                 if (uit.Soort == StraatGebaren.Soort.Lang)
@@ -469,7 +469,7 @@ namespace VeltaVan.Straat
             if (!OpWegstuk(pos, kop, out Vector2 midden, out Vector2Int d, out Wegprofiel w,
                            out float stuur)) return;
             Vector2 kant = Baankant(d);
-            Vector2 doel;
+            float doel;
             // Slightly past the middle line still counts as your own side.
             if (stuur > -0.3f) // in onze eigen strook, rechts op de rijbaan
                 doel = w.Midden(w.StrookBij(stuur));

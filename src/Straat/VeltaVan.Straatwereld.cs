@@ -81,20 +81,17 @@ namespace VeltaVan.Straat
 
             void Klaar(RitAntwoord a)
             {
-                // The chauffeur and taxi endpoints return the same answer shape; only the part
-                // matching the ordered service is used.
-                var info = a == null ? null : (chauffeur ? a.chauffeur : a.taxi);
-                _ritChauffeur = chauffeur;
-                if (a == null || info == null) { _rit = Rit.Geen; _melding = Straattekst.T("niet_gelukt"); _meldingTot = Time.realtimeSinceStartup + 2.5f; return; }
-                _ritInfo = info;
-                // A missing car block falls back to a speed factor of 1.
-                StartRit(doel, label, a.auto != null ? a.auto.verversXsnelheid : 1f);
+                // The chauffeur and taxi endpoints return the same answer shape, the ride in rit.
+                var info = a?.rit;
+                if (info == null) { _rit = Rit.Geen; _melding = Straattekst.T("taxi_niet"); _meldingTot = Time.realtimeSinceStartup + 2.5f; return; }
+                // jf starts the paid ride (speed from rit, else 2.6 or 2.2) and raises VervoerBetaald.
+                new jf { bem = this, chauffeur = chauffeur, doel = doel, label = label }.ben(info);
             }
 
             if (Api == null) { Klaar(null); return; }
             StartCoroutine(Api.Post<RitAntwoord>(chauffeur ? "/api/straat/chauffeur" : "/api/straat/taxi", vraag,
                 a => Klaar(a),
-                (c, t) => { _rit = Rit.Geen; _melding = Straattekst.T("niet_gelukt"); _meldingTot = Time.realtimeSinceStartup + 2.5f; }));
+                (c, t) => { _rit = Rit.Geen; _melding = Straattekst.T("taxi_niet"); _meldingTot = Time.realtimeSinceStartup + 2.5f; }));
         }
 
         private void StartRit(Vector2 doel, string label, float versnelling)

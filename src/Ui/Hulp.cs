@@ -554,14 +554,14 @@ namespace VeltaVan.Ui
             float y = 0f;
             foreach (int i in _treffers)
             {
-                HulpHoofdstuk h = _boek.hoofdstukken[i];
+                HulpHoofdstuk hs = _boek.hoofdstukken[i];
                 Rect r = new Rect(0f, y, inhoud.width, rij);
                 // The narrow layout never marks a row as chosen, because a tap there opens the
                 // chapter at once.
-                bool gekozen = h.id == _hoofdstuk && !Smal(vak);
+                bool gekozen = hs.id == _hoofdstuk && !Smal(vak);
                 if (GUI.Button(r, GUIContent.none, gekozen ? Stijl.ChipAan : Stijl.Knop))
                 {
-                    _hoofdstuk = h.id;
+                    _hoofdstuk = hs.id;
                     _scrollTekst = Vector2.zero;
                     if (Smal(vak))
                     {
@@ -570,8 +570,8 @@ namespace VeltaVan.Ui
                         GUIUtility.keyboardControl = 0;
                     }
                 }
-                GUI.Label(new Rect(r.x + 12f, r.y + rij / 2f - 19f, r.width - 20f, 20f), Stijl.Afkappen(h.titel, Stijl.KopRegel, r.width - 20f), Stijl.KopRegel);
-                GUI.Label(new Rect(r.x + 12f, r.y + rij / 2f + 1f, r.width - 20f, 18f), Stijl.Afkappen(h.kort, Stijl.KleinRegel, r.width - 20f), Stijl.KleinRegel);
+                GUI.Label(new Rect(r.x + 12f, r.y + rij / 2f - 19f, r.width - 20f, 20f), Stijl.Afkappen(hs.titel, Stijl.KopRegel, r.width - 20f), Stijl.KopRegel);
+                GUI.Label(new Rect(r.x + 12f, r.y + rij / 2f + 1f, r.width - 20f, 18f), Stijl.Afkappen(hs.kort, Stijl.KleinRegel, r.width - 20f), Stijl.KleinRegel);
                 y += rij + 4f;
             }
             GUI.EndScrollView();

@@ -278,6 +278,9 @@ namespace VeltaVan.Ui
             return ry + 38f;
         }
 
+        /// <summary>Het getypte bedrag; leeg of onleesbaar is 0.</summary>
+        static long Lees(string tekst) => long.TryParse(tekst, out long g) ? g : 0;
+
         // ---------------- De kartels in beeld ----------------
 
         float TekenKartels(float ry, float w)

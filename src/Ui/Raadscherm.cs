@@ -288,6 +288,9 @@ namespace VeltaVan.Ui
         static float Knopbreedte(string tekst) =>
             Stijl.KnopKlein.CalcSize(new GUIContent(tekst)).x + 6;
 
+        /// Het getal in een invoerveld; leeg of onleesbaar is 0.
+        static long Getal(string tekst) => long.TryParse(tekst, out long g) ? g : 0;
+
         bool Knop(Rect r, string tekst, bool aan = true)
         {
             // Buttons are disabled while any action is pending; GUI.enabled is restored at once so

@@ -432,7 +432,7 @@ public sealed class Samenscherm
     public void Teken(float breedte)
     {
         if (!Open) return;
-        var r = Stijl.Venster(breedte, 640f, T("titel"), out var dicht, id: "samen");
+        var r = Stijl.Venster(breedte, 640f, T("titel"), out var dicht, hulp: Hulp.HoofdstukVan("samen"));
         if (dicht) { Open = false; return; }
         var vak = new Rect(r.x + 10f, r.y + 52f, r.width - 20f, r.height - 52f - 10f);
         if (_stand == null)

@@ -251,6 +251,24 @@ namespace VeltaVan.Ui {
         private static string RankLaag(int rank) =>
             rank <= 5 ? "laag" : rank <= 11 ? "midden" : rank <= 16 ? "hoog" : "schaduw";
 
+        /// <summary>
+        /// Een regeltje uit de groep van je wijk ("wijk:" + code) of van je rang ("rank:" + laag),
+        /// liefst een dat niet net al klonk; null als geen groep iets heeft.
+        /// </summary>
+        private static Regel KiesFluistering(Ik ik) {
+            Laad();
+            var kandidaten = new[] { "wijk:" + WijkCode(ik.specialiteit), "rank:" + RankLaag(ik.rank_nr) }
+                .SelectMany(k => _fluister.TryGetValue(k, out Regel[] r) ? r : Array.Empty<Regel>()).ToList();
+            if (kandidaten.Count == 0) return null;
+            // The last few lines are skipped while another one is left.
+            var vers = kandidaten.Where(r => !Recent.Contains(r)).ToList();
+            if (vers.Count > 0) kandidaten = vers;
+            var regel = kandidaten[Toeval.Next(kandidaten.Count)];
+            Recent.Enqueue(regel);
+            if (Recent.Count > 8) Recent.Dequeue();
+            return regel;
+        }
+
         private static readonly Dictionary<string, string> Wijknamen = new Dictionary<string, string> {
             ["villadistrict"] = "villawijk", ["nightlifecentre"] = "uitgaanscentrum", ["nightlifecenter"] = "uitgaanscentrum",
             ["portquarter"] = "havenkwartier", ["industrialestate"] = "industrieterrein", ["financialdistrict"] = "financieel_district",

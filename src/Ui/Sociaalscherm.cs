@@ -709,9 +709,9 @@ namespace VeltaVan.Ui
 						Stijl.Vlak(r, new Color(1, 1, 1, 0.045f));
 						GUI.Label(new Rect(r.x + 12, r.y + 6, r.width - 260, 22),
 						          Stijl.Afkappen(T("uitnodiging_van", u.tag, u.naam, u.van), Stijl.Kop, r.width - 260), Stijl.Kop);
-						var xr = r.xMax - 8;
-						KnopRechts(ref xr, r.y + 2, T("weigeren"), out var nee);
-						KnopRechts(ref xr, r.y + 2, T("accepteren"), out var ja);
+						var xu = r.xMax - 8;
+						KnopRechts(ref xu, r.y + 2, T("weigeren"), out var nee);
+						KnopRechts(ref xu, r.y + 2, T("accepteren"), out var ja);
 						if (ja) ClanActie($"/api/clan/uitnodigingen/{u.clan_id}/accepteren");
 						if (nee) ClanActie($"/api/clan/uitnodigingen/{u.clan_id}/weigeren");
 						ry += 36;

@@ -59,7 +59,7 @@ namespace VeltaVan.Ui
             {
                 // Only the bekendheid tab colours the map by country fame. Every other tab falls
                 // back to export chance.
-                _kaart.KleurOp = _invloedTab == 2 ? Wereldkaart.Kleur.BekendLand : Wereldkaart.Kleur.ExportKans;
+                _kaart.KleurOp = _invloedTab == 2 ? Wereldkaart.Kleur.Bekendheid : Wereldkaart.Kleur.Bereik;
                 _kaart.KleurProduct = _invloedProduct;
                 _kaart.FiltersVeranderd();
                 _invloedOpen = false;

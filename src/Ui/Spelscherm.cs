@@ -554,7 +554,7 @@ namespace VeltaVan.Ui
                                 .Where(x => !string.IsNullOrEmpty(x))));
                 },
                 Terug = () => NaarScherm(_scherm == Scherm.Startplek
-                    ? Scherm.Start : Scherm.Spel),
+                    ? Scherm.Achtergrond : Scherm.Spel),
             };
             // Fotografie: -fotos <map> (of -kaartfoto) slaat het gewone
             // verbinden over.
