@@ -147,7 +147,7 @@ namespace VeltaVan.Bijwerken
             // Only built macOS and Linux players get an updater, and only once per run.
             if (Application.isEditor || (!IsMac && !IsLinux) || _instantie != null) return;
             string[] args = Environment.GetCommandLineArgs();
-            if (Array.IndexOf(args, "-fotos") >= 0 || Array.IndexOf(args, "-geenupdate") >= 0)
+            if (Array.IndexOf(args, "-fotos") >= 0 || Array.IndexOf(args, "-kaartfoto") >= 0 || Array.IndexOf(args, "-geenupdate") >= 0)
                 return;
             GameObject blok = new GameObject("Zelfupdate");
             DontDestroyOnLoad(blok);

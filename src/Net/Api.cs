@@ -195,8 +195,8 @@ namespace VeltaVan.Net
         }
 
         /// <summary>
-        /// Read once per process; "-fotos" switches on tour mode for every Api instance.
+        /// Read once per process; "-fotos" or "-kaartfoto" switches on tour mode for every Api instance.
         /// </summary>
-        private static readonly bool Tour = Array.IndexOf(Environment.GetCommandLineArgs(), "-fotos") >= 0;
+        private static readonly bool Tour = Array.IndexOf(Environment.GetCommandLineArgs(), "-fotos") >= 0 || Array.IndexOf(Environment.GetCommandLineArgs(), "-kaartfoto") >= 0;
     }
 }

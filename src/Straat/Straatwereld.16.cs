@@ -315,22 +315,7 @@ namespace VeltaVan.Straat
                 Chunks();
                 TekenDynamisch();
 
-                // Renders to a temporary 1920x1080 target and restores the camera and the active
-                // render texture before writing the PNG.
-                var doel = RenderTexture.GetTemporary(1920, 1080, 24);
-                var vorig = _cam.targetTexture;
-                _cam.targetTexture = doel;
-                _cam.Render();
-                _cam.targetTexture = vorig;
-                var pp = RenderTexture.active;
-                RenderTexture.active = doel;
-                var beeld = new Texture2D(1920, 1080, TextureFormat.RGB24, false);
-                beeld.ReadPixels(new Rect(0, 0, 1920, 1080), 0, 0);
-                beeld.Apply();
-                RenderTexture.active = pp;
-                RenderTexture.ReleaseTemporary(doel);
-                File.WriteAllBytes(Path.Combine(map, "zz-0-" + tag + ".png"), beeld.EncodeToPNG());
-                Destroy(beeld);
+                CameraFoto(Path.Combine(map, "zz-0-" + tag + ".png"));
             }
             // Restores the position, camera and zoom in use before the photos were taken.
             _pos = pos; ZetCamera(cam, zoom); Chunks();

@@ -164,9 +164,38 @@ namespace VeltaVan.Straat
             UnityEngine.ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(map, "zz-" + naam + ".png"));
         }
 
-        static void SchermFoto(string naam, string map)
+        static void SchermFoto(string map, string naam)
         {
             UnityEngine.ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(map, "zz-" + naam + ".png"));
+        }
+
+        // De map van de lokale fotofunctie in BendeFotos (jj), als struct die bij verwijzing meegaat.
+        struct gs
+        {
+            public string map;
+        }
+
+        static void wh(string naam, ref gs foto) => Foto(naam, foto.map);
+
+        // Rendert de straatcamera buiten beeld en schrijft het beeld als PNG naar pad.
+        void CameraFoto(string pad)
+        {
+            // Renders to a temporary 1920x1080 target and restores the camera and the active
+            // render texture before writing the PNG.
+            var doel = RenderTexture.GetTemporary(1920, 1080, 24);
+            var vorig = _cam.targetTexture;
+            _cam.targetTexture = doel;
+            _cam.Render();
+            _cam.targetTexture = vorig;
+            var pp = RenderTexture.active;
+            RenderTexture.active = doel;
+            var beeld = new Texture2D(1920, 1080, TextureFormat.RGB24, false);
+            beeld.ReadPixels(new Rect(0, 0, 1920, 1080), 0, 0);
+            beeld.Apply();
+            RenderTexture.active = pp;
+            RenderTexture.ReleaseTemporary(doel);
+            File.WriteAllBytes(pad, beeld.EncodeToPNG());
+            Destroy(beeld);
         }
 
         sealed class GrootVlak
@@ -189,6 +218,12 @@ namespace VeltaVan.Straat
             /// </summary>
             public int Voor = -1;
             public int Buiten = -1;
+        }
+
+        private sealed partial class gt
+        {
+            public GrootVlak gv;
+            public Straatwereld bbd;
         }
 
         sealed class Gekozen

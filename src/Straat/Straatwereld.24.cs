@@ -358,5 +358,186 @@ namespace VeltaVan.Straat
             WijkGewisseld = wijkGewisseld;
             PlaatsGewisseld = plaatsGewisseld;
         }
+
+        // De fotorondes als coroutine; hun stappen staan in jm, jo, jj en jq.
+        IEnumerator FotoTour(string map) => new jm(0) { bgb = this, map = map };
+
+        IEnumerator GroteStedenTour(string map) => new jo(0) { bgp = this, map = map };
+
+        IEnumerator BendeFotos(string map) => new jj(0) { bey = this, map = map };
+
+        IEnumerator LaTour(string map, Action<string> foto, Vector2Int hart, Vector2 kruis)
+            => new jq(0) { bhi = this, map = map, foto = foto, hart = hart, kruis = kruis };
+
+        // Fotoronde langs de tourssteden: per stad een eigen map met het centrum en de tourplekken.
+        IEnumerator StedenFotos(string map)
+        {
+            if (Api == null || _stad == null) yield break;
+            KaartStad oudeStad = _stad;
+            string oudeWijk = WijkId;
+            Vector2 oudePos = _pos;
+            Action<string> wijkGewisseld = WijkGewisseld;
+            Action<string> plaatsGewisseld = PlaatsGewisseld;
+            WijkGewisseld = null;
+            PlaatsGewisseld = null;
+            StopRoute();
+            InVoertuig = false;
+            foreach (var (id, naam) in TourSteden)
+            {
+                KaartStad stad = null;
+                bool klaar = false;
+                StartCoroutine(Api.Get<KaartStad>("/api/kaart/stad/" + id, s => { stad = s; klaar = true; }, (c, t) => klaar = true));
+                float wachtTot = Time.realtimeSinceStartup + 15f;
+                while (!klaar && Time.realtimeSinceStartup < wachtTot)
+                    yield return null;
+                if (stad?.wijken == null || stad.wijken.Length == 0)
+                {
+                    Debug.Log("[Straat stad] " + naam + ": niet geladen");
+                    continue;
+                }
+                string stadMap = System.IO.Path.Combine(map, naam);
+                System.IO.Directory.CreateDirectory(stadMap);
+                Open(stad, "");
+                _npcs.Clear();
+                LogStad(naam);
+                Vector2Int hart = HartCel();
+                yield return Kijk(UitRaster(new Vector2((hart.x + 0.5f) * Cel, (hart.y + 0.5f) * Cel)), 45f, TerugNa);
+                Foto("centrum", stadMap);
+                yield return null;
+                float plekkenTot = Time.realtimeSinceStartup + 8f;
+                while (!_plekkenPer.ContainsKey(PlaatsId) && Time.realtimeSinceStartup < plekkenTot)
+                    yield return null;
+                foreach (string type in TourPlekken)
+                {
+                    if (!SpringNaarPlekType(type)) continue;
+                    yield return new WaitForSecondsRealtime(TerugNa);
+                    Foto(type, stadMap);
+                    yield return null;
+                }
+                WisDoel();
+            }
+            Open(oudeStad, oudeWijk);
+            _pos = oudePos;
+            _camVorig = new Vector2(1e6f, 1e6f);
+            _npcs.Clear();
+            _zoom = 45f;
+            WijkGewisseld = wijkGewisseld;
+            PlaatsGewisseld = plaatsGewisseld;
+        }
+
+        // Zet de speler, en dus de camera, op een wereldpunt met deze zoom en wacht dan wacht
+        // seconden echte tijd.
+        IEnumerator Kijk(Vector2 punt, float zoom, float wacht)
+        {
+            _pos = punt;
+            _camVorig = new Vector2(1e6f, 1e6f);
+            _zoom = zoom;
+            _zoomNu = zoom;
+            yield return new WaitForSecondsRealtime(wacht);
+        }
+
+        // De dichtstbijzijnde cel rond hart die past, in ringen tot straal gezocht; null als er geen is.
+        Vector2Int? ZoekCel(Vector2Int hart, Func<Vector2Int, bool> past, int straal)
+        {
+            for (int ring = 0; ring <= straal; ring++)
+                for (int dx = -ring; dx <= ring; dx++)
+                    for (int dy = -ring; dy <= ring; dy++)
+                        if (Mathf.Max(Mathf.Abs(dx), Mathf.Abs(dy)) == ring && past(new Vector2Int(hart.x + dx, hart.y + dy)))
+                            return new Vector2Int(hart.x + dx, hart.y + dy);
+            return null;
+        }
+
+        // Een auto op de weg langs de eerste as (oostwaarts) bij pos, in strook baan; doelwit is
+        // 1 + de plaats in _doelwitLijst, of 0.
+        void MaakAutoBij(Vector2 pos, StraatVoertuigen.Soort soort, Color kleur, int doelwit, int baan)
+        {
+            Vector2 r = NaarRaster(pos);
+            var n = new Npc
+            {
+                Auto = true,
+                Baan = (byte)baan,
+                Soort = (byte)soort,
+                Snelheid = StraatVoertuigen.Snelheid(soort),
+                Kleur = kleur,
+                Doelwit = doelwit,
+            };
+            ZetStrook(ref n, new Vector2Int(Mathf.FloorToInt(r.x / Cel), Mathf.RoundToInt(r.y / Cel)), Vector2Int.right);
+            n.T = Mathf.Clamp(r.x - n.P0.x, 0f, n.Lengte);
+            n.Pos = UitRaster(Boog(n.P0, n.P1, n.P2, n.T / n.Lengte));
+            n.Richting = UitRaster(BoogRaak(n.P0, n.P1, n.P2, n.T / n.Lengte)).normalized;
+            n.Vaart = n.Snelheid;
+            if (n.Soort >= 14) n.Halte = HalteVoor(n, 0);
+            _npcs.Add(n);
+        }
+
+        // De cel onder het midden van de geopende plaats.
+        Vector2Int HartCel()
+        {
+            Vector2 rc = NaarRaster(_plaatsen.TryGetValue(PlaatsId, out Plaats plaats) ? plaats.Midden : Vector2.zero);
+            return new Vector2Int(Mathf.FloorToInt(rc.x / Cel), Mathf.FloorToInt(rc.y / Cel));
+        }
+
+        void LogStad(string code)
+        {
+            _plaatsen.TryGetValue(PlaatsId, out Plaats plaats);
+            Debug.Log(string.Format("[Straat stad] {0}: {1}, {2} {3}, {4} wijken, cel {5:0} m, {6}rijden", code, _stad.naam, plaats?.Type, plaats?.Grootte,
+                _wijken.Count, Cel, Linksrijden ? "links" : "rechts"));
+        }
+
+        string BlokInfo(Vector2Int c)
+        {
+            Blok blok = BlokOp(c.x, c.y);
+            CelBeeld beeld = CelBeeldVan(c.x, c.y);
+            return string.Format("cel {0}, wijk {1} ({2}), {3} {4}, hoogte {5:0} m, {6} kavels, {7} props{8}{9}", c, blok.Wijk?.Wijk.naam ?? "-",
+                blok.Wijk?.Wijk.specialiteit, beeld.Type, beeld.Raster, beeld.Hoogte, blok.Kavels.Count, blok.Props.Count,
+                blok.Land ? ", platteland" : "", blok.Favela ? ", favela" : "");
+        }
+
+        private sealed partial class jq
+        {
+            /// <summary>
+            /// The photo round itself is FotoRonde, with the parameters in another order; this
+            /// machine runs it as one nested coroutine.
+            /// </summary>
+            bool IEnumerator.MoveNext()
+            {
+                switch (bhg)
+                {
+                    default: return false;
+                    case 0:
+                        bhg = -1;
+                        bhh = bhi.FotoRonde(map, hart, kruis, foto);
+                        bhg = 1;
+                        return true;
+                    case 1:
+                        bhg = -1;
+                        return false;
+                }
+            }
+
+            object IEnumerator<object>.Current
+            {
+                [System.Diagnostics.DebuggerHidden]
+                get
+                {
+                    return bhh;
+                }
+            }
+
+            [System.Diagnostics.DebuggerHidden]
+            void IEnumerator.Reset()
+            {
+                throw new NotSupportedException();
+            }
+
+            object IEnumerator.Current
+            {
+                [System.Diagnostics.DebuggerHidden]
+                get
+                {
+                    return bhh;
+                }
+            }
+        }
     }
 }

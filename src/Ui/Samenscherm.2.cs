@@ -381,3 +381,53 @@ namespace VeltaVan.Ui {
 
     bool Straat(Spelscherm b) {
       b.OpenStraat(); atb = new UnityEngine.WaitUntil(new System.Func<bool>(atd.asq)); ata = 147; return true; } } } }
+
+namespace VeltaVan.Ui {
+  public sealed partial class Spelscherm : UnityEngine.MonoBehaviour {
+  // The photo tour for -fotos or -kaartfoto; its steps are the states of fd.
+  private System.Collections.IEnumerator Fotos(string map) => new fd(0) { atc = this, map = map };
+
+  private sealed partial class fd {
+    private int ata; private object atb; public Spelscherm atc; public string map;
+    private ey atd; private ez ate; private WijkVorm atf; private float atg; private bool ath;
+    private Aanbod ati, atm; private bool atj, atk; private string[] atl, ato;
+    private Samenscherm.Uitnodiging atn; private int atp; private Uitslag atq;
+    [System.Diagnostics.DebuggerHidden] public fd(int ata) { this.ata = ata; }
+    [System.Diagnostics.DebuggerHidden] void System.IDisposable.Dispose() { }
+    object System.Collections.Generic.IEnumerator<object>.Current => atb;
+    [System.Diagnostics.DebuggerHidden] void System.Collections.IEnumerator.Reset() { throw new System.NotSupportedException(); }
+    object System.Collections.IEnumerator.Current => atb; }
+
+  private sealed class ey {
+    public Spelscherm ary; public string map; public int n; public float tot, samenTot, raadTot, straatTot; public string hier;
+    // Waits wacht seconds of real time, then saves the screen as a numbered PNG in map, for
+    // example "012-spel.png"; the tour goes on one frame later, so the shot still shows this step.
+    internal System.Collections.IEnumerator arz(string naam, float wacht) {
+      yield return new UnityEngine.WaitForSecondsRealtime(wacht);
+      UnityEngine.ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(map, (n++).ToString("000") + "-" + naam + ".png"));
+      yield return null; }
+    internal bool asb() => ary._info != null && !ary._bezig;
+    internal bool asc() => ary._kaart.Wereld != null;
+    internal bool asd() => ary._ik != null;
+    // A moment has come, or the job already has its result without one.
+    internal bool ase() => ary._ik.moment?.aanwezig == true || ary._ik.laatste?.aanwezig == true;
+    internal bool asf() => ary._ik.klus?.actief != true && ary._ik.laatste?.aanwezig == true || UnityEngine.Time.realtimeSinceStartup > tot;
+    internal bool asg() => ary._panden != null;
+    internal bool ash() => ary._logboek != null;
+    internal bool asi() => ary._invloedOpen;
+    internal bool asj() => ary._spullen.Open;
+    internal bool ask() => ary._samen.Laatste?.uitnodigingen?.Length > 0 || UnityEngine.Time.realtimeSinceStartup > samenTot;
+    internal bool asl() => ary._samen.Laatste?.lobby?.fase == "bezig" || UnityEngine.Time.realtimeSinceStartup > samenTot;
+    internal bool asm() => !ary._hulp.Wacht || UnityEngine.Time.realtimeSinceStartup > raadTot;
+    internal bool asn() => asm();
+    internal bool aso() => ary._kaart.Stad != null && !ary._kaart.Laden;
+    // locatie.wijk holds the district's id, as EigenWijk does.
+    internal bool asp(WijkVorm w) => w.id == hier;
+    internal bool asq() => ary._straat.Actief && ary._straat.InBeeld;
+    internal bool asr() => ary._straat.FotosKlaar || UnityEngine.Time.realtimeSinceStartup > straatTot; }
+
+  private sealed class ez {
+    public ey ass; public Moment mom; public float mTot;
+    internal bool ast(MomentKeuze k) => k.kan;
+    // The moment is over (gone or replaced by another) or its time limit has passed.
+    internal bool asu() { var m = ass.ary._ik?.moment; return m?.aanwezig != true || m.id != mom?.id || UnityEngine.Time.realtimeSinceStartup > mTot; } } } }

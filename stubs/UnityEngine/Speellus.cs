@@ -1,9 +1,9 @@
 // Stand-in for the Unity engine: the scene and the player loop. The host creates the scene's
-// objects through the public API and calls Frame() once per frame until Gestopt.
+// objects through the public API and calls Frame() once per frame (pacing the frames itself) until
+// Gestopt.
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 
 namespace UnityEngine
 {
@@ -12,14 +12,12 @@ namespace UnityEngine
         static readonly List<GameObject> _objecten = new List<GameObject>();
         static readonly List<Object> _weg = new List<Object>();
         static readonly List<Coroutine> _routines = new List<Coroutine>();
-        static readonly Stopwatch _tempo = Stopwatch.StartNew();
 
         public static bool Gestopt { get; internal set; }
 
         // One frame, in the engine's order.
         public static void Frame()
         {
-            Wacht();
             Time.Vooruit();
             GuiLus.BeginFrame();
             foreach (var b in Gedrag(false))
@@ -31,18 +29,6 @@ namespace UnityEngine
             Routines(true);
             Ruim();
             GuiLus.EindeFrame();
-        }
-
-        // Paces the frames as vSyncCount or targetFrameRate ask (60 Hz a blank).
-        static void Wacht()
-        {
-            int hz = QualitySettings.vSyncCount > 0 ? 60 / QualitySettings.vSyncCount : Application.targetFrameRate;
-            if (hz > 0)
-            {
-                double rest = 1.0 / hz - _tempo.Elapsed.TotalSeconds;
-                if (rest > 0.001) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(rest));
-            }
-            _tempo.Restart();
         }
 
         internal static void Voeg(GameObject go) => _objecten.Add(go);
