@@ -104,6 +104,7 @@ Rect paneel = new Rect(vak.x + 12f, vak.yMax - hoog - 12f, breed, hoog);
 // The panel rectangle is kept in screen coordinates, and it is reset to zero whenever the panel
 // closes.
 _livePaneelRect = Aanraak.NaarScherm(paneel);
+_liveGui = paneel;
 Stijl.PaneelVlak(paneel, Stijl.PaneelVol);
 Stijl.Vlak(new Rect(paneel.x, paneel.y, 3f, paneel.height), k.Bende != null ? new Color(.9f, .15f, .1f) : k.Npc != null ? new Color(.75f, .2f, .15f) : Stijl.Goud);
 GUI.Label(new Rect(paneel.x + 12f, paneel.y + 8f, paneel.width - 30f - kruis, 24f), Stijl.Afkappen(titel, Stijl.KopRegel, paneel.width - 30f - kruis), Stijl.KopRegel);

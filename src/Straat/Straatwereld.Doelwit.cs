@@ -119,6 +119,9 @@ namespace VeltaVan.Straat
             }
         }
 
+        // Waar het paneel van een speler, NPC of bende staat, in GUI-punten: daar schuift dit paneel langs.
+        private Rect _liveGui;
+
         // Het paneel van het doelwit in de buurt: naam en voorraad, volgen, en per klus een knop
         // om hem te starten, met de reden eronder als het niet kan.
         private void TekenDoelwitPaneel(Rect vak)
@@ -136,6 +139,7 @@ namespace VeltaVan.Straat
             // Wat al op het scherm staat, daar schuift het paneel langs.
             _bezet.Clear(); _bezet.AddRange(Voorrang); _bezet.Add(_instapGui); _bezet.Add(PlekVak);
             if (_gekozen != null) _bezet.Add(_zaakGui);
+            if (_liveKeuze != null) _bezet.Add(_liveGui);
             r = Indeling.Plaats(r, vak, _bezet, 8);
             _doelwitRect = Aanraak.NaarScherm(r);
             Stijl.PaneelVlak(r);

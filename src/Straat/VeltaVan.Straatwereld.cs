@@ -91,7 +91,8 @@ namespace VeltaVan.Straat
             if (Api == null) { Klaar(null); return; }
             StartCoroutine(Api.Post<RitAntwoord>(chauffeur ? "/api/straat/chauffeur" : "/api/straat/taxi", vraag,
                 a => Klaar(a),
-                (c, t) => { _rit = Rit.Geen; _melding = Straattekst.T("taxi_niet"); _meldingTot = Time.realtimeSinceStartup + 2.5f; }));
+                // jf shows the server's text, or taxi_niet without one.
+                new jf { bem = this, chauffeur = chauffeur, doel = doel, label = label }.bep));
         }
 
         private void StartRit(Vector2 doel, string label, float versnelling)

@@ -281,7 +281,7 @@ namespace VeltaVan.Ui
                     && int.TryParse(d[0], out l)
                     && int.TryParse(d[1], out b)
                     && int.TryParse(d[2], out r)
-                    && int.TryParse(d[3], out t)) _testVeilig = new RectOffset(l, r, b, t);
+                    && int.TryParse(d[3], out t)) _testVeilig = new RectOffset(l, r, t, b);
             }
         }
     }

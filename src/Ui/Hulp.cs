@@ -237,8 +237,10 @@ namespace VeltaVan.Ui
                 }
                 _boek = boek;
                 _boekTaal = taal;
-                // A new book can reuse chapter ids with new text, so the cached blocks must go.
+                // A new book can reuse chapter ids with new text, so the cached blocks and their
+                // measured heights must go.
                 _blokken.Clear();
+                _hoogteId = null;
                 // The search text for each chapter, by index, must stay the same length and order
                 // as boek.hoofdstukken, because TekenLijst reads both with the same i.
                 _plat = new string[boek.hoofdstukken.Length];
@@ -490,14 +492,14 @@ namespace VeltaVan.Ui
                 }
                 else
                 {
-                    TekenLijst(vak);
+                    TekenLijst(vak, true);
                 }
                 return;
             }
             // The list takes 36% of the width, at most 280. At 700 wide that is 252, and at 1000
             // wide it is 280.
             float lijstBreedte = Mathf.Min(280f, vak.width * 0.36f);
-            TekenLijst(new Rect(vak.x, vak.y, lijstBreedte, vak.height));
+            TekenLijst(new Rect(vak.x, vak.y, lijstBreedte, vak.height), false);
             Rect tekst = Rect.MinMaxRect(vak.x + lijstBreedte + 18f, vak.y, vak.xMax, vak.yMax);
             Stijl.Vlak(new Rect(tekst.x - 10f, tekst.y, 1f, tekst.height), Stijl.Rand);
             // With no chapter chosen, or an id not in the book, the wide layout shows the first
@@ -505,7 +507,7 @@ namespace VeltaVan.Ui
             TekenHoofdstuk(tekst, ander ?? _boek.hoofdstukken[0]);
         }
 
-        private void TekenLijst(Rect vak)
+        private void TekenLijst(Rect vak, bool smal)
         {
             float h = Aanraak.Tik(32f);
             GUI.SetNextControlName("hulpzoek");
@@ -558,12 +560,12 @@ namespace VeltaVan.Ui
                 Rect r = new Rect(0f, y, inhoud.width, rij);
                 // The narrow layout never marks a row as chosen, because a tap there opens the
                 // chapter at once.
-                bool gekozen = hs.id == _hoofdstuk && !Smal(vak);
+                bool gekozen = hs.id == _hoofdstuk && !smal;
                 if (GUI.Button(r, GUIContent.none, gekozen ? Stijl.ChipAan : Stijl.Knop))
                 {
                     _hoofdstuk = hs.id;
                     _scrollTekst = Vector2.zero;
-                    if (Smal(vak))
+                    if (smal)
                     {
                         // Smal opent het hoofdstuk pas als de zoekterm weg is.
                         _zoek = "";

@@ -85,7 +85,7 @@ namespace VeltaVan.Ui
             if (sleutel != _sleutel) { _sleutel = sleutel; _sinds = nu; _weg = false; _scroll = Vector2.zero; }
             // Reaching the cel phase counts as having seen this case's verdict, so it is not shown
             // again after jail ends.
-            if (j.fase == "cel") _gezienUitspraak = j.nr;
+            if (j.fase == "cel") _gezienUitspraak = j.uitspraak_nr;
             if (_weg)
             {
                 var l = Taal.T("justitie_chip") + "   " + Opmaak.Tijd(Over(j, nu));

@@ -758,12 +758,9 @@ namespace VeltaVan.Ui
         [Serializable] class AanvraagBody { public bool familie; }
         [Serializable] class RangBody { public string rang, functie; }
         [Serializable] class InstellingenBody { public int afdracht, prijsafspraak; }
-        /// <summary>
-        /// Amounts are read as long, but they are sent through this body's float field.
-        /// </summary>
-        [Serializable] class BedragBody { public float bedrag; }
+        [Serializable] class BedragBody { public long bedrag; }
         [Serializable] class VertrekBody { public string manier; }
-        [Serializable] class ZendingBody { public string maat, van, naar; public float inleg; }
+        [Serializable] class ZendingBody { public string maat, van, naar; public long inleg; }
         [Serializable] class PloegBody { public int koerier; }
     }
 }

@@ -264,7 +264,7 @@ namespace VeltaVan.Ui
             || _organisatie.Open || _sociaal.Open || _familia.Open || _prikbord.Open || _samen.Open
             || _ranglijst.Open || _rangen.Open || _identiteit.Open || _territorium.Open || _opdrachten.Open
             || _bezit.Open || _imperium.Open || _voorraad.Open || _markt.Open || _netwerk.Open
-            || _gevecht.Open || _oorlog.Open || _kartel.Open || _raad.Open
+            || _gevecht.Open || _oorlog.Open || _kartel.Open || _raad.Bedekt
             || _leger.Open || _hulp.Open || _jij.Open || _sporen.Open || _hq.Open || _zwaar.Open
             || _krant.Open || _krant.RapportOpen || _kaartGroot;
 
@@ -290,6 +290,7 @@ namespace VeltaVan.Ui
             _opdrachten.Sluit(); _bezit.Sluit(); _imperium.Sluit(); _voorraad.Sluit(); _jij.Sluit(); _rangen.Sluit(); _markt.Sluit(); _hq.Sluit(); _zwaar.Sluit(); _krant.Sluit();
             _netwerk.Sluit(); _sporen.Sluit(); _gevecht.Sluit(); _oorlog.Sluit(); _kartel.Sluit(); _leger.Sluit();
             if (_raad.Open) _raad.Wissel();
+            if (_raad.PostOpen) _raad.WisselPost();
             _hulp.Open = false;
         }
 
@@ -348,7 +349,7 @@ namespace VeltaVan.Ui
             n.Voeg("rd_tafel", Navigatie.Groep.Schaduw, KeyCode.Y, _raad.Wissel, () => _raad.Open, _ => _raad.Lid, null);
             // This entry is both shown and flagged only while there is mail. It counts as open
             // whenever the council screen is open, whichever view that is.
-            n.Voeg("rd_enveloppen", Navigatie.Groep.Overzicht, KeyCode.Z, _raad.WisselPost, () => _raad.Open, _ => _raad.HeeftPost, _ => _raad.HeeftPost);
+            n.Voeg("rd_enveloppen", Navigatie.Groep.Overzicht, KeyCode.Z, _raad.WisselPost, () => _raad.Open || _raad.PostOpen, _ => _raad.HeeftPost, _ => _raad.HeeftPost);
             n.Voeg("hulp", Navigatie.Groep.Overzicht, KeyCode.F1, () => _hulp.Wissel(0), () => _hulp.Open && _hulp.Tab == 0, null, null);
             n.Voeg("consigliere", Navigatie.Groep.Overzicht, KeyCode.F2, () => _hulp.Wissel(1), () => _hulp.Open && _hulp.Tab == 1, null, null);
         }

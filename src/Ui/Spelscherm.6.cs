@@ -340,9 +340,8 @@ namespace VeltaVan.Ui
         {
             if (u.gelukt) return "<color=#c9a24f><b>+" + Opmaak.Geld(u.buit) + "</b></color>";
             string t = string.IsNullOrEmpty(u.gevolg_tekst) ? u.tekst : u.gevolg_tekst;
-            // Minutes take precedence; otherwise hours are turned into minutes, so 2 hours gives
-            // 120 and shows as 2:00.
-            int m = u.minuten > 0 ? u.minuten : u.uren * 60;
+            // Hours and minutes together, so 1 hour 30 gives 90 and shows as 1:30.
+            int m = u.uren * 60 + u.minuten;
             if (m > 0) t += " · " + (m < 60 ? Taal.T("duur_min", m) : Taal.T("duur_uur", m / 60, (m % 60).ToString("00")));
             if (u.verlies > 0) t += " · " + Taal.T("verlies_kort", Opmaak.Geld(u.verlies));
             return "<color=#e07a62>" + t + "</color>";

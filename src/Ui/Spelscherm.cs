@@ -521,7 +521,8 @@ namespace VeltaVan.Ui
                 null, Ontvang, (code, tekst) => _melding = tekst));
             // Changing place uses the same server call as changing district.
             _straat.PlaatsGewisseld = _straat.WijkGewisseld;
-            _straat.ZaakGekozen = (soort, eigenaar, wijk) => OpenPanden();
+            // The list of properties is a window of the game view, so the full street gives way to it.
+            _straat.ZaakGekozen = (soort, eigenaar, wijk) => { if (_scherm == Scherm.Straat) NaarScherm(Scherm.Spel); OpenPanden(); };
             _straat.KlusOpPlek = (aanbodId, plek) => KlusOpPlek(aanbodId, plek);
             _straat.AanbodHier = () => AanbodHier();
             _straat.AfkoelenOpPlek = (actie, plek) => Afkoelen(actie, plek);

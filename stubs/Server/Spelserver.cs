@@ -85,11 +85,11 @@ namespace VeltaVan.Server
                 string pad = req.RawUrl.Split('?')[0];
                 if (req.IsWebSocketRequest)
                 {
-                    string bestand = Zoek("WS", pad);
+                    string bestand = Zoek("WS", pad, out _);
                     if (bestand != null) { await Socket(ctx, pad, bestand); return; }
                 }
 
-                string gevonden = Zoek(req.HttpMethod, pad);
+                string gevonden = Zoek(req.HttpMethod, pad, out int status);
                 byte[] antwoord;
                 if (pad == "/api/health")
                 {
@@ -98,6 +98,7 @@ namespace VeltaVan.Server
                 }
                 else if (gevonden != null && File.Exists(gevonden))
                 {
+                    res.StatusCode = status;
                     res.ContentType = gevonden.EndsWith(".json") ? "application/json" : "application/octet-stream";
                     antwoord = File.ReadAllBytes(gevonden);
                 }
@@ -121,22 +122,26 @@ namespace VeltaVan.Server
         /// <summary>
         /// The data file for a request: the first line of routes.txt ("METHOD /path/pattern file",
         /// "#" starts a comment) whose method matches and whose pattern has the same segments, a
-        /// "*" segment standing for any one segment. Null when no line matches.
+        /// "*" segment standing for any one segment. Null when no line matches. A fourth field is
+        /// the answer's HTTP status (e.g. 401 or 409), else 200.
         /// </summary>
-        private string Zoek(string methode, string pad)
+        private string Zoek(string methode, string pad, out int status)
         {
+            status = 200;
             string[] delen = pad.Split('/');
             foreach (string ruw in File.ReadAllLines(Path.Combine(DataMap, "routes.txt")))
             {
                 string regel = ruw.Split('#')[0].Trim();
                 string[] r = regel.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
-                if (r.Length != 3 || r[0] != methode) continue;
+                if (r.Length < 3 || r.Length > 4 || r[0] != methode) continue;
                 string[] patroon = r[1].Split('/');
                 if (patroon.Length != delen.Length) continue;
                 bool past = true;
                 for (int i = 0; i < delen.Length && past; i++)
                     past = patroon[i] == "*" || patroon[i] == delen[i];
-                if (past) return Path.Combine(DataMap, r[2]);
+                if (!past) continue;
+                if (r.Length == 4) status = int.Parse(r[3]);
+                return Path.Combine(DataMap, r[2]);
             }
             return null;
         }
