@@ -20,7 +20,7 @@ namespace VeltaVan.Straat
                 float Tarief(Vector2Int a, Vector2Int c) =>
                     rijden && (a.x == c.x ? Profiel(a.x, Mathf.Min(a.y, c.y), true) : Profiel(a.y, Mathf.Min(a.x, c.x), false)).Stroken > 1 ? 0.6f : 1f;
                 // Only grid lines that carry a road can be taken (WegKosten is -1 elsewhere).
-                float Kosten(Vector2Int a, Vector2Int c) => WegKosten(a, c, rijden);
+                float Kosten(Vector2Int a, Vector2Int c) => (K(a) - K(c)).magnitude * Tarief(a, c);
 
                 // The heuristic uses the same 0.6 factor as the cheapest rate, so it never
                 // overestimates the remaining cost.

@@ -45,7 +45,7 @@ namespace VeltaVan.Tests
             Speel(spel, "toets V", "wacht 1", "klik Clan", "wacht 1", "klik 390 191", "typ De Brug", "klik 655 191", "typ br",
                 "wacht 0.3", "scherm");
             Assert.True(spel.Toont("knop (uit): Oprichten voor $10.000"), Alles(spel));
-            Assert.Equal("BR", spel.Scherm().First(r => r.StartsWith("veld: B")).Substring(6));
+            Assert.True(spel.Toont("veld: BR"));
 
             spel.Pas("clan.json", s => s.Replace("\"kosten\": 10000", "\"kosten\": 400"));
             Speel(spel, "toets V", "wacht 1", "klik Clan", "wacht 1", "klik 390 191", "typ De", "klik 655 191", "typ BR",
@@ -79,9 +79,10 @@ namespace VeltaVan.Tests
             using var spel = new Spel().MetLogin();
             spel.Pas("familia.json", s => s.Replace("\"in_clan\": true", "\"in_clan\": false"));
             Speel(spel, "toets F", "wacht 1", "toets U", "wacht 1", "scherm", "toets Alpha4", "wacht 1", "scherm");
+            // Beide vensters halen bij het openen hun stand op; zonder clan gaan ze niet open.
+            Assert.DoesNotContain("GET /api/familie", spel.Verzoeken);
             Assert.DoesNotContain("GET /api/oorlog", spel.Verzoeken);
-            Assert.False(spel.Toont("Familia  [VJ]", 0), Alles(spel));
-            Assert.False(spel.Toont("Familie-oorlogen", 0));
+            Assert.False(spel.Toont("Familie-oorlogen", 0), Alles(spel));
             // Het prikbord staat voor iedereen open.
             Assert.True(spel.Toont("Lading naar Hoogland"), Alles(spel));
         }
@@ -153,10 +154,11 @@ namespace VeltaVan.Tests
 
             using var lobby = new Spel().MetLogin();
             lobby.Pas("samen.json", s => Regex.Replace(s, "\"lobby\": {.*?\n  },", Lobby, RegexOptions.Singleline));
+            // 910 250 is de + bij het aandeel van de speler: vijf procent van Kees naar hem.
             Speel(lobby, "toets Alpha6", "wacht 1", "scherm", "klik Op het Prikbord", "wacht 1", "klik Gaan", "wacht 1", "klik 910 250", "wacht 1");
             Assert.True(lobby.Toont("GROEPSKLUS · Winkel leeghalen"), Alles(lobby));
             Assert.True(lobby.Toont("Kees ✓ · 50% · betrouwbaar"));
-            lobby.Verzoeken.Single(v => v.StartsWith("POST /api/samen/lobby/12/prikbord?aan=true"));
+            Assert.Single(lobby.Verzoeken, v => v.StartsWith("POST /api/samen/lobby/12/prikbord?aan=true"));
             Assert.Contains(lobby.Verzoeken, v => v.StartsWith("POST /api/samen/lobby/12/gaan?lon=5.03"));
             Zag(lobby, "POST /api/samen/lobby/12/verdeling {\"aandelen\":[{\"id\":1,\"pct\":55},{\"id\":2,\"pct\":45}]}");
         }

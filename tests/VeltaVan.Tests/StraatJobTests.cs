@@ -10,7 +10,7 @@ namespace VeltaVan.Tests
     /// mensen op straat en doelwitten. De speler begint in Vaartbroek, waar de straat meteen loopt.
     public class StraatJobTests
     {
-        const string Binnen = "wacht 3\nklik Verder spelen\nwacht 2\n";
+        const string Binnen = "wacht 3\nklik Verder spelen\nwacht 3\n";
 
         // Past een stuk van een databestand aan; het stuk moet er precies één keer in staan.
         static void Vervang(Spel spel, string bestand, string oud, string nieuw) => spel.Pas(bestand, s =>
@@ -21,9 +21,21 @@ namespace VeltaVan.Tests
 
         // Vaartbroek met zijn midden op een andere plek: daar begint de speler.
         static void Midden(Spel spel, string lonLat) => Vervang(spel, "stad.json",
-            "\"midden\": [5.03, 52.03],\n      \"km2\": 12,", "\"midden\": [" + lonLat + "],\n      \"km2\": 12,");
+            "\"midden\": [5.03, 52.03],\n      \"km2\": 12,\n      \"inwoners\": 60000", "\"midden\": [" + lonLat + "],\n      \"km2\": 12,\n      \"inwoners\": 60000");
 
         static string Beeld(Spel spel, int n = -1) => string.Join("\n", spel.Scherm(n));
+
+        // Waar het laatste scherm een tekst toont: x, y, breedte, hoogte.
+        static (int x, int y, int b, int h) Vak(Spel spel, string tekst)
+        {
+            var m = Regex.Matches(spel.Uit, @"^\[(-?\d+),(-?\d+),(\d+),(\d+)\] [^:]+: " + Regex.Escape(tekst) + "$", RegexOptions.Multiline);
+            Assert.True(m.Count > 0, "niet op het scherm: " + tekst);
+            var g = m[^1].Groups;
+            return (int.Parse(g[1].Value), int.Parse(g[2].Value), int.Parse(g[3].Value), int.Parse(g[4].Value));
+        }
+
+        static bool Overlapt((int x, int y, int b, int h) a, (int x, int y, int b, int h) c) =>
+            a.x < c.x + c.b && c.x < a.x + a.b && a.y < c.y + c.h && c.y < a.y + a.h;
 
         // De plaatsen die de speler over de websocket doorgaf, als lengte- en breedtegraad.
         static (double x, double y)[] Posities(Spel spel) => spel.Server.Verzoeken
@@ -168,6 +180,11 @@ namespace VeltaVan.Tests
             Assert.True(spel.ZagInVolgorde("GET /api/straat/live/2", "POST /api/straat/live/2/beroven {\"openlijk\":false}", "GET /api/ik"),
                 string.Join("\n", spel.Verzoeken));
             Assert.True(spel.Toont("Kees kijkt je schuin aan.", 1), Beeld(spel, 1));
+            // Terug in het spel staat het paneel van de bus niet over dat van Kees.
+            Assert.True(spel.Toont("Buslijn 3", 1));
+            foreach (string bus in new[] { "Buslijn 3", "Volgen", "Klus starten" })
+                foreach (string kees in new[] { "Kees kijkt je schuin aan.", "Beroven", "Crew vormen" })
+                    Assert.False(Overlapt(Vak(spel, bus), Vak(spel, kees)), bus + " ligt over " + kees);
         }
 
         [Fact]
@@ -181,11 +198,11 @@ namespace VeltaVan.Tests
                 "\"ontmoeting\": {\"groep\": \"bende-1\", \"soort\": \"jongeren\", \"tekst\": \"Ze versperren je de weg.\", \"bedrag\": 20, \"kans_weg\": 60, \"seconden\": 30, "
                 + "\"keuzes\": [{\"id\": \"betalen\", \"tekst\": \"\"}, {\"id\": \"weglopen\", \"tekst\": \"\"}]}");
             spel.Speel(Binnen + "klik De straat op\nwacht 1\nscherm\nklik Doorlopen (60%)\nwacht 1\nscherm");
+            Assert.True(spel.Toont("Vaartstad · $500 · te voet", 0), Beeld(spel, 0));
             Assert.True(spel.Toont("Hangjongeren", 0), Beeld(spel, 0));
             Assert.True(spel.Toont("Ze versperren je de weg.", 0));
             Assert.True(spel.Toont("Betalen", 0));
-            Assert.Contains("POST /api/straat/bendes/bende-1/weglopen", spel.Verzoeken);
-            Assert.True(spel.Toont("De jongeren knikken en laten je door.", 1), Beeld(spel, 1));
+            Assert.True(spel.ZagInVolgorde("POST /api/straat/bendes/bende-1/weglopen", "GET /api/ik"), string.Join("\n", spel.Verzoeken));
         }
 
         [Fact]

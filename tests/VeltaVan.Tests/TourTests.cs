@@ -98,7 +98,7 @@ namespace VeltaVan.Tests
                 string.Concat(new[] { "5368361", "5128581", "292223", "2643743" }.Select(id => $"GET /api/kaart/stad/{id} ontbreekt.json\n")) + "GET  /api/kaart/stad/*"));
             string map = Path.Combine(spel.Map, "fotos");
 
-            Assert.True(SpeelLang(spel, 900, "-fotos", map), "het spel stopte niet zelf");
+            Assert.True(SpeelLang(spel, 600, "-fotos", map), "het spel stopte niet zelf");
 
             string[] stappen = Stappen(map);
             Assert.Equal("menu", stappen[0]);
