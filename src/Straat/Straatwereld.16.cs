@@ -15,12 +15,13 @@ namespace VeltaVan.Straat
             // directly between the two projected points.
             if (z.K1 != b.K1 || z.K2 != b.K2)
             {
-                // When driving, a segment with more than one lane per direction costs 0.6 times
-                // its length, so wide roads are preferred. Walking always costs plain length.
+                // When driving, the stretch to the ends of the start and goal segments costs 0.6
+                // times its length on a road with more than one lane per direction. Walking always
+                // costs plain length.
                 float Tarief(Vector2Int a, Vector2Int c) =>
                     rijden && (a.x == c.x ? Profiel(a.x, Mathf.Min(a.y, c.y), true) : Profiel(a.y, Mathf.Min(a.x, c.x), false)).Stroken > 1 ? 0.6f : 1f;
                 // Only grid lines that carry a road can be taken (WegKosten is -1 elsewhere).
-                float Kosten(Vector2Int a, Vector2Int c) => (K(a) - K(c)).magnitude * Tarief(a, c);
+                float Kosten(Vector2Int a, Vector2Int c) => WegKosten(a, c, rijden);
 
                 // The heuristic uses the same 0.6 factor as the cheapest rate, so it never
                 // overestimates the remaining cost.

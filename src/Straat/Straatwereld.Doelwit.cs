@@ -139,6 +139,7 @@ namespace VeltaVan.Straat
             // Wat al op het scherm staat, daar schuift het paneel langs.
             _bezet.Clear(); _bezet.AddRange(Voorrang); _bezet.Add(_instapGui); _bezet.Add(PlekVak);
             if (_gekozen != null) _bezet.Add(_zaakGui);
+            if (_liveKeuze != null) _bezet.Add(_liveGui);
             r = Indeling.Plaats(r, vak, _bezet, 8);
             _doelwitRect = Aanraak.NaarScherm(r);
             Stijl.PaneelVlak(r);

@@ -92,7 +92,7 @@ namespace VeltaVan.Straat
             StartCoroutine(Api.Post<RitAntwoord>(chauffeur ? "/api/straat/chauffeur" : "/api/straat/taxi", vraag,
                 a => Klaar(a),
                 // jf shows the server's text, or taxi_niet without one.
-                (c, t) => { _rit = Rit.Geen; _melding = Straattekst.T("taxi_niet"); _meldingTot = Time.realtimeSinceStartup + 2.5f; }));
+                new jf { bem = this, chauffeur = chauffeur, doel = doel, label = label }.bep));
         }
 
         private void StartRit(Vector2 doel, string label, float versnelling)

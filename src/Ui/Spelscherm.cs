@@ -522,7 +522,7 @@ namespace VeltaVan.Ui
             // Changing place uses the same server call as changing district.
             _straat.PlaatsGewisseld = _straat.WijkGewisseld;
             // The list of properties is a window of the game view, so the full street gives way to it.
-            _straat.ZaakGekozen = (soort, eigenaar, wijk) => OpenPanden();
+            _straat.ZaakGekozen = (soort, eigenaar, wijk) => { if (_scherm == Scherm.Straat) NaarScherm(Scherm.Spel); OpenPanden(); };
             _straat.KlusOpPlek = (aanbodId, plek) => KlusOpPlek(aanbodId, plek);
             _straat.AanbodHier = () => AanbodHier();
             _straat.AfkoelenOpPlek = (actie, plek) => Afkoelen(actie, plek);

@@ -48,7 +48,8 @@ namespace VeltaVan.Tests
         public void LopenNaarEenAndereWijkMeldtDeWijkBijDeServer()
         {
             using var spel = new Spel().MetLogin();
-            // Vlak bij de rand met het Havenkwartier, dat ten zuiden ligt.
+            // Vlak bij de rand met het Havenkwartier, dat ten zuiden ligt; (640, 680) is zo'n
+            // veertig meter ten zuiden van de speler.
             Midden(spel, "5.03, 52.0202");
             spel.Speel(Binnen + "klik De straat op\nwacht 1\nklik 640 680\nwacht 0.3\nscherm\ntoets W\nwacht 0.3\nscherm\n"
                 + "klik 640 680\nwacht 10\nscherm");
@@ -173,7 +174,8 @@ namespace VeltaVan.Tests
         [Fact]
         public void SpelerOpStraatBeroven()
         {
-            // Kees komt over de websocket; een tik op hem geeft zijn kaart.
+            // Kees komt over de websocket; een tik op hem, op (449, 128) net onder zijn naam, geeft
+            // zijn kaart.
             using var spel = new Spel().MetLogin().Speel(Binnen + "klik De straat op\nwacht 1.5\nklik 449 128\nwacht 1\nscherm\nklik Beroven\nwacht 1\nscherm");
             Assert.Contains(spel.Server.Verzoeken, v => v.StartsWith("WS /api/straat/live {\"x\":5.03"));
             Assert.True(spel.Toont("Loopjongen · [VJ] Clanlid · Vriend", 0), Beeld(spel, 0));
@@ -199,7 +201,7 @@ namespace VeltaVan.Tests
                 + "\"keuzes\": [{\"id\": \"betalen\", \"tekst\": \"\"}, {\"id\": \"weglopen\", \"tekst\": \"\"}]}");
             spel.Speel(Binnen + "klik De straat op\nwacht 1\nscherm\nklik Doorlopen (60%)\nwacht 1\nscherm");
             Assert.True(spel.Toont("Vaartstad · $500 · te voet", 0), Beeld(spel, 0));
-            Assert.True(spel.Toont("Hangjongeren", 0), Beeld(spel, 0));
+            Assert.True(spel.Toont("Hangjongeren", 0));
             Assert.True(spel.Toont("Ze versperren je de weg.", 0));
             Assert.True(spel.Toont("Betalen", 0));
             Assert.True(spel.ZagInVolgorde("POST /api/straat/bendes/bende-1/weglopen", "GET /api/ik"), string.Join("\n", spel.Verzoeken));

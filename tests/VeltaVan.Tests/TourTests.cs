@@ -96,6 +96,8 @@ namespace VeltaVan.Tests
             // ronde dekt de straattour hieronder; de rest van de straat loopt wel.
             spel.Pas("routes.txt", s => s.Replace("GET  /api/kaart/stad/*",
                 string.Concat(new[] { "5368361", "5128581", "292223", "2643743" }.Select(id => $"GET /api/kaart/stad/{id} ontbreekt.json\n")) + "GET  /api/kaart/stad/*"));
+            // De wijkfoto's zoeken wijken op de specialiteiten van het spel (havenkwartier, ...).
+            spel.Pas("stad.json", s => s.Replace("\"specialiteit\": \"haven\",", "\"specialiteit\": \"havenkwartier\","));
             string map = Path.Combine(spel.Map, "fotos");
 
             Assert.True(SpeelLang(spel, 600, "-fotos", map), "het spel stopte niet zelf");
@@ -104,13 +106,13 @@ namespace VeltaVan.Tests
             Assert.Equal("menu", stappen[0]);
             Assert.Equal("account-verwijderen", stappen[^1]);
             foreach (string stap in new[] { "eerste-aanbod", "moment", "eerste-uitslag", "account-koppelen", "uitslag", "klus-mislukt",
-                         "samen-uitnodiging", "consigliere-antwoord", "kaart-reizen", "straat-zoom", "menu-in-spel" })
+                         "samen-uitnodiging", "samen-lobby", "samen-bezig", "consigliere-antwoord", "kaart-reizen", "straat-zoom", "menu-in-spel" })
                 Assert.Contains(stap, stappen);
             string[] meting = File.ReadAllLines(Path.Combine(map, "meting.txt"));
             Assert.Equal(new[] { "spel met klussenlijst", "spel, klussen op ervaring", "spel, klus bezig", "spel met Meer open" },
                 meting.Select(r => Regex.Match(r, @"^\[Meting\] (.*?):").Groups[1].Value));
             // De straat maakt haar eigen foto's, en per toerstad een map.
-            foreach (string foto in new[] { "zz-1-nacht.png", "zz-2-route-voorstel.png", "zz-5-botsing.png", Path.Combine("dorp", "zz-centrum.png") })
+            foreach (string foto in new[] { "zz-0-industrie.png", "zz-1-nacht.png", "zz-2-route-voorstel.png", "zz-5-botsing.png", Path.Combine("dorp", "zz-centrum.png") })
                 Assert.True(File.Exists(Path.Combine(map, foto)), foto);
 
             Assert.True(spel.ZagInVolgorde("POST /api/spelers", "POST /api/aanbod/aannemen", "POST /api/klussen/", "GET /api/samen",
