@@ -50,7 +50,9 @@ namespace VeltaVan.Server
 
         public void Stop()
         {
-            if (_luisteraar.IsListening) _luisteraar.Close();
+            // Closing also flushes connections the game already dropped; their streams are gone.
+            if (_luisteraar.IsListening)
+                try { _luisteraar.Close(); } catch (ObjectDisposedException) { }
         }
 
         private async Task Luister()
