@@ -6,28 +6,8 @@ namespace VeltaVan.Tests
     /// De schaduwkant en het overzicht van een speler die al verder is: netwerk, sporen, papieren,
     /// bezit en witwassen, leger, jijzelf, ranglijsten, krant en de raad, bereikt met de toetsen en
     /// klikken van een speler.
-    public class SchaduwTests
+    public class SchaduwTests : Ingelogd
     {
-        const string Binnen = "wacht 3\nklik Verder spelen\nwacht 2\n";
-
-        static Spel Speel(string commandos, System.Action<Spel> pas = null)
-        {
-            var spel = new Spel().MetLogin();
-            pas?.Invoke(spel);
-            return spel.Speel(Binnen + commandos);
-        }
-
-        static string Uitleg(Spel spel) =>
-            string.Join("\n", spel.Verzoeken) + "\n---\n" + string.Join("\n", spel.Scherm()) + "\n---\n" + spel.Fouten;
-
-        static void Zag(Spel spel, params string[] verzoeken)
-        {
-            Assert.True(spel.ZagInVolgorde(verzoeken), Uitleg(spel));
-            Assert.DoesNotContain("Exception", spel.Fouten);
-        }
-
-        static bool Uit(Spel spel, string knop, int n = -1) => spel.Scherm(n).Any(r => r.StartsWith("knop (uit): " + knop));
-
         static int Aantal(Spel spel, string verzoek) => spel.Verzoeken.Count(v => v.StartsWith(verzoek));
 
         // Rank 10 met wapenhandel op vakniveau 4: genoeg voor het leger.

@@ -6,28 +6,8 @@ namespace VeltaVan.Tests
     /// De zaken van een speler die al verder is: spullen en heler, garage, gevechten, zwaar werk,
     /// organisatie, imperium, voorraad, markt en hoofdkwartier, bereikt met de toetsen en klikken
     /// van een speler.
-    public class ZakenTests
+    public class ZakenTests : Ingelogd
     {
-        const string Binnen = "wacht 3\nklik Verder spelen\nwacht 2\n";
-
-        static Spel Speel(string commandos, System.Action<Spel> pas = null)
-        {
-            var spel = new Spel().MetLogin();
-            pas?.Invoke(spel);
-            return spel.Speel(Binnen + commandos);
-        }
-
-        static string Uitleg(Spel spel) =>
-            string.Join("\n", spel.Verzoeken) + "\n---\n" + string.Join("\n", spel.Scherm()) + "\n---\n" + spel.Fouten;
-
-        static void Zag(Spel spel, params string[] verzoeken)
-        {
-            Assert.True(spel.ZagInVolgorde(verzoeken), Uitleg(spel));
-            Assert.DoesNotContain("Exception", spel.Fouten);
-        }
-
-        static bool Uit(Spel spel, string knop, int n = -1) => spel.Scherm(n).Any(r => r.StartsWith("knop (uit): " + knop));
-
         [Fact]
         public void HelerKooptEnVerkoopt()
         {
