@@ -274,9 +274,9 @@ namespace VeltaVan.Straat
             {
                 _fotomapGelezen = true;
                 var args = System.Environment.GetCommandLineArgs();
-                int i = System.Array.IndexOf(args, "-fotos");
-                // "-fotos" with no following argument falls back to the folder "fotos". The
-                // arguments are read only once.
+                int i = System.Math.Max(System.Array.IndexOf(args, "-fotos"), System.Array.IndexOf(args, "-kaartfoto"));
+                // "-fotos" or "-kaartfoto" with no following argument falls back to the folder
+                // "fotos". The arguments are read only once.
                 if (i >= 0) _fotomap = i + 1 < args.Length ? args[i + 1] : "fotos";
             }
             if (_fotomap == null || !InBeeld) return;
