@@ -95,7 +95,7 @@ namespace VeltaVan.Kaart
          // The bounding box is a cheap first test before walking the triangles.
          if (p.Length == 0 || !_kader.Contains(q)) return false;
          // Every index in t must be less than Punten.Length, or the lookup throws.
-         int[] t = Vorm.t;
+         int[] t = Vorm.t ?? System.Array.Empty<int>();
          for (int i = 0; i + 2 < t.Length; i += 3)
             if (InDriehoek(q, p[t[i]], p[t[i + 1]], p[t[i + 2]])) return true;
          return false;
