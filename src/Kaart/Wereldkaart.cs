@@ -111,7 +111,18 @@ namespace VeltaVan.Kaart
             Land = null;
             Provincie = null;
             Stad = null;
+            // Staat de kaart al open, dan blijft de camera van voor het openen bewaard.
+            var wasOpen = gameObject.activeSelf;
+            var oudeCamera = _oudeCamera;
+            var oudeGrootte = _oudeGrootte;
+            var oudeAchtergrond = _oudeAchtergrond;
             Open(_api);
+            if (wasOpen)
+            {
+                _oudeCamera = oudeCamera;
+                _oudeGrootte = oudeGrootte;
+                _oudeAchtergrond = oudeAchtergrond;
+            }
         }
 
         // ----- Laden -------------------------------------------------------
