@@ -156,7 +156,12 @@ namespace VeltaVan.Net
                     }
                     else if (tekst.Length < 200_000)
                     {
-                        klaar(JsonUtility.FromJson<T>(tekst));
+                        bool gelukt = true;
+                        T waarde = default;
+                        try { waarde = JsonUtility.FromJson<T>(tekst); }
+                        catch (ArgumentException) { gelukt = false; }
+                        if (gelukt) klaar(waarde);
+                        else fout(req.responseCode, Taal.T("geen_verbinding"));
                     }
                     else
                     {

@@ -429,6 +429,18 @@ namespace VeltaVan.Tests
         }
 
         [Fact]
+        public void EenAntwoordDatGeenJsonIsGeldtAlsGeenVerbinding()
+        {
+            using var spel = new Spel().MetLogin();
+            // Een portaal of proxy die met een gewone webpagina antwoordt.
+            spel.Zet("portaal.json", "<html><body>Log eerst in op het wifi-netwerk.</body></html>");
+            Route(spel, "GET /api/hulp  portaal.json");
+            Speel(spel, "toets F1", "wacht 1", "scherm");
+            Zag(spel, "GET /api/hulp");
+            Toont(spel, "Het boek ligt nog bij de drukker.");
+        }
+
+        [Fact]
         public void ZonderGeldGeenDokter()
         {
             using var spel = new Spel().MetLogin();
