@@ -224,13 +224,13 @@ namespace VeltaVan.Straat
                             b.Kavels.Add(k);
 
                             // Stoepmarker vóór de deur.
-                            var plek2 = Voorrand(vak, e) - n * 0.6f;
+                            var plek2 = Voorrand(vak, e) + n * 0.6f;
                             b.Props.Add(new Prop { Soort = 16, P = plek2, R = langs, Maat = 1f });
 
                             // Stoep: drie treden omlaag, vóór de deur — nooit achter de gevel.
                             for (int t = 0; t < 3; t++)
                                 b.Props.Add(new Prop { Soort = 9,
-                                    P = plek2 - n * (.6f + t % 2 * .5f) + langs * ((t - 1) * .7f),
+                                    P = plek2 + n * (.6f + t % 2 * .5f) + langs * ((t - 1) * .7f),
                                     R = langs, Maat = 0.35f + (float)r.NextDouble() * .2f });
                         });
                         break;
