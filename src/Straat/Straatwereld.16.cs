@@ -307,6 +307,7 @@ namespace VeltaVan.Straat
             var zoom = _zoomNu;
             // gehad keeps two tags from photographing the same district.
             var gehad = new HashSet<string>();
+            Directory.CreateDirectory(map);
             foreach (var (tag, spec) in specs)
             {
                 var vind = _wijken.Find(x => x.Plaats.Id == PlaatsId && System.Array.IndexOf(spec, x.Wijk.specialiteit) >= 0 && !gehad.Contains(x.Wijk.id));
