@@ -360,9 +360,10 @@ namespace VeltaVan.Straat
             for (int k = 0; k < b.Kavels.Count; k++)
             {
                 Kavel g = b.Kavels[k];
-                if (g.Zaak != null)
+                if (g.Zaak != null || g.Info != null)
                 {
                     g.Zaak = null;
+                    g.Info = null;
                     g.Eigenaar = 0;
                     g.Pand = 0;
                     b.Kavels[k] = g;
