@@ -36,7 +36,7 @@ namespace VeltaVan.Straat
             if (OpRoute) TekenRouteInfo(vakL, px); else { _routeRect = Rect.zero; if (_melding != null && Time.realtimeSinceStartup < _meldingTot)
                 {
                     float mw = Stijl.KleinRegel.CalcSize(new GUIContent(_melding)).x + 28f; var ml = new Rect(vakL.center.x - mw / 2, vakL.y + 10, mw, 32);
-                    Stijl.PaneelVlak(ml); GUI.Label(new Rect(ml.x + ZoomMax, ml.y + 6, mw - 20, 20), "<color=#e0705e>" + _melding + "</color>", Stijl.KleinRegel);
+                    Stijl.PaneelVlak(ml); GUI.Label(new Rect(ml.x + 10, ml.y + 6, mw - 20, 20), "<color=#e0705e>" + _melding + "</color>", Stijl.KleinRegel);
                 } }
             if (_gekozen != null && Vrij.width > 0f) TekenZaak(vakL, px); else _paneelRect = Rect.zero;
             if (_liveKeuze != null && Vrij.width > 0f) TekenLivePaneel(vakL); else _livePaneelRect = Rect.zero;
@@ -107,7 +107,7 @@ namespace VeltaVan.Straat
         /// Short times are rounded to steps of five seconds with at least 5, longer ones to whole
         /// minutes with at least 1.
         /// </summary>
-        static string Tijd(float s) => s < DoelwittenVerversen ? Straattekst.T("sec", Mathf.Max(5, Mathf.RoundToInt(s / 5f) * 5)) : Straattekst.T("min", Mathf.Max(1, Mathf.RoundToInt(s / DoelwittenVerversen)));
+        static string Tijd(float s) => s < 60f ? Straattekst.T("sec", Mathf.Max(5, Mathf.RoundToInt(s / 5f) * 5)) : Straattekst.T("min", Mathf.Max(1, Mathf.RoundToInt(s / 60f)));
 
         // Boven in beeld: duur en afstand van de gekozen reis, tap om sluiten. In plaats van meteen te
         // rijden laat een tweede rij kiezen tussen lopen en instappen.
