@@ -403,7 +403,7 @@ namespace VeltaVan.Straat
                     break;
                 case StraatVoertuigen.Soort.Pickup:      // cabine voor, open laadbak achter
                     Romp(b, pos, voor, L, B, 0.42f, 1.1f, kleur);
-                    Cabine(b, pos + voor * (L * 0.12f), voor, L * 0.34f, L * 0.3f, B * 0.9f, 1.1f, LaanStoep, kleur, schuin: 0.2f);
+                    Cabine(b, pos + voor * (L * 0.12f), voor, L * 0.34f, L * 0.3f, B * 0.9f, 1.1f, 1.8f, kleur, schuin: 0.2f);
                     Bak(b, pos - voor * (L * 0.5f), voor, L * 0.45f, B * 0.95f, 1.1f, 1.45f, kleur, Hex("1a1a1a"));
                     break;
                 case StraatVoertuigen.Soort.Geldtransport:
