@@ -42,7 +42,7 @@ namespace VeltaVan.Ui {
         b._kaart.NaarStad("NL", "NL-noord-brabant", "2756253", null); atb = atd.arz("eindhoven", 3f); ata = 9; return true; 
         // Stad and wijken may be null or lack the named district; atf then stays null, and both
         // the district choice and character creation are skipped while the shot is still taken.
-        case 9: ata = -1; atf = b._kaart.Stad?.wijken.FirstOrDefault(x => x.naam == "Vaartbroek");
+        case 9: ata = -1; atf = b._kaart.Stad?.wijken?.FirstOrDefault(x => x.naam == "Vaartbroek");
         if (atf != null) { b._kaart.KiesWijk(atf); } atb = atd.arz("stadsdeel-kiezen", 2.5f); ata = 10; return true; 
         case 10: ata = -1; if (atf != null) { b.MaakPersonage(atf); } atb = new UnityEngine.WaitUntil(new System.Func<bool>(atd.asd)); ata = 11; return true; 
         case 11: ata = -1; atb = atd.arz("intro", 2f); ata = 12; return true; 
