@@ -230,7 +230,7 @@ namespace VeltaVan.Ui
 
             // An active job refreshes at its own interval, otherwise every five seconds.
             _volgendeVerversing = _opgehaald + (ik.klus.actief ? KlusVerversen : 5f);
-           if (_scherm != Scherm.Spel && _scherm != Scherm.Kaart && !_menu) NaarScherm(Scherm.Spel);
+           if (_scherm != Scherm.Spel && _scherm != Scherm.Kaart && _scherm != Scherm.Straat && !_menu) NaarScherm(Scherm.Spel);
             // The "connecting" text is cleared only when it is still that exact text, so a server
             // message stays.
             if (_melding == Taal.T("verbinden")) _melding = "";

@@ -57,6 +57,8 @@ namespace VeltaVan.Tests
             Assert.Contains(spel.Scherm(0), r => r.Contains("WASD of pijltjes: lopen"));
             // Een toets neemt het over van de route.
             Assert.False(spel.Toont("Onderweg", 1), Beeld(spel, 1));
+            // Het verversen van de stand onderweg laat de straat open.
+            Assert.Contains(spel.Scherm(2), r => r.Contains("WASD of pijltjes: lopen"));
             Assert.True(spel.ZagInVolgorde("GET /api/kaart/stad/vaartstad", "GET /api/straat/plekken/vaartstad", "POST /api/rijden/havenkwartier"),
                 string.Join("\n", spel.Verzoeken));
             Assert.DoesNotContain(spel.Verzoeken, v => v.StartsWith("POST /api/rijden/vaartbroek"));
@@ -214,13 +216,14 @@ namespace VeltaVan.Tests
             // Fiets jatten gebeurt nu bij de bus: een klus met een wagen als plek.
             Vervang(spel, "klussen.json", "\"id\": \"rek-1\",", "\"id\": \"bus-3\",");
             Vervang(spel, "klussen.json", "\"wagen\": false,", "\"wagen\": true,");
-            spel.Speel(Binnen + "klik De straat op\nwacht 1\nscherm\nklik Klus starten\nwacht 1\nklik Erheen\nwacht 0.3\nscherm");
+            spel.Speel(Binnen + "klik De straat op\nwacht 1\nscherm\nklik Klus starten\nwacht 1\ntoets Escape\nwacht 0.3\nklik Erheen\nwacht 0.3\nscherm");
             Assert.True(spel.Toont("Buslijn 3", 0), Beeld(spel, 0));
             Assert.True(spel.Toont("nog 2 van 3", 0));
             Assert.True(spel.Toont("Zakkenrollen in de bus", 0));
             string post = spel.Verzoeken.Single(v => v.StartsWith("POST /api/klussen/"));
             Assert.StartsWith("POST /api/klussen/bus-zakkenrollen?plek=bus-3&lon=5.03", post);
-            // Na de klus terug in het spel: Erheen bij de klus met de wagen loopt naar de bus.
+            // De klus laat de straat open; terug in het spel (Escape) loopt Erheen bij de klus met de
+            // wagen naar de bus.
             Assert.True(spel.Toont("Onderweg", 1), Beeld(spel, 1));
             Assert.False(spel.Toont("De plekken worden nog geladen", 1));
         }
