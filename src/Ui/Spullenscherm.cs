@@ -402,7 +402,7 @@ public sealed class Spullenscherm
             else if (w.prijs > 0)
             {
                 // Buying needs permission, enough money for the price and no pending request.
-                GUI.enabled = w.kan_kopen && ik.geld >= w.prijs && !_bezig;
+                GUI.enabled = w.kan_kopen && ik != null && ik.geld >= w.prijs && !_bezig;
                 // When the item can't be bought, the button shows the required rank name instead.
                 // It stays disabled.
                 var label = w.kan_kopen ? Taal.T("kopen") : w.rank_naam;
