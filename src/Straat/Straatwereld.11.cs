@@ -8,21 +8,21 @@ namespace VeltaVan.Straat
     {
         private void VlakTekenen(Rect r)
         {
-            float b = VeltaVan.Ui.Stijl.Px;
-            int w = Mathf.Clamp(Mathf.RoundToInt(r.width * b), 16, 2048);
-            int h = Mathf.Clamp(Mathf.RoundToInt(r.height * b), 16, 2048);
+            float px = VeltaVan.Ui.Stijl.Px;
+            int w = Mathf.Clamp(Mathf.RoundToInt(r.width * px), 16, 2048);
+            int h = Mathf.Clamp(Mathf.RoundToInt(r.height * px), 16, 2048);
             // Cache key for the last drawn map: pixel size, view centre and zoom, current and
             // hovered district, district count, selected place, whether land data exists, and the
             // large-area count. Any input that changes the picture must be in this key, or the
             // texture goes stale.
-            string c = string.Format("{0}x{1}|{2:F1},{3:F1}|{4:F1}|{5}|{6}|{7}|{8}|{9}|{10}", new object[] { w, h, _kaartMidden.x, _kaartMidden.y, _kaartHalf, WijkId, _kzHoverWijk?.Wijk.id, _wijken.Count, _kzPlaats, _land != null, _grootLijst.Count });
+            string sleutel = string.Format("{0}x{1}|{2:F1},{3:F1}|{4:F1}|{5}|{6}|{7}|{8}|{9}|{10}", new object[] { w, h, _kaartMidden.x, _kaartMidden.y, _kaartHalf, WijkId, _kzHoverWijk?.Wijk.id, _wijken.Count, _kzPlaats, _land != null, _grootLijst.Count });
             // Redraw is skipped only when the texture still exists and the key is unchanged.
             // IsCreated guards against the GPU copy being lost while the key stays the same.
-            if (_kzRt != null && _kzRt.IsCreated() && c == _kzRtSleutel)
+            if (_kzRt != null && _kzRt.IsCreated() && sleutel == _kzRtSleutel)
             {
                 return;
             }
-            _kzRtSleutel = c;
+            _kzRtSleutel = sleutel;
             // The texture is recreated only on a size change. A different view at the same size
             // reuses it and is cleared below.
             if (_kzRt == null || _kzRt.width != w || _kzRt.height != h)
@@ -31,36 +31,34 @@ namespace VeltaVan.Straat
                 {
                     _kzRt.Release();
                 }
-                Straatwereld hl = this;
-                RenderTexture hn = new RenderTexture(w, h, 0, RenderTextureFormat.ARGB32) { antiAliasing = 4 };
-                hn.filterMode = FilterMode.Bilinear;
-                hn.wrapMode = TextureWrapMode.Clamp;
+                RenderTexture rt = new RenderTexture(w, h, 0, RenderTextureFormat.ARGB32) { antiAliasing = 4 };
+                rt.filterMode = FilterMode.Bilinear;
+                rt.wrapMode = TextureWrapMode.Clamp;
                 // DontSave keeps the texture out of scene saving, so it is released here by hand
                 // before being replaced.
-                hn.hideFlags = HideFlags.DontSave;
-                hl._kzRt = hn;
+                rt.hideFlags = HideFlags.DontSave;
+                _kzRt = rt;
                 _kzRt.Create();
             }
-            Rect d;
-            Plaats e;
-            float f;
-            RenderTexture g;
-            float gv;
+            Rect zicht;
+            Plaats gekozen;
+            float lijnHalf;
+            RenderTexture vorigDoel;
+            float randHalf;
 
             // Without the built-in sprite shader nothing can be drawn, so the method gives up. The
             // key is already stored, so the next call with the same inputs also returns early
             // until something changes.
             if (_kzMat == null)
             {
-                Shader i = Shader.Find("Sprites/Default");
-                if (i == null)
+                Shader shader = Shader.Find("Sprites/Default");
+                if (shader == null)
                 {
                     return;
                 }
-                Straatwereld hq = this;
-                Material hw = new Material(i);
-                hw.hideFlags = HideFlags.DontSave;
-                hq._kzMat = hw;
+                Material mat = new Material(shader);
+                mat.hideFlags = HideFlags.DontSave;
+                _kzMat = mat;
             }
             float halfW = _kaartHalf;
             // The vertical half-extent scales with the map aspect ratio, so a square world area is
@@ -68,17 +66,17 @@ namespace VeltaVan.Straat
             float halfH = _kaartHalf * _kaartVerhouding;
             // Maps world coordinates to texture pixels. The view centre lands at (w/2, h/2). With
             // halfW 500 and w 1000, a point 250 right of centre lands at x 750.
-            Vector2 P(Vector2 go)
+            Vector2 P(Vector2 wereld)
             {
-                return new Vector2(((go.x - _kaartMidden.x) / (2f * halfW) + 0.5f) * w, ((go.y - _kaartMidden.y) / (2f * halfH) + 0.5f) * h);
+                return new Vector2(((wereld.x - _kaartMidden.x) / (2f * halfW) + 0.5f) * w, ((wereld.y - _kaartMidden.y) / (2f * halfH) + 0.5f) * h);
             }
-            d = Rect.MinMaxRect(_kaartMidden.x - halfW, _kaartMidden.y - halfH, _kaartMidden.x + halfW, _kaartMidden.y + halfH);
-            _plaatsen.TryGetValue(_kzPlaats, out e);
+            zicht = Rect.MinMaxRect(_kaartMidden.x - halfW, _kaartMidden.y - halfH, _kaartMidden.x + halfW, _kaartMidden.y + halfH);
+            _plaatsen.TryGetValue(_kzPlaats, out gekozen);
             // Line half-width in pixels, at least 0.6 so borders stay visible at small UI scale.
-            f = Mathf.Max(0.6f, b * 0.5f);
+            lijnHalf = Mathf.Max(0.6f, px * 0.5f);
             // The active render target is saved and put back at the end, so IMGUI drawing that
             // follows is not redirected into this texture.
-            g = RenderTexture.active;
+            vorigDoel = RenderTexture.active;
             RenderTexture.active = _kzRt;
             GL.PushMatrix();
             // Pixel matrix with origin at the bottom-left, matching P, which puts world yMin at
@@ -86,49 +84,48 @@ namespace VeltaVan.Straat
             GL.LoadPixelMatrix(0, w, 0, h);
             GL.Clear(true, true, new Color(0.035f, 0.032f, 0.028f, 1f));
             _kzMat.SetPass(0);
-            // Mode 7 is GL.QUADS: every four vertices form one quad.
-            GL.Begin(7);
+            // Every four vertices form one quad.
+            GL.Begin(GL.QUADS);
             if (_land != null)
             {
                 // Border margin in kilometres, turned into world units, that each place's frame is
                 // grown by to draw a soft land halo.
-                float j = _land.rand_km * 1000f;
-                foreach (Plaats kw in _plaatsen.Values)
+                float rand = _land.rand_km * 1000f;
+                foreach (Plaats plaats in _plaatsen.Values)
                 {
-                    Rect l = kw.Kader;
-                    Vector2 id = P(new Vector2(l.xMin - j, l.yMin - j));
-                    Vector2 m = P(new Vector2(l.xMax + j, l.yMax + j));
+                    Rect kader = plaats.Kader;
+                    Vector2 linksOnder = P(new Vector2(kader.xMin - rand, kader.yMin - rand));
+                    Vector2 rechtsBoven = P(new Vector2(kader.xMax + rand, kader.yMax + rand));
                     // The soft edge is half the margin expressed in pixels, at least 6 pixels.
-                    ZachtVlak(id, m, Mathf.Max(6f, j / (2f * halfW) * w * 0.5f), new Color(0.07f, 0.08f, 0.062f, 1f));
+                    ZachtVlak(linksOnder, rechtsBoven, Mathf.Max(6f, rand / (2f * halfW) * w * 0.5f), new Color(0.07f, 0.08f, 0.062f, 1f));
                 }
             }
             GL.End();
-            // Mode 4 is GL.TRIANGLES. District fills come from their index list, three indices per
-            // triangle.
-            GL.Begin(4);
-            foreach (WijkVlak o in _wijken)
+            // District fills come from their index list, three indices per triangle.
+            GL.Begin(GL.TRIANGLES);
+            foreach (WijkVlak vlak in _wijken)
             {
                 // Districts fully outside the view rectangle are skipped. Districts without
                 // triangulation are skipped here but still get outlines below if they have points.
-                if (o.Driehoeken != null && o.Kader.Overlaps(d))
+                if (vlak.Driehoeken != null && vlak.Kader.Overlaps(zicht))
                 {
                     // Districts of other places are drawn flat and dark. In the selected place the
                     // current district gets a highlight, and the others shade from dark to lighter
                     // as welvaart goes from 0.7 to 1.4.
-                    Color p = o.Plaats != e ? new Color(0.115f, 0.105f, 0.09f, 1f) : (o.Wijk.id == WijkId ? new Color(0.27f, 0.22f, 0.12f, 1f) : Color.Lerp(new Color(0.13f, 0.125f, 0.11f, 1f), new Color(0.17f, 0.165f, 0.14f, 1f), Mathf.InverseLerp(0.7f, 1.4f, o.Wijk.welvaart)));
-                    if (o == _kzHoverWijk)
+                    Color kleur = vlak.Plaats != gekozen ? new Color(0.115f, 0.105f, 0.09f, 1f) : (vlak.Wijk.id == WijkId ? new Color(0.27f, 0.22f, 0.12f, 1f) : Color.Lerp(new Color(0.13f, 0.125f, 0.11f, 1f), new Color(0.17f, 0.165f, 0.14f, 1f), Mathf.InverseLerp(0.7f, 1.4f, vlak.Wijk.welvaart)));
+                    if (vlak == _kzHoverWijk)
                     {
-                        p = Color.Lerp(p, new Color(0.45f, 0.38f, 0.22f, 1f), 0.45f);
+                        kleur = Color.Lerp(kleur, new Color(0.45f, 0.38f, 0.22f, 1f), 0.45f);
                     }
-                    GL.Color(p);
-                    int[] q = o.Driehoeken;
+                    GL.Color(kleur);
+                    int[] driehoeken = vlak.Driehoeken;
                     // The s + 2 bound drops a trailing incomplete triangle if the index count is
                     // not a multiple of three.
-                    for (int s = 0; s + 2 < q.Length; s += 3)
+                    for (int s = 0; s + 2 < driehoeken.Length; s += 3)
                     {
-                        Vector2 t = P(o.Punten[q[s]]);
-                        Vector2 u = P(o.Punten[q[s + 1]]);
-                        Vector2 v = P(o.Punten[q[s + 2]]);
+                        Vector2 t = P(vlak.Punten[driehoeken[s]]);
+                        Vector2 u = P(vlak.Punten[driehoeken[s + 1]]);
+                        Vector2 v = P(vlak.Punten[driehoeken[s + 2]]);
                         GL.Vertex3(t.x, t.y, 0f);
                         GL.Vertex3(u.x, u.y, 0f);
                         GL.Vertex3(v.x, v.y, 0f);
@@ -138,76 +135,76 @@ namespace VeltaVan.Straat
             GL.End();
             // Large areas are drawn as quads together with their outline strips inside one QUADS
             // batch, since Lijn also emits quads.
-            GL.Begin(7);
-            foreach (GrootVlak x in _grootLijst)
+            GL.Begin(GL.QUADS);
+            foreach (GrootVlak groot in _grootLijst)
             {
-                if (x.Plaats != _kzPlaats)
+                if (groot.Plaats != _kzPlaats)
                 {
                     continue;
                 }
-                Vector2[] y = new Vector2[4];
-                for (int @as = 0; @as < 4; @as++)
+                Vector2[] hoeken = new Vector2[4];
+                for (int k = 0; k < 4; k++)
                 {
                     // Corner order is (I0,J0), (I0+W,J0), (I0+W,J0+H), (I0,J0+H), going round the
                     // area so the four vertices make a valid quad and the edges below join in
                     // order.
-                    Vector2 ax = new Vector2((x.I0 + (@as == 1 || @as == 2 ? x.W : 0)) * Cel, (x.J0 + (@as >= 2 ? x.H : 0)) * Cel);
-                    y[@as] = P(UitRaster(ax));
+                    Vector2 hoek = new Vector2((groot.I0 + (k == 1 || k == 2 ? groot.W : 0)) * Cel, (groot.J0 + (k >= 2 ? groot.H : 0)) * Cel);
+                    hoeken[k] = P(UitRaster(hoek));
                 }
-                Color z = x.G.Kleur;
-                GL.Color(new Color(z.r * 0.5f, z.g * 0.5f, z.b * 0.5f, 0.55f));
-                foreach (Vector2 cb in y)
+                Color kleur = groot.G.Kleur;
+                GL.Color(new Color(kleur.r * 0.5f, kleur.g * 0.5f, kleur.b * 0.5f, 0.55f));
+                foreach (Vector2 hoekPunt in hoeken)
                 {
-                    GL.Vertex3(cb.x, cb.y, 0f);
+                    GL.Vertex3(hoekPunt.x, hoekPunt.y, 0f);
                 }
-                for (int cc = 0; cc < 4; cc++)
+                for (int k = 0; k < 4; k++)
                 {
-                    Lijn(y[cc], y[(cc + 1) % 4], f, new Color(z.r, z.g, z.b, 0.85f));
+                    Lijn(hoeken[k], hoeken[(k + 1) % 4], lijnHalf, new Color(kleur.r, kleur.g, kleur.b, 0.85f));
                 }
             }
             GL.End();
-            GL.Begin(7);
+            GL.Begin(GL.QUADS);
             // Shared edges between neighbouring districts are drawn once. Drawing the same
             // translucent line twice would double its alpha.
             _kzRanden.Clear();
-            gv = Mathf.Max(0.6f, b * 0.45f);
-            foreach (WijkVlak cd in _wijken)
+            randHalf = Mathf.Max(0.6f, px * 0.45f);
+            foreach (WijkVlak vlak in _wijken)
             {
-                if (!cd.Kader.Overlaps(d) || cd.Punten == null)
+                if (!vlak.Kader.Overlaps(zicht) || vlak.Punten == null)
                 {
                     continue;
                 }
                 // Borders in the selected place are warmer and more opaque than the faint borders
                 // elsewhere.
-                Color ct = cd.Plaats == e ? new Color(0.79f, 0.64f, 0.31f, 0.42f) : new Color(0.6f, 0.56f, 0.5f, 0.18f);
-                Vector2[] cv = cd.Punten;
-                for (int cx = 0; cx < cv.Length; cx++)
+                Color kleur = vlak.Plaats == gekozen ? new Color(0.79f, 0.64f, 0.31f, 0.42f) : new Color(0.6f, 0.56f, 0.5f, 0.18f);
+                Vector2[] punten = vlak.Punten;
+                for (int k = 0; k < punten.Length; k++)
                 {
-                    Vector2 cy = cv[cx];
-                    Vector2 dm = cv[(cx + 1) % cv.Length];
-                    if (_kzRanden.Add(RandSleutel(cy, dm)))
+                    Vector2 van = punten[k];
+                    Vector2 naar = punten[(k + 1) % punten.Length];
+                    if (_kzRanden.Add(RandSleutel(van, naar)))
                     {
-                        Lijn(P(cy), P(dm), gv, ct);
+                        Lijn(P(van), P(naar), randHalf, kleur);
                     }
                 }
             }
             // The current and hovered districts are outlined again, thicker, in a second pass so
             // they sit on top of all shared borders. This pass does not use the shared-edge set.
-            foreach (WijkVlak @do in _wijken)
+            foreach (WijkVlak vlak in _wijken)
             {
-                if (@do.Punten == null || @do.Wijk.id != WijkId && @do != _kzHoverWijk || !@do.Kader.Overlaps(d))
+                if (vlak.Punten == null || vlak.Wijk.id != WijkId && vlak != _kzHoverWijk || !vlak.Kader.Overlaps(zicht))
                 {
                     continue;
                 }
-                Color dt = @do.Wijk.id == WijkId ? new Color(0.89f, 0.76f, 0.48f, 0.95f) : new Color(0.89f, 0.76f, 0.48f, 0.6f);
-                for (int en = 0; en < @do.Punten.Length; en++)
+                Color kleur = vlak.Wijk.id == WijkId ? new Color(0.89f, 0.76f, 0.48f, 0.95f) : new Color(0.89f, 0.76f, 0.48f, 0.6f);
+                for (int k = 0; k < vlak.Punten.Length; k++)
                 {
-                    Lijn(P(@do.Punten[en]), P(@do.Punten[(en + 1) % @do.Punten.Length]), gv * 1.7f, dt);
+                    Lijn(P(vlak.Punten[k]), P(vlak.Punten[(k + 1) % vlak.Punten.Length]), randHalf * 1.7f, kleur);
                 }
             }
             GL.End();
             GL.PopMatrix();
-            RenderTexture.active = g;
+            RenderTexture.active = vorigDoel;
         }
         /// <summary>
         /// Direction-free key for an edge. Both endpoints are rounded to whole units and hashed,
@@ -226,7 +223,7 @@ namespace VeltaVan.Straat
             return c < d ? c * 31L + d : d * 31L + c;
         }
         /// <summary>
-        /// Emits GL quads for a line. It must be called between GL.Begin(7) and GL.End.
+        /// Emits GL quads for a line. It must be called between GL.Begin(GL.QUADS) and GL.End.
         /// </summary>
         private static void Lijn(Vector2 a, Vector2 b, float half, Color c)
         {
@@ -257,7 +254,7 @@ namespace VeltaVan.Straat
         /// <summary>
         /// Fills the rectangle a..b with colour c, fading to transparent over the outer 'zacht'
         /// pixels on each side. Corners are left empty, which rounds the look. It expects a at the
-        /// bottom-left and must be called inside GL.Begin(7).
+        /// bottom-left and must be called inside GL.Begin(GL.QUADS).
         /// </summary>
         private static void ZachtVlak(Vector2 a, Vector2 b, float zacht, Color c)
         {

@@ -94,6 +94,7 @@ namespace UnityEngine
     // Immediate-mode drawing: nothing is drawn; Clear fills the active render texture.
     public static class GL
     {
+        public const int TRIANGLES = 4, QUADS = 7;
         public static void PushMatrix() { }
         public static void PopMatrix() { }
         public static void LoadPixelMatrix(float left, float right, float bottom, float top) { }
