@@ -205,11 +205,11 @@ namespace VeltaVan.Bijwerken
             GUI.depth = -20;
             VeltaVan.Ui.Stijl.Laad();
             Matrix4x4 vorige = GUI.matrix;
-            float schaal = VeltaVan.Ui.Stijl.Schaal();
+            float breedte = VeltaVan.Ui.Stijl.Schaal();
             float breed = 300f;
             float marge = 12f;
             float basis = Stijl.Basishoogte;
-            Rect bak = new Rect(schaal - breed - marge, basis - 76f - 30f, breed, 76f);
+            Rect bak = new Rect(breedte - breed - marge, basis - 76f - 30f, breed, 76f);
             Stijl.PaneelVlak(bak, Stijl.PaneelVol);
             GUI.Label(new Rect(bak.x + marge, bak.y + 8f, breed - 2f * marge, 22f),
                 Taal.T("bijwerken_beschikbaar", Versie.Kort(_aanbod.Versie)), Stijl.KopRegel);

@@ -539,20 +539,20 @@ namespace VeltaVan.Ui
             GUI.depth = 0;
             Stijl.Laad();
             Hulp.NieuweRonde();
-            float schaal = Stijl.Schaal();
+            float breedte = Stijl.Schaal();
             bool paneelScherm = _scherm is Scherm.Startplek or Scherm.Kaart;
 
             // Openingsscène van de thuisstad
             if (_intro && _ik != null)
             {
                 // While the intro draws, it takes the whole frame and nothing else is drawn.
-                if (Sfeer.TekenIntro(schaal, _achtergrondId, _ik.locatie?.stad ?? "", () => _intro = false))
+                if (Sfeer.TekenIntro(breedte, _achtergrondId, _ik.locatie?.stad ?? "", () => _intro = false))
                     return;
             }
 
             // Menuachtergrond achter verbinden, naamkeuze en achtergrondkeuze
             if (_scherm == Scherm.Verbinden || _scherm == Scherm.Naam || _scherm == Scherm.Achtergrond)
-                TekenMenuAchtergrond(schaal);
+                TekenMenuAchtergrond(breedte);
 
             // Ligt er een laag over het scherm, dan krijgt wat eronder staat geen invoer.
             var gebeurtenis = Event.current;
@@ -565,27 +565,27 @@ namespace VeltaVan.Ui
             switch (_scherm)
             {
                 case Scherm.Verbinden:
-                    if (!_menu) TekenVerbinden(schaal);
+                    if (!_menu) TekenVerbinden(breedte);
                     break;
                 case Scherm.Naam:
                 {
-                    if (!_account.Open) { TekenNaam(Passend(schaal, 700, 580)); GUI.matrix = Stijl.Matrix(); }
+                    if (!_account.Open) { TekenNaam(Passend(breedte, 700, 580)); GUI.matrix = Stijl.Matrix(); }
                     break;
                 }
                 case Scherm.Achtergrond:
-                    TekenAchtergrond(Passend(schaal, 1144, 720)); GUI.matrix = Stijl.Matrix();
+                    TekenAchtergrond(Passend(breedte, 1144, 720)); GUI.matrix = Stijl.Matrix();
                     break;
                 case Scherm.Startplek:
                 case Scherm.Kaart:
-                    _kaartscherm.Teken(schaal);
-                    _kennis.TekenEersteKeer(schaal, _scherm == Scherm.Kaart);
-                    TekenMelding(new Rect(12f, Boven, schaal - 24f, Stijl.Basishoogte - Boven), Stijl.Basishoogte - 40f, GeenBezet);
+                    _kaartscherm.Teken(breedte);
+                    _kennis.TekenEersteKeer(breedte, _scherm == Scherm.Kaart);
+                    TekenMelding(new Rect(12f, Boven, breedte - 24f, Stijl.Basishoogte - Boven), Stijl.Basishoogte - 40f, GeenBezet);
                     break;
                 case Scherm.Spel:
-                    TekenSpel(schaal);
+                    TekenSpel(breedte);
                     break;
                 case Scherm.Straat:
-                    TekenStraat(schaal);
+                    TekenStraat(breedte);
                     break;
             }
 
@@ -593,7 +593,7 @@ namespace VeltaVan.Ui
             if (!paneelScherm)
             {
                 Sfeer.TekenVignet(false);
-                GUI.Label(new Rect(schaal - 260f, Stijl.Basishoogte - Rand, 250f, 20f),
+                GUI.Label(new Rect(breedte - 260f, Stijl.Basishoogte - Rand, 250f, 20f),
                     _versie ??= "prototype " + Application.version, Stijl.Rechts);
                 if (_serverGekozen && (_menu || _scherm == Scherm.Verbinden))
                     GUI.Label(new Rect(12f, Stijl.Basishoogte - Rand, 300f, 20f),
@@ -603,10 +603,10 @@ namespace VeltaVan.Ui
             // Op een laag erboven weer de vrijgegeven gebeurtenis; onze eigen knoppen vangen in GUI al op.
             if (opzij) gebeurtenis.type = soort;
 
-            TekenReisbeeld(schaal);
-            if (_menu && !_account.Open) TekenMenu(schaal);       // bovenop alles
-            _account.Teken(schaal);                            // account over het spel heen
-            if (_scherminstellingen) TekenScherminstellingen(schaal);
+            TekenReisbeeld(breedte);
+            if (_menu && !_account.Open) TekenMenu(breedte);       // bovenop alles
+            _account.Teken(breedte);                            // account over het spel heen
+            if (_scherminstellingen) TekenScherminstellingen(breedte);
         }
 
         /// <summary>Ligt er een laag (menu, account, reisbeeld, instellingen) over het scherm?</summary>
