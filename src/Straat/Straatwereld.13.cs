@@ -261,8 +261,8 @@ namespace VeltaVan.Straat
             return k;
         }
 
-        // De kosten van kant e naar het doel; de rekening staat in ic.bdg.
-        static float KantAfstand(Blok b, Vector2 doel, int e) => new ic { b = b, doel = doel }.bdg(e);
+        // De kosten van kant e naar het doel; de rekening staat in KantKosten.Kosten.
+        static float KantAfstand(Blok b, Vector2 doel, int e) => new KantKosten { b = b, doel = doel }.Kosten(e);
 
         void StoepPunt(Blok b, int e, Vector2 doel, out Vector2 punt, out Vector2 langs, out Vector2 uit)
         {

@@ -169,7 +169,7 @@ namespace VeltaVan.Straat
             UnityEngine.ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(map, "zz-" + naam + ".png"));
         }
 
-        // De map van de lokale fotofunctie in BendeFotos (jj), als struct die bij verwijzing meegaat.
+        // De map van de lokale fotofunctie in BendeFotos (BendeFotosStappen), als struct die bij verwijzing meegaat.
         struct gs
         {
             public string map;
@@ -220,10 +220,10 @@ namespace VeltaVan.Straat
             public int Buiten = -1;
         }
 
-        private sealed partial class gt
+        private sealed partial class GrootVlakRand
         {
             public GrootVlak gv;
-            public Straatwereld bbd;
+            public Straatwereld straatwereld;
         }
 
         sealed class Gekozen

@@ -10,14 +10,14 @@ namespace VeltaVan.Straat
 {
     public sealed partial class Straatwereld : MonoBehaviour
     {
-        private sealed partial class gt
+        private sealed partial class GrootVlakRand
         {
             /// <summary>
             /// Counts the cells in the two rows or columns just outside edge e of the area that
             /// belong to a wijk. Edge 0 looks at rows above J0, 2 below the last row, 1 right of
             /// the last column, and any other value left of I0.
             /// </summary>
-            internal int bbg(int e)
+            internal int RandWijkCellen(int e)
             {
                 int aantal = 0;
                 // Edges 0 and 2 run along the width and the others along the height, so the count
@@ -44,7 +44,7 @@ namespace VeltaVan.Straat
                             cel = new UnityEngine.Vector2Int(this.gv.I0 - stap, this.gv.J0 + i);
                             break;
                         }
-                        if (bbd.WijkVanCel(cel.x, cel.y) != null)
+                        if (straatwereld.WijkVanCel(cel.x, cel.y) != null)
                             aantal++;
                     }
                 }
@@ -55,29 +55,29 @@ namespace VeltaVan.Straat
             /// Returns the edge count per unit of edge length, which lies between 0 and 2. For
             /// example, W = 4 with 6 neighbouring wijk cells on edge 0 gives 1.5.
             /// </summary>
-            internal float bbh(int e)
+            internal float RandDichtheid(int e)
             {
-                float aantal = (float)this.bbg(e);
+                float aantal = (float)this.RandWijkCellen(e);
                 int lengte = (e == 0 || e == 2) ? this.gv.W : this.gv.H;
                 return aantal / (float)lengte;
             }
         }
 
-        private sealed class gu
+        private sealed class LabelOverlap
         {
             public Rect label;
 
-            internal bool bbi(Rect l)
+            internal bool Overlapt(Rect l)
             {
                 return l.Overlaps(this.label);
             }
         }
 
-        private sealed class hr
+        private sealed class KnopTreffer
         {
             public List<(Rect, string, int)> knoppen;
 
-            internal bool bck(Vector2 m)
+            internal bool RaaktKnop(Vector2 m)
             {
                 foreach ((Rect, string, int) knop in this.knoppen)
                 {
@@ -90,7 +90,7 @@ namespace VeltaVan.Straat
             }
         }
 
-        private sealed class ic
+        private sealed class KantKosten
         {
             public Straatwereld.Blok b;
             public Vector2 doel;
@@ -101,7 +101,7 @@ namespace VeltaVan.Straat
             /// normal points up (y &gt; 0.5). For example, a distance of 12 through a non-zero side
             /// with an upward normal costs 12 + 1000 + 70 = 1082.
             /// </summary>
-            internal float bdg(int e)
+            internal float Kosten(int e)
             {
                 Rect rect = this.b.Binnen;
                 float afstand;
@@ -129,27 +129,27 @@ namespace VeltaVan.Straat
             /// Comparison for sorting side indices by ascending cost. Each call recomputes both
             /// costs.
             /// </summary>
-            internal int bdh(int x, int y)
+            internal int Vergelijk(int x, int y)
             {
-                return this.bdg(x).CompareTo(this.bdg(y));
+                return this.Kosten(x).CompareTo(this.Kosten(y));
             }
         }
 
-        private sealed class ij
+        private sealed class RouteKosten
         {
             public bool rijden;
-            public Straatwereld bdp;
+            public Straatwereld straatwereld;
 
             /// <summary>
             /// Speed factor for a route point. It is 0.6 only when driving, a road exists between
             /// K1 and K2, and that road is paved. Everything else costs the full 1.
             /// </summary>
-            internal float bdq(Straatwereld.Wegpunt w)
+            internal float SnelheidsFactor(Straatwereld.Wegpunt w)
             {
                 bool verhard;
                 UnityEngine.Vector2Int sp, vz;
                 // WegTussen is only called while driving, so walking never queries the road.
-                bool sneller = this.rijden && this.bdp.WegTussen(w.K1, w.K2, out verhard, out sp, out vz) && verhard;
+                bool sneller = this.rijden && this.straatwereld.WegTussen(w.K1, w.K2, out verhard, out sp, out vz) && verhard;
                 float factor;
                 if (sneller)
                 {
@@ -168,34 +168,34 @@ namespace VeltaVan.Straat
             /// Edge cost between two grid nodes. It takes the driving flag, so walking and driving
             /// routes price the same edge differently.
             /// </summary>
-            internal float bdr(UnityEngine.Vector2Int p, UnityEngine.Vector2Int q)
+            internal float StapKosten(UnityEngine.Vector2Int p, UnityEngine.Vector2Int q)
             {
-                return this.bdp.WegKosten(p, q, this.rijden);
+                return this.straatwereld.WegKosten(p, q, this.rijden);
             }
         }
 
-        private sealed class il
+        private sealed class RouteSchatting
         {
             public float factor;
-            public Straatwereld.ij bds;
+            public Straatwereld.RouteKosten route;
 
             /// <summary>
             /// Estimate of the remaining cost as the straight-line distance from node k to the
             /// target point z, scaled by factor.
             /// </summary>
-            internal float bdt(UnityEngine.Vector2Int k)
+            internal float Schatting(UnityEngine.Vector2Int k)
             {
-                return (this.bds.bdp.K(k) - this.bds.z.Punt).magnitude * this.factor;
+                return (this.route.straatwereld.K(k) - this.route.z.Punt).magnitude * this.factor;
             }
         }
 
-        private sealed class iq
+        private sealed class FotoTourFotos
         {
             public string map;
-            public Straatwereld bdx;
+            public Straatwereld straatwereld;
             public float tot;
 
-            internal void bdy(string naam)
+            internal void NeemFoto(string naam)
             {
                 // Screenshots go into map with a "zz-" prefix on the name.
                 UnityEngine.ScreenCapture.CaptureScreenshot(Path.Combine(this.map, "zz-" + naam + ".png"));
@@ -205,15 +205,15 @@ namespace VeltaVan.Straat
             /// Wait condition that ends as soon as the player is in a vehicle, or at the latest
             /// when real time passes tot.
             /// </summary>
-            internal bool bdz()
+            internal bool InVoertuigOfVerlopen()
             {
-                return this.bdx.InVoertuig || Time.realtimeSinceStartup > this.tot;
+                return this.straatwereld.InVoertuig || Time.realtimeSinceStartup > this.tot;
             }
         }
 
-        private sealed class jb
+        private sealed class StedenTourFoto
         {
-            public Straatwereld bec;
+            public Straatwereld straatwereld;
 
             public string map;
 
@@ -221,17 +221,17 @@ namespace VeltaVan.Straat
             /// Logs the block under the current position, then takes a camera photo with a "zz-t-"
             /// prefix.
             /// </summary>
-            internal void bed(string naam)
+            internal void NeemCameraFoto(string naam)
             {
-                Vector2 raster = this.bec.NaarRaster(this.bec._pos);
+                Vector2 raster = this.straatwereld.NaarRaster(this.straatwereld._pos);
                 // The grid position is divided by the cell size and floored, so negative
                 // coordinates still map to the cell below them.
-                Debug.Log("[Straat foto] " + naam + ": " + this.bec.BlokInfo(new Vector2Int(Mathf.FloorToInt(raster.x / (float)this.bec.Cel), Mathf.FloorToInt(raster.y / (float)this.bec.Cel))));
-                this.bec.CameraFoto(Path.Combine(this.map, "zz-t-" + naam + ".png"));
+                Debug.Log("[Straat foto] " + naam + ": " + this.straatwereld.BlokInfo(new Vector2Int(Mathf.FloorToInt(raster.x / (float)this.straatwereld.Cel), Mathf.FloorToInt(raster.y / (float)this.straatwereld.Cel))));
+                this.straatwereld.CameraFoto(Path.Combine(this.map, "zz-t-" + naam + ".png"));
             }
         }
 
-        private sealed class jc
+        private sealed class StadLaden
         {
             public KaartStad stad;
 
@@ -240,7 +240,7 @@ namespace VeltaVan.Straat
             /// <summary>
             /// Success callback. It stores the loaded city and marks the load finished.
             /// </summary>
-            internal void bee(KaartStad s)
+            internal void Geladen(KaartStad s)
             {
                 this.stad = s;
                 this.klaar = true;
@@ -250,57 +250,57 @@ namespace VeltaVan.Straat
             /// Failure callback. It marks the load finished but leaves stad null, so the waiting
             /// loop treats the city as not loaded and moves on.
             /// </summary>
-            internal void bef(long c, string t)
+            internal void Mislukt(long c, string t)
             {
                 this.klaar = true;
             }
         }
 
-        private sealed class jd
+        private sealed class LaTourZoeker
         {
             public string map;
 
-            public Straatwereld beg;
+            public Straatwereld straatwereld;
 
-            internal void beh(string naam)
+            internal void NeemFoto(string naam)
             {
                 UnityEngine.ScreenCapture.CaptureScreenshot(Path.Combine(this.map, "zz-t-" + naam + ".png"));
             }
 
-            internal bool bei(UnityEngine.Vector2Int c)
+            internal bool HeeftPromenade(UnityEngine.Vector2Int c)
             {
                 // True when the block at c has a lot of shape 11.
-                return this.beg.BlokOp(c.x, c.y).Kavels.Exists((Kavel k) => k.Vorm == 11);
+                return this.straatwereld.BlokOp(c.x, c.y).Kavels.Exists((Kavel k) => k.Vorm == 11);
             }
 
-            internal bool bej(UnityEngine.Vector2Int c)
+            internal bool HeeftPlein(UnityEngine.Vector2Int c)
             {
                 // True when the block at c has a prop of kind 43, or a prop of kind 10 larger than
                 // 3.
-                return this.beg.BlokOp(c.x, c.y).Props.Exists((Prop p) => p.Soort == 43 || (p.Soort == 10 && p.Maat > 3f));
+                return this.straatwereld.BlokOp(c.x, c.y).Props.Exists((Prop p) => p.Soort == 43 || (p.Soort == 10 && p.Maat > 3f));
             }
         }
 
-        private sealed class je
+        private sealed class PlekVolgorde
         {
             public Vector2 hartW;
-            public Straatwereld.jd bek;
+            public Straatwereld.LaTourZoeker zoeker;
 
             /// <summary>
             /// Orders places by squared distance of their raw point to hartW. This keeps the same
             /// order as true distance without a square root.
             /// </summary>
-            internal int bel(StraatPlek a, StraatPlek b)
+            internal int Vergelijk(StraatPlek a, StraatPlek b)
             {
-                Vector2 verschil = bek.beg.RuwPunt(a) - hartW;
+                Vector2 verschil = zoeker.straatwereld.RuwPunt(a) - hartW;
                 float afstand = verschil.sqrMagnitude;
-                return afstand.CompareTo((bek.beg.RuwPunt(b) - hartW).sqrMagnitude);
+                return afstand.CompareTo((zoeker.straatwereld.RuwPunt(b) - hartW).sqrMagnitude);
             }
         }
 
-        private sealed class jf
+        private sealed class BetaaldeRit
         {
-            public Straatwereld bem;
+            public Straatwereld straatwereld;
 
             public bool chauffeur;
 
@@ -313,40 +313,40 @@ namespace VeltaVan.Straat
             /// with a driver and 2.2 without. The payment event is raised after the ride has
             /// started.
             /// </summary>
-            internal void ben(RitInfo info)
+            internal void Begin(RitInfo info)
             {
-                bem._ritInfo       = info;
-                bem._ritChauffeur  = chauffeur;
-                bem.StartRit(doel, label, info != null && info.versnelling > 0f
+                straatwereld._ritInfo       = info;
+                straatwereld._ritChauffeur  = chauffeur;
+                straatwereld.StartRit(doel, label, info != null && info.versnelling > 0f
                     ? info.versnelling
                     : (chauffeur ? 2.6f : 2.2f));
-                bem.VervoerBetaald?.Invoke();
+                straatwereld.VervoerBetaald?.Invoke();
             }
 
-            internal void beo(RitAntwoord a)
+            internal void Beantwoord(RitAntwoord a)
             {
                 // A null answer starts the ride with the default speed.
-                ben(a != null ? a.rit : null);
+                Begin(a != null ? a.rit : null);
             }
 
-            internal void bep(long code, string tekst)
+            internal void Mislukt(long code, string tekst)
             {
                 // While measuring, a 404 still starts a ride, with default values, so the photo
                 // run is not blocked.
-                if (this.bem.Meet && code == 404L)
+                if (this.straatwereld.Meet && code == 404L)
                 {
-                    this.ben(null);
+                    this.Begin(null);
                     return;
                 }
-                this.bem._rit        = Rit.Geen;
+                this.straatwereld._rit        = Rit.Geen;
                 // An empty server text falls back to the localised "taxi_niet" message, shown for
                 // 3 seconds.
-                this.bem._melding    = string.IsNullOrEmpty(tekst) ? Straattekst.T("taxi_niet") : tekst;
-                this.bem._meldingTot = Time.realtimeSinceStartup + 3f;
+                this.straatwereld._melding    = string.IsNullOrEmpty(tekst) ? Straattekst.T("taxi_niet") : tekst;
+                this.straatwereld._meldingTot = Time.realtimeSinceStartup + 3f;
             }
         }
 
-        private sealed class jj : IEnumerator<object>, IEnumerator, IDisposable
+        private sealed class BendeFotosStappen : IEnumerator<object>, IEnumerator, IDisposable
         {
             private int staat;
 
@@ -354,7 +354,7 @@ namespace VeltaVan.Straat
 
             public string map;
 
-            public Straatwereld bey;
+            public Straatwereld straatwereld;
 
             private Straatwereld.gs foto;
 
@@ -363,7 +363,7 @@ namespace VeltaVan.Straat
             private List<ValueTuple<StraatBende, Vector2, Vector2>> bewaard;
 
             [DebuggerHidden]
-            public jj(int a)
+            public BendeFotosStappen(int a)
             {
                 staat = a;
             }
@@ -381,7 +381,7 @@ namespace VeltaVan.Straat
             /// </summary>
             bool IEnumerator.MoveNext()
             {
-                var straatwereld = this.bey;
+                var straatwereld = this.straatwereld;
                 switch (this.staat)
                 {
                 default:
@@ -516,7 +516,7 @@ namespace VeltaVan.Straat
             }
         }
 
-        private sealed class jm : IEnumerator<object>, IEnumerator, IDisposable
+        private sealed class FotoTourStappen : IEnumerator<object>, IEnumerator, IDisposable
         {
             private int staat;
 
@@ -524,14 +524,14 @@ namespace VeltaVan.Straat
 
             public string map;
 
-            public Straatwereld bgb;
+            public Straatwereld straatwereld;
 
-            private Straatwereld.iq fotos;
+            private Straatwereld.FotoTourFotos fotos;
 
             private float oudeZoom;
 
             [DebuggerHidden]
-            public jm(int a)
+            public FotoTourStappen(int a)
             {
                 this.staat = a;
             }
@@ -548,16 +548,16 @@ namespace VeltaVan.Straat
             /// </summary>
             bool IEnumerator.MoveNext()
             {
-                var straatwereld = bgb;
+                var straatwereld = this.straatwereld;
 
                 switch (staat)
                 {
                     default: return false;
                     case 0:
                         staat = -1;
-                        fotos     = new iq();
+                        fotos     = new FotoTourFotos();
                         fotos.map = map;
-                        fotos.bdx = bgb;
+                        fotos.straatwereld = this.straatwereld;
 
                         // Called only when the player is already in a vehicle, so the run starts
                         // from the same state each time.
@@ -584,7 +584,7 @@ namespace VeltaVan.Straat
                         return false;
                     case 3:
                         staat = -1;
-                        fotos.bdy("1-nacht");
+                        fotos.NeemFoto("1-nacht");
                         huidig = null;
                         staat = 4;
                         return true;
@@ -601,7 +601,7 @@ namespace VeltaVan.Straat
                         return true;
                     case 5:
                         staat = -1;
-                        fotos.bdy("1b-overzicht");
+                        fotos.NeemFoto("1b-overzicht");
                         huidig = null;
                         staat = 6;
                         return true;
@@ -634,7 +634,7 @@ namespace VeltaVan.Straat
                         return true;
                     case 9:
                         staat = -1;
-                        fotos.bdy("2-route-voorstel");
+                        fotos.NeemFoto("2-route-voorstel");
                         huidig = null;
                         staat = 10;
                         return true;
@@ -649,7 +649,7 @@ namespace VeltaVan.Straat
                         // The wait after turning off the proposal ends when the player boards, or
                         // after 15 seconds.
                         fotos.tot              = Time.realtimeSinceStartup + 15f;
-                        huidig = new WaitUntil(fotos.bdz);
+                        huidig = new WaitUntil(fotos.InVoertuigOfVerlopen);
                         staat = 12;
                         return true;
                     case 12:
@@ -659,13 +659,13 @@ namespace VeltaVan.Straat
                         return true;
                     case 13:
                         staat = -1;
-                        fotos.bdy("3-rijden");
+                        fotos.NeemFoto("3-rijden");
                         huidig = straatwereld.Meting("rijden", 300);
                         staat = 14;
                         return true;
                     case 14:
                         staat = -1;
-                        fotos.bdy("4-rijden-later");
+                        fotos.NeemFoto("4-rijden-later");
                         huidig = straatwereld.BotsFotos();
                         staat = 15;
                         return true;
@@ -711,19 +711,19 @@ namespace VeltaVan.Straat
             }
         }
 
-        private sealed class jo : IEnumerator<object>, IEnumerator, IDisposable
+        private sealed class GroteStedenTourStappen : IEnumerator<object>, IEnumerator, IDisposable
         {
             private int staat;
 
             private object huidig;
 
-            public Straatwereld bgp;
+            public Straatwereld straatwereld;
 
             public string map;
 
-            private Straatwereld.jc laden;
+            private Straatwereld.StadLaden laden;
 
-            private Straatwereld.jb foto;
+            private Straatwereld.StedenTourFoto foto;
 
             private KaartStad oudeStad;
 
@@ -748,7 +748,7 @@ namespace VeltaVan.Straat
             private Vector2 kruis;
 
             [DebuggerHidden]
-            public jo(int a)
+            public GroteStedenTourStappen(int a)
             {
                 staat = a;
             }
@@ -765,7 +765,7 @@ namespace VeltaVan.Straat
             /// </summary>
             bool IEnumerator.MoveNext()
             {
-                var straatwereld = bgp;
+                var straatwereld = this.straatwereld;
 
                 switch (staat)
                 {
@@ -773,8 +773,8 @@ namespace VeltaVan.Straat
 
                     case 0:
                         staat = -1;
-                        foto = new jb();
-                        foto.bec = bgp;
+                        foto = new StedenTourFoto();
+                        foto.straatwereld = this.straatwereld;
                         foto.map = map;
 
                         // Exits before saving anything, so nothing needs to be restored when there
@@ -803,7 +803,7 @@ namespace VeltaVan.Straat
 
                     case 2:
                         staat = -1;
-                        foto.bed(code + "-laan");
+                        foto.NeemCameraFoto(code + "-laan");
                         if (code == "la")
                         {
                             huidig = straatwereld.Meting(code + "-laan", 120);
@@ -830,7 +830,7 @@ namespace VeltaVan.Straat
 
                     case 5:
                         staat = -1;
-                        foto.bed(code + "-centrum");
+                        foto.NeemCameraFoto(code + "-centrum");
                         if (code == "la" || code == "ny")
                         {
                             huidig = straatwereld.Meting(code + "-centrum", 120);
@@ -855,7 +855,7 @@ namespace VeltaVan.Straat
 
                     case 8:
                         staat = -1;
-                        foto.bed(code + "-skyline");
+                        foto.NeemCameraFoto(code + "-skyline");
                         if (code == "la" || code == "ny" || code == "dubai")
                         {
                             huidig = straatwereld.Meting(code + "-skyline", 120);
@@ -886,7 +886,7 @@ namespace VeltaVan.Straat
 
                     case 11:
                         staat = -1;
-                        foto.bed(code + "-ver");
+                        foto.NeemCameraFoto(code + "-ver");
                         if (code == "la")
                         {
                             huidig = straatwereld.Meting(code + "-ver", 120);
@@ -928,12 +928,12 @@ namespace VeltaVan.Straat
                     ValueTuple<string, string> stad = steden[index];
                     string sleutel = stad.Item1;
                     code = stad.Item2;
-                    laden = new jc();
+                    laden = new StadLaden();
                     laden.stad  = null;
                     laden.klaar = false;
                     // The load runs as a separate coroutine. Both callbacks set klaar, and the
                     // wait is limited to 15 seconds.
-                    straatwereld.StartCoroutine(straatwereld.Api.Get<KaartStad>("/api/kaart/stad/" + sleutel, laden.bee, laden.bef));
+                    straatwereld.StartCoroutine(straatwereld.Api.Get<KaartStad>("/api/kaart/stad/" + sleutel, laden.Geladen, laden.Mislukt));
                     wachtTot = Time.realtimeSinceStartup + 15f;
                     return WachtOpStad(straatwereld);
                 }
@@ -993,7 +993,7 @@ namespace VeltaVan.Straat
             {
                 if (code == "la")
                 {
-                    huidig = straatwereld.LaTour(foto.map, foto.bed, hart, kruis);
+                    huidig = straatwereld.LaTour(foto.map, foto.NeemCameraFoto, hart, kruis);
                     staat = 14;
                     return true;
                 }
@@ -1039,48 +1039,48 @@ namespace VeltaVan.Straat
             }
         }
 
-        private sealed partial class jq : IEnumerator<object>, IEnumerator, IDisposable
+        private sealed partial class LaTourStappen : IEnumerator<object>, IEnumerator, IDisposable
         {
-            private int bhg;
+            private int staat;
 
-            private object bhh;
+            private object huidig;
 
             public string map;
 
-            public Straatwereld bhi;
+            public Straatwereld straatwereld;
 
             public Vector2Int hart;
 
             public Action<string> foto;
 
-            private Straatwereld.jd bhj;
+            private Straatwereld.LaTourZoeker zoeker;
 
             public Vector2 kruis;
 
-            private Vector2 bhk;
+            private Vector2 start;
 
-            private Wegprofiel bhl;
+            private Wegprofiel profiel;
 
-            private Vector2 bhm;
+            private Vector2 strook;
 
-            private float bhn;
+            private float inhaalTot;
 
-            private bool bho;
+            private bool ingehaald;
 
-            private Vector2 bhp;
+            private Vector2 rij;
 
-            private float bhq;
+            private float rijX;
 
-            private float bhr;
+            private float wachtTot;
 
-            private float bhs;
+            private float plekkenTot;
 
-            private StraatPlek bht;
+            private StraatPlek gevonden;
 
             [DebuggerHidden]
-            public jq(int a)
+            public LaTourStappen(int a)
             {
-                bhg = a;
+                staat = a;
             }
 
             [DebuggerHidden]

@@ -359,15 +359,15 @@ namespace VeltaVan.Straat
             PlaatsGewisseld = plaatsGewisseld;
         }
 
-        // De fotorondes als coroutine; hun stappen staan in jm, jo, jj en jq.
-        IEnumerator FotoTour(string map) => new jm(0) { bgb = this, map = map };
+        // De fotorondes als coroutine; hun stappen staan in FotoTourStappen, GroteStedenTourStappen, BendeFotosStappen en LaTourStappen.
+        IEnumerator FotoTour(string map) => new FotoTourStappen(0) { straatwereld = this, map = map };
 
-        IEnumerator GroteStedenTour(string map) => new jo(0) { bgp = this, map = map };
+        IEnumerator GroteStedenTour(string map) => new GroteStedenTourStappen(0) { straatwereld = this, map = map };
 
-        IEnumerator BendeFotos(string map) => new jj(0) { bey = this, map = map };
+        IEnumerator BendeFotos(string map) => new BendeFotosStappen(0) { straatwereld = this, map = map };
 
         IEnumerator LaTour(string map, Action<string> foto, Vector2Int hart, Vector2 kruis)
-            => new jq(0) { bhi = this, map = map, foto = foto, hart = hart, kruis = kruis };
+            => new LaTourStappen(0) { straatwereld = this, map = map, foto = foto, hart = hart, kruis = kruis };
 
         // Fotoronde langs de tourssteden: per stad een eigen map met het centrum en de tourplekken.
         IEnumerator StedenFotos(string map)
@@ -493,7 +493,7 @@ namespace VeltaVan.Straat
                 blok.Land ? ", platteland" : "", blok.Favela ? ", favela" : "");
         }
 
-        private sealed partial class jq
+        private sealed partial class LaTourStappen
         {
             /// <summary>
             /// The photo round itself is FotoRonde, with the parameters in another order; this
@@ -501,16 +501,16 @@ namespace VeltaVan.Straat
             /// </summary>
             bool IEnumerator.MoveNext()
             {
-                switch (bhg)
+                switch (staat)
                 {
                     default: return false;
                     case 0:
-                        bhg = -1;
-                        bhh = bhi.FotoRonde(map, hart, kruis, foto);
-                        bhg = 1;
+                        staat = -1;
+                        huidig = straatwereld.FotoRonde(map, hart, kruis, foto);
+                        staat = 1;
                         return true;
                     case 1:
-                        bhg = -1;
+                        staat = -1;
                         return false;
                 }
             }
@@ -520,7 +520,7 @@ namespace VeltaVan.Straat
                 [System.Diagnostics.DebuggerHidden]
                 get
                 {
-                    return bhh;
+                    return huidig;
                 }
             }
 
@@ -535,7 +535,7 @@ namespace VeltaVan.Straat
                 [System.Diagnostics.DebuggerHidden]
                 get
                 {
-                    return bhh;
+                    return huidig;
                 }
             }
         }

@@ -84,15 +84,15 @@ namespace VeltaVan.Straat
                 // The chauffeur and taxi endpoints return the same answer shape, the ride in rit.
                 var info = a?.rit;
                 if (info == null) { _rit = Rit.Geen; _melding = Straattekst.T("taxi_niet"); _meldingTot = Time.realtimeSinceStartup + 2.5f; return; }
-                // jf starts the paid ride (speed from rit, else 2.6 or 2.2) and raises VervoerBetaald.
-                new jf { bem = this, chauffeur = chauffeur, doel = doel, label = label }.ben(info);
+                // BetaaldeRit starts the paid ride (speed from rit, else 2.6 or 2.2) and raises VervoerBetaald.
+                new BetaaldeRit { straatwereld = this, chauffeur = chauffeur, doel = doel, label = label }.Begin(info);
             }
 
             if (Api == null) { Klaar(null); return; }
             StartCoroutine(Api.Post<RitAntwoord>(chauffeur ? "/api/straat/chauffeur" : "/api/straat/taxi", vraag,
                 a => Klaar(a),
-                // jf shows the server's text, or taxi_niet without one.
-                new jf { bem = this, chauffeur = chauffeur, doel = doel, label = label }.bep));
+                // BetaaldeRit shows the server's text, or taxi_niet without one.
+                new BetaaldeRit { straatwereld = this, chauffeur = chauffeur, doel = doel, label = label }.Mislukt));
         }
 
         private void StartRit(Vector2 doel, string label, float versnelling)
