@@ -170,12 +170,12 @@ namespace VeltaVan.Straat
         }
 
         // De map van de lokale fotofunctie in BendeFotos (BendeFotosStappen), als struct die bij verwijzing meegaat.
-        struct gs
+        struct FotoMap
         {
             public string map;
         }
 
-        static void wh(string naam, ref gs foto) => Foto(naam, foto.map);
+        static void FotoInMap(string naam, ref FotoMap foto) => Foto(naam, foto.map);
 
         // Rendert de straatcamera buiten beeld en schrijft het beeld als PNG naar pad.
         void CameraFoto(string pad)

@@ -356,7 +356,7 @@ namespace VeltaVan.Straat
 
             public Straatwereld straatwereld;
 
-            private Straatwereld.gs foto;
+            private Straatwereld.FotoMap foto;
 
             private float wachtTot;
 
@@ -397,7 +397,7 @@ namespace VeltaVan.Straat
                 case 2:
                     this.staat = -1;
                     // The photo is taken one step after the camera move, so the view has settled.
-                    Straatwereld.wh("1g-bendes", ref this.foto);
+                    Straatwereld.FotoInMap("1g-bendes", ref this.foto);
                     this.huidig = null;
                     this.staat = 3;
                     return true;
@@ -434,7 +434,7 @@ namespace VeltaVan.Straat
                     return true;
                 case 4:
                     this.staat = -1;
-                    Straatwereld.wh("1h-bende-paneel", ref this.foto);
+                    Straatwereld.FotoInMap("1h-bende-paneel", ref this.foto);
                     this.huidig = null;
                     this.staat = 5;
                     return true;
