@@ -109,11 +109,11 @@ namespace VeltaVan.Ui
             if (_doelenOpen) TekenDoelen();
             else TekenKleurEnFilters(breedte);
             var onder = Staand
-                ? new Rect(Rand, Stijl.Basishoogte - ChipH, breedte - 24f, 18f)
-                : new Rect(links + 24f, Stijl.Basishoogte - ChipH, breedte - links - Rechts - 48f, 18f);
+                ? new Rect(Rand, Stijl.Basishoogte - 22f, breedte - 24f, 18f)
+                : new Rect(links + 24f, Stijl.Basishoogte - 22f, breedte - links - Rechts - 48f, 18f);
             GUI.Label(onder, Taal.T(Aanraak.Toetsenbord ? "besturing" : "besturing_aanraak"), new GUIStyle(Stijl.Klein) { alignment = TextAnchor.UpperCenter });
-            if (_kaart.Laden) GUI.Label(new Rect(breedte / 2f - 60f, 66f, 120f, ChipH), Taal.T("laden"), Stijl.Klein);
-            if (!string.IsNullOrEmpty(_kaart.Fout)) GUI.Label(new Rect(links + 30f, 66f, 400f, ChipH), $"<color=#c8553d>{_kaart.Fout}</color>", Stijl.Tekst);
+            if (_kaart.Laden) GUI.Label(new Rect(breedte / 2f - 60f, 66f, 120f, 22f), Taal.T("laden"), Stijl.Klein);
+            if (!string.IsNullOrEmpty(_kaart.Fout)) GUI.Label(new Rect(links + 30f, 66f, 400f, 22f), $"<color=#c8553d>{_kaart.Fout}</color>", Stijl.Tekst);
         }
 
         // Het kruimelpad bovenin, met rechts de terug- en doelknop.
@@ -139,13 +139,13 @@ namespace VeltaVan.Ui
             string terug = Kiezen ? Taal.T("vorige_stap") : Taal.T("sluiten");
             float tb = Stijl.KnopBreedte(terug);
             rechts -= tb;
-            if (GUI.Button(new Rect(rechts, balk.y + 6f, tb, ChipRij), terug, Stijl.Knop)) Terug?.Invoke();
+            if (GUI.Button(new Rect(rechts, balk.y + 6f, tb, 26f), terug, Stijl.Knop)) Terug?.Invoke();
             if (Kiezen)
             {
                 string doel = Taal.T(_doelenOpen ? "op_de_kaart" : "kies_op_doel");
                 float db = Stijl.KnopBreedte(doel);
                 rechts -= db + 6f;
-                if (GUI.Button(new Rect(rechts, balk.y + 6f, db, ChipRij), doel, Stijl.Knop)) WisselDoelen();
+                if (GUI.Button(new Rect(rechts, balk.y + 6f, db, 26f), doel, Stijl.Knop)) WisselDoelen();
             }
 
             // de middelste stappen vallen weg tot het pad past
@@ -230,7 +230,7 @@ namespace VeltaVan.Ui
                 if (GUI.Button(new Rect(doos.x + 6f, doos.y + 5f, doos.width - Rand, 24f), etiket, Stijl.Chip)) _filtersOpen = true;
                 return;
             }
-            float breedte = Staand ? schermBreedte - 24f : 270f;
+            float breedte = Staand ? schermBreedte - 24f : Links;
             float maxH = Stijl.Basishoogte - Boven - 40f;
             // 42 is the tab row above the divider and 6 the bottom margin; the box grows with its
             // content but never past the space under the top bar.
@@ -484,10 +484,10 @@ namespace VeltaVan.Ui
             var doos = new Rect(Rand, 62f, 300f, Stijl.Basishoogte - Boven - 40f);
             _panelen.Add(doos);
             Stijl.PaneelVlak(doos);
-            GUI.Label(new Rect(doos.x + Rand, doos.y + 8f, doos.width - 24f, ChipRij), Taal.T("waar_beginnen"), Stijl.Kop);
+            GUI.Label(new Rect(doos.x + Rand, doos.y + 8f, doos.width - 24f, 26f), Taal.T("waar_beginnen"), Stijl.Kop);
             GUI.Label(new Rect(doos.x + Rand, doos.y + 32f, doos.width - 24f, 34f), Taal.T("doel_uitleg"), Stijl.Klein);
 
-            if (_doelen == null) { GUI.Label(new Rect(doos.x + Rand, doos.y + 72f, 200f, ChipH), Taal.T("laden"), Stijl.Klein); return; }
+            if (_doelen == null) { GUI.Label(new Rect(doos.x + Rand, doos.y + 72f, 200f, 22f), Taal.T("laden"), Stijl.Klein); return; }
 
             var vl = new Rect(doos.x + 6f, doos.y + 70f, doos.width - 12f, doos.height - 76f);
             // Content height: 30 per goal, plus for the opened goal 90 for text and fit line and
@@ -681,7 +681,7 @@ namespace VeltaVan.Ui
             Stijl.Vlak(vak, new Color(0.79f, 0.64f, 0.31f, 0.12f));
             float x = vak.x + 10f, b = vak.width - 20f, y = vak.y;
             GUI.Label(new Rect(x, y + 6f, b, 18f), Taal.T("reizen_kop"), Stijl.Klein);
-            GUI.Label(new Rect(x, y + ChipH, b, ChipH), w.naam, Stijl.KopRegel);
+            GUI.Label(new Rect(x, y + 22f, b, 22f), w.naam, Stijl.KopRegel);
             if (_plan == null) { GUI.Label(new Rect(x, y + 48f, 200f, 20f), Taal.T("laden"), Stijl.Klein); return; }
             var middelen = _plan.middelen ?? Array.Empty<Reismiddel>();
             if (middelen.Length > 0)
@@ -741,7 +741,7 @@ namespace VeltaVan.Ui
             Stijl.Vlak(vak, new Color(0.79f, 0.64f, 0.31f, 0.12f));
             float x = vak.x + 10f, b = vak.width - 20f, y = vak.y;
             GUI.Label(new Rect(x, y + 6f, b, 18f), Taal.T("thuisbasis_kop"), Stijl.Klein);
-            GUI.Label(new Rect(x, y + ChipH, b, 20f), _vestig.thuis, Stijl.KleinRegel);
+            GUI.Label(new Rect(x, y + 22f, b, 20f), _vestig.thuis, Stijl.KleinRegel);
             string uit = _vestig.kan ? _vestig.uitleg : $"<color=#c8553d>{_vestig.reden}</color>";
             GUI.Label(new Rect(x, y + 42f, b, 40f), uit, Stijl.Klein);
             GUI.enabled = _vestig.kan && !Bezig;

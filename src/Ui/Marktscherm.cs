@@ -276,7 +276,7 @@ namespace VeltaVan.Ui {
 
         // Het verloop alleen tonen als er naast de prijs genoeg ruimte overblijft.
         static float Lijn(float w) =>
-            w - 10f - KolTrend - KolPrijs - KolLijn - Verversen - 12f - IcoonB >= KolPrijs
+            w - 10f - KolTrend - KolPrijs - KolLijn - 30f - 12f - IcoonB >= KolPrijs
                 ? KolLijn : 0f;
 
         void Koppen(ref float ry, float w) {
@@ -289,7 +289,7 @@ namespace VeltaVan.Ui {
             if (lijn > 0f)
                 GUI.Label(new Rect(l - lijn - 10f, ry, lijn, 18f),
                     Taal.T("markt_kop_verloop"), Stijl.Klein);
-            GUI.Label(new Rect(12f, ry, l - lijn - Verversen, 18f), Taal.T("markt_kop_product"),
+            GUI.Label(new Rect(12f, ry, l - lijn - 30f, 18f), Taal.T("markt_kop_product"),
                 Stijl.Klein);
             ry += 20f;
         }
@@ -384,8 +384,8 @@ namespace VeltaVan.Ui {
                 _product = null; _scroll = Vector2.zero;
                 return ry;
             }
-            // A gap the height of an icon is left between the back button and the header picture.
-            ry += IcoonB;
+            // The header picture starts 36 below the top of the back button.
+            ry += 36f;
 
             // Kopbeeld returns the y below the picture it draws.
             ry = BeeldBank.Kopbeeld(ry, w, BeeldBank.Nacht(BeeldBank.ProductNaam(p.code)));

@@ -229,7 +229,7 @@ namespace VeltaVan.Ui
             KlokBijsturen(ik);
 
             // An active job refreshes at its own interval, otherwise every five seconds.
-            _volgendeVerversing = _opgehaald + (ik.klus.actief ? KlusVerversen : 5f);
+            _volgendeVerversing = _opgehaald + (ik.klus.actief ? KlusVerversen : Verversen);
            if (_scherm != Scherm.Spel && _scherm != Scherm.Kaart && _scherm != Scherm.Straat && !_menu) NaarScherm(Scherm.Spel);
             // The "connecting" text is cleared only when it is still that exact text, so a server
             // message stays.
@@ -243,7 +243,7 @@ namespace VeltaVan.Ui
                 {
                     bool breuk = !ik.laatste.gelukt && ik.laatste.breuk < 1f;
                     // A failed result with breuk below 1 marks a break for four seconds.
-                    if (breuk) _breukTot = Time.realtimeSinceStartup + 4f;
+                    if (breuk) _breukTot = Time.realtimeSinceStartup + BreukDuur;
                     ToonUitslag(breuk);
                 }
                 _gezienUitslag = ik.laatste.nummer;
@@ -353,7 +353,7 @@ namespace VeltaVan.Ui
                 // The total is at least 1, so a progress fraction never divides by zero.
                 _eindTotaal = ik.klus.actief ? Math.Max(1, ik.klus.seconden_totaal) : Math.Max(1, over);
             }
-            else if (Mathf.Abs(doel - _eind) > 1f)
+            else if (Mathf.Abs(doel - _eind) > KlokMarge)
                 _eindDoel = doel;        // niet springen: naar het nieuwe eind toe
             _klokTik = nu;
         }
@@ -366,7 +366,7 @@ namespace VeltaVan.Ui
             _klokTik = nu;
             // Het eind schuift geleidelijk naar het nieuwe doel, zodat de balk niet springt.
             if (!Mathf.Approximately(_eind, _eindDoel))
-                _eind = Mathf.MoveTowards(_eind, _eindDoel, 0.5f * telt);
+                _eind = Mathf.MoveTowards(_eind, _eindDoel, KlokGlij * telt);
             return Mathf.Max(0f, _eind - nu);
         }
 
@@ -475,7 +475,7 @@ namespace VeltaVan.Ui
             GUI.color = new Color(1f, 1f, 1f, fade);
             Stijl.PaneelVlak(plek, Stijl.PaneelVol);
             Stijl.Vlak(new Rect(plek.x, plek.y, 3f, plek.height), Stijl.Rood);
-            GUI.Label(new Rect(plek.x + 14f, plek.y + (hoog - _meldingRoodH) / 2f, breedte - MeldingDuur, _meldingRoodH), rood, Stijl.Tekst);
+            GUI.Label(new Rect(plek.x + 14f, plek.y + (hoog - _meldingRoodH) / 2f, breedte - 12f, _meldingRoodH), rood, Stijl.Tekst);
             if (GUI.Button(new Rect(plek.xMax - sluiter - 6f, plek.y + (hoog - sluiter) / 2f, sluiter, sluiter), "×", Stijl.KnopKlein))
                 _meldingWeg = _melding;
             GUI.color = heen;
@@ -498,14 +498,14 @@ namespace VeltaVan.Ui
             if (_meldingOpmaak.TryGetValue(sleutel, out var gemeten)) return gemeten;
 
             // The limit is the height of three lines at this width, plus one pixel of slack.
-            float max = Stijl.Tekst.CalcHeight(new GUIContent(string.Join("\n", Enumerable.Repeat("A", 3))), binnen) + 1f;
+            float max = Stijl.Tekst.CalcHeight(new GUIContent(string.Join("\n", Enumerable.Repeat("A", MeldingRegels))), binnen) + 1f;
             string[] woorden = _melding.Split(' ');
             int tot = woorden.Length;
             string tekst = _melding;
-            // Meten op de breedte van het label zelf (binnen - MeldingDuur).
-            while (tot > 1 && Stijl.Tekst.CalcHeight(new GUIContent(tekst), binnen - MeldingDuur) > max)
+            // Meten op de breedte van het label zelf (binnen - 12).
+            while (tot > 1 && Stijl.Tekst.CalcHeight(new GUIContent(tekst), binnen - 12f) > max)
                 tekst = string.Join(" ", woorden, 0, --tot).TrimEnd(',', '.', ':', ';') + "…";
-            gemeten = ($"<color=#e07a62>{tekst}</color>", Mathf.Max(Stijl.Tekst.CalcHeight(new GUIContent(tekst), binnen - MeldingDuur) + 4f, 20f));
+            gemeten = ($"<color=#e07a62>{tekst}</color>", Mathf.Max(Stijl.Tekst.CalcHeight(new GUIContent(tekst), binnen - 12f) + 4f, 20f));
             _meldingOpmaak[sleutel] = gemeten;
             return gemeten;
         }
@@ -519,7 +519,7 @@ namespace VeltaVan.Ui
             var plekjes = new List<float>();
             // Candidate x positions run left to right, plus the exact rightmost one, and are then
             // sorted by distance to the center.
-            for (float x = vak.x + 8f; x <= vak.xMax - 8f - breed; x += MeldingDuur) plekjes.Add(x);
+            for (float x = vak.x + 8f; x <= vak.xMax - 8f - breed; x += 12f) plekjes.Add(x);
             plekjes.Add(vak.xMax - 8f - breed);             // precies uiterst rechts
             plekjes.Sort((a, b) => Mathf.Abs(a + breed / 2f - vak.center.x).CompareTo(Mathf.Abs(b + breed / 2f - vak.center.x)));
             // Rows are tried from the bottom edge upward in steps of 6; the first free spot wins.
@@ -593,10 +593,10 @@ namespace VeltaVan.Ui
             if (!paneelScherm)
             {
                 Sfeer.TekenVignet(false);
-                GUI.Label(new Rect(breedte - 260f, Stijl.Basishoogte - Rand, 250f, 20f),
+                GUI.Label(new Rect(breedte - 260f, Stijl.Basishoogte - 22f, 250f, 20f),
                     _versie ??= "prototype " + Application.version, Stijl.Rechts);
                 if (_serverGekozen && (_menu || _scherm == Scherm.Verbinden))
-                    GUI.Label(new Rect(12f, Stijl.Basishoogte - Rand, 300f, 20f),
+                    GUI.Label(new Rect(12f, Stijl.Basishoogte - 22f, 300f, 20f),
                         "<color=#8f8674>" + Taal.T("server_label", _api.ServerSoort) + "</color>", Stijl.Klein);
             }
 
@@ -656,7 +656,7 @@ namespace VeltaVan.Ui
             var titelKleur = Stijl.Goud; _reisTitel.normal.textColor = new Color(titelKleur.r, titelKleur.g, titelKleur.b, alpha);
             _reisOnder.normal.textColor = new Color(Stijl.Grijs.r, Stijl.Grijs.g, Stijl.Grijs.b, alpha);
             GUI.Label(new Rect(72f, Stijl.Basishoogte - 150f, breedte - 144f, 24f), Taal.T("reis_onderweg"), _reisOnder);
-            GUI.Label(new Rect(Boven, Stijl.Basishoogte - 126f, breedte - 140f, 48f), _reisTekst, _reisTitel);
+            GUI.Label(new Rect(70f, Stijl.Basishoogte - 126f, breedte - 140f, 48f), _reisTekst, _reisTitel);
 
             // An invisible button over the whole field lets any click close the picture early. It
             // comes last, so the labels do not block it.

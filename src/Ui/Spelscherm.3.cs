@@ -128,18 +128,18 @@ namespace VeltaVan.Ui
                     if (!Application.isMobilePlatform && Knop(Taal.T("afsluiten"))) Application.Quit();
                     break;
                 case Menudeel.Instellingen:
-                    GUI.Label(new Rect(knop.x, knop.y, knop.width, Rand), Taal.T("taal"), Stijl.Kop);
+                    GUI.Label(new Rect(knop.x, knop.y, knop.width, 22), Taal.T("taal"), Stijl.Kop);
                     knop.y += 26;
                     TekenTaalknoppen(new Rect(knop.x, knop.y, knop.width, 36));
                     knop.y += 52;
                     if (Weergave.Heeft && Knop(Taal.T("scherm"))) OpenScherminstellingen();
                     // Terug zit onderaan.
-                    knop.y = menu.yMax - RijH;
+                    knop.y = menu.yMax - 66;
                     if (Knop(Taal.T("terug"))) _menudeel = Menudeel.Hoofd;
                     break;
                 case Menudeel.Bronnen:
                     GUI.Label(new Rect(menu.x + 30, knop.y, menu.width - 60, 200), Taal.T("bronnen_tekst"), Stijl.Klein);
-                    knop.y = menu.yMax - RijH;
+                    knop.y = menu.yMax - 66;
                     if (Knop(Taal.T("terug"))) _menudeel = Menudeel.Hoofd;
                     break;
                 case Menudeel.Verwijderen:
@@ -237,7 +237,7 @@ namespace VeltaVan.Ui
             Rect kast = new Rect(breedte / 2 - 200, 110, 400, 500);
             Stijl.Verduister(breedte);
             Stijl.Vlak(kast, new Color(0.05f, 0.05f, 0.06f, 0.97f));
-            GUI.Label(new Rect(kast.x + 20, kast.y + MeldingDuur, kast.width - 40, 36), Taal.T("scherm"), Stijl.Titel);
+            GUI.Label(new Rect(kast.x + 20, kast.y + 12, kast.width - 40, 36), Taal.T("scherm"), Stijl.Titel);
             foreach (var (modus, naam, x) in new[] { (FullScreenMode.FullScreenWindow, "volledig_scherm", 0f), (FullScreenMode.Windowed, "venster", 182f) })
             {
                 string label = modus == _kiesModus ? $"<b><color=#c9a24f>{Taal.T(naam)}</color></b>" : Taal.T(naam);
@@ -250,7 +250,7 @@ namespace VeltaVan.Ui
                     if (!lijst.Contains(_kiesResolutie) && lijst.Count > 0) _kiesResolutie = lijst[lijst.Count - 1];
                 }
             }
-            GUI.Label(new Rect(kast.x + 20, kast.y + 102, kast.width - 40, Rand), Taal.T("resolutie"), Stijl.Kop);
+            GUI.Label(new Rect(kast.x + 20, kast.y + 102, kast.width - 40, 22), Taal.T("resolutie"), Stijl.Kop);
             var standen = Weergave.Resoluties(_kiesModus == FullScreenMode.Windowed);
             // Reversed for display, so the last entry is shown at the top.
             standen.Reverse();
@@ -281,7 +281,7 @@ namespace VeltaVan.Ui
             Rect kast = new Rect(breedte / 2 - 220, 260, 440, 170);
             Stijl.PaneelVlak(kast);
             GUI.Label(new Rect(kast.x, kast.y + 20, kast.width, 40), "VeltaVan", Stijl.Titel);
-            GUI.Label(new Rect(kast.x + 20, kast.y + Boven, kast.width - 40, 40), _melding, Stijl.Tekst);
+            GUI.Label(new Rect(kast.x + 20, kast.y + 70, kast.width - 40, 40), _melding, Stijl.Tekst);
             if (!_bezig && GUI.Button(new Rect(kast.x + 140, kast.y + 115, 160, 36), Taal.T("opnieuw"), Stijl.Knop))
                 Verbind();
         }
@@ -295,7 +295,7 @@ namespace VeltaVan.Ui
             {
                 // The current step is gold, earlier steps light and later steps grey.
                 string kleur = i + 1 == stap ? "#c9a24f" : i + 1 < stap ? "#c3c7cc" : "#6b6f75";
-                GUI.Label(new Rect(r.x + 30 + i * breedte, r.y + MeldingDuur, breedte, 20), $"<color={kleur}>{i + 1}. {namen[i]}</color>", Stijl.Klein);
+                GUI.Label(new Rect(r.x + 30 + i * breedte, r.y + 12, breedte, 20), $"<color={kleur}>{i + 1}. {namen[i]}</color>", Stijl.Klein);
                 // Het balkje: vol voor deze en de eerdere stappen, leeg voor wat nog komt.
                 Stijl.Balk(new Rect(r.x + 30 + i * breedte, r.y + 32, breedte - 8, 3), i + 1 > stap ? 0f : 1f, Stijl.Goud);
             }
@@ -334,7 +334,7 @@ namespace VeltaVan.Ui
             float x = kast.x + 30, rij = kast.y + 232;
             foreach (Zelfbeeld z in _info?.zelfbeelden ?? Array.Empty<Zelfbeeld>())
             {
-                float b = Stijl.ChipBreedte(z.naam) + MeldingDuur;
+                float b = Stijl.ChipBreedte(z.naam) + 12;
                 // When a chip would pass the right edge, it wraps to a new row 30 units lower.
                 if (x + b > kast.xMax - 30) { x = kast.x + 30; rij += 30; }
                 if (Stijl.ChipKnop(new Rect(x, rij, b, 26), z.naam, _zelfbeeld == z.id))
@@ -343,10 +343,10 @@ namespace VeltaVan.Ui
             }
             Zelfbeeld gekozen = (_info?.zelfbeelden ?? Array.Empty<Zelfbeeld>()).FirstOrDefault(z => z.id == _zelfbeeld);
             if (gekozen != null)
-                GUI.Label(new Rect(kast.x + 30, rij + 34, kast.width - 60, Rand),
+                GUI.Label(new Rect(kast.x + 30, rij + 34, kast.width - 60, 22),
                     $"<i>{gekozen.uitleg}</i>  <color=#c9a24f>+{gekozen.bonus} {gekozen.stat}</color>", Stijl.Tekst);
 
-            GUI.Label(new Rect(kast.x + 30, rij + 62, kast.width - 60, Rand), $"<color=#c8553d>{_melding}</color>", Stijl.Klein);
+            GUI.Label(new Rect(kast.x + 30, rij + 62, kast.width - 60, 22), $"<color=#c8553d>{_melding}</color>", Stijl.Klein);
             // A name needs at least 3 characters after trimming before moving on.
             bool geldig = _straatnaam.Trim().Length >= 3;
             // Enter werkt als de knop Volgende.
@@ -369,8 +369,8 @@ namespace VeltaVan.Ui
             Stijl.PaneelVlak(kast);
             Stappen(kast, 2);
             GUI.Label(new Rect(kast.x + 30, kast.y + 44, kast.width - 60, 34), _straatnaam.Trim(), Stijl.Titel);
-            GUI.Label(new Rect(kast.x + 30, kast.y + 78, kast.width - 60, Rand), Taal.T("stats_uitleg", _info.start, _info.punten, _info.max_per_stat), Stijl.Klein);
-            GUI.Label(new Rect(kast.x + 30, kast.y + 104, 400, Rand), Taal.T("achtergrond_uitleg"), Stijl.Klein);
+            GUI.Label(new Rect(kast.x + 30, kast.y + 78, kast.width - 60, 22), Taal.T("stats_uitleg", _info.start, _info.punten, _info.max_per_stat), Stijl.Klein);
+            GUI.Label(new Rect(kast.x + 30, kast.y + 104, 400, 22), Taal.T("achtergrond_uitleg"), Stijl.Klein);
 
             // Vijf kaartjes per rij.
             int rijen = (_info.achtergronden.Length + 4) / 5;
@@ -440,7 +440,7 @@ namespace VeltaVan.Ui
 
         private static void TekenInstap(Rect r)
         {
-            GUI.Label(new Rect(r.x, r.y, r.width, Rand), Taal.T("instap_kop"), Stijl.Kop);
+            GUI.Label(new Rect(r.x, r.y, r.width, 22), Taal.T("instap_kop"), Stijl.Kop);
             string tekst = Taal.T("instap_tekst");
             GUI.Label(new Rect(r.x, r.y + 28, r.width, Stijl.Hoogte(tekst, Stijl.Tekst, r.width)), tekst, Stijl.Tekst);
         }

@@ -57,11 +57,11 @@ namespace VeltaVan.Ui
                 : Mathf.Max(26f, knopH);
             // An open panel puts its small arrow button inside its own edge on a full-screen
             // layout, 6 units in, and otherwise just outside it, 4 units beyond.
-            float knopLinksX = _linksDicht ? MeldingDuur
-                : (Ui.Aanraak.Vol ? MeldingDuur + LinksB - knopLinksB - 6f : MeldingDuur + LinksB + 4f);
-            float knopRechtsX = _rechtsDicht ? breedte - MeldingDuur - knopRechtsB
-                : (Ui.Aanraak.Vol ? breedte - MeldingDuur - RechtsB + 6f
-                : breedte - MeldingDuur - RechtsB - 4f - knopRechtsB);
+            float knopLinksX = _linksDicht ? 12f
+                : (Ui.Aanraak.Vol ? 12f + LinksB - knopLinksB - 6f : 12f + LinksB + 4f);
+            float knopRechtsX = _rechtsDicht ? breedte - 12f - knopRechtsB
+                : (Ui.Aanraak.Vol ? breedte - 12f - RechtsB + 6f
+                : breedte - 12f - RechtsB - 4f - knopRechtsB);
             // The button that toggles the left panel depends on meerZichtbaar and the one for the
             // right panel depends on klussenZichtbaar, even though the variable names suggest the
             // reverse. On a full-screen layout a button shows only while its panel is closed.
@@ -87,16 +87,16 @@ namespace VeltaVan.Ui
             {
                 Rect volgendTeBedekken = new(LB + 24f, Stijl.Basishoogte - 150f,
                     breedte - LB - RB - 48f, 26f);
-                // Each rectangle already on screen cuts the whisper strip so it ends MeldingDuur
+                // Each rectangle already on screen cuts the whisper strip so it ends 12 px
                 // before that rectangle. For example, a strip starting at x 300 with an offer box
-                // at x 420 is cut to a width of 120 minus MeldingDuur. A strip narrower than 200
+                // at x 420 is cut to a width of 120 minus 12. A strip narrower than 200
                 // is not drawn at all.
                 foreach (Rect bezet in new[] { UitslagInBeeld ? _uitslagVak : Rect.zero,
                     _momenten.AanbodVak, _momenten.ChipVak })
                 {
                     if (bezet.width > 0f && bezet.Overlaps(volgendTeBedekken))
                         volgendTeBedekken.width = Mathf.Max(0f, Mathf.Min(volgendTeBedekken.xMax,
-                            bezet.x - MeldingDuur) - volgendTeBedekken.x);
+                            bezet.x - 12f) - volgendTeBedekken.x);
                 }
                 if (volgendTeBedekken.width >= 200f) Sfeer.TekenFluistering(volgendTeBedekken, ik);
             }
@@ -111,9 +111,9 @@ namespace VeltaVan.Ui
             Rect bodem = Ui.Aanraak.NaarScherm(new Rect(0f, Boven, 1f, 1f));
             _straat.Beeld = new Rect(0f, bodem.y, Screen.width, Screen.height - bodem.y);
             Rect middengebied = Ui.Aanraak.NaarScherm(Rect.MinMaxRect(
-                _linksDicht ? 0f : (MeldingDuur + LinksB + 8f),
-                Boven + Mathf.Max(46f, knopH + MeldingDuur),
-                _rechtsDicht ? breedte : (breedte - MeldingDuur - RechtsB - 8f),
+                _linksDicht ? 0f : (12f + LinksB + 8f),
+                Boven + Mathf.Max(46f, knopH + 12f),
+                _rechtsDicht ? breedte : (breedte - 12f - RechtsB - 8f),
                 Stijl.Basishoogte - 110f));
             // Vrij starts beside the area the street covers, while KlikVrij starts at the bare
             // panel edge. Clicks may therefore land on the covered area even where free placement
@@ -380,7 +380,7 @@ namespace VeltaVan.Ui
 
         private void TekenBovenbalk(float breedte, Ik ik)
         {
-            Rect bar = new Rect(MeldingDuur, 10f, breedte - 24f, 52f);
+            Rect bar = new Rect(12f, 10f, breedte - 24f, 52f);
             Stijl.PaneelVlak(bar);
             Boventekst t = Boventeksten(ik);
             float knopBreedte = 10f;
@@ -403,7 +403,7 @@ namespace VeltaVan.Ui
             if (open && !ingeklapt && GUI.Button(blokGeld, GUIContent.none, GUIStyle.none)) WisselRangen();
             if (ingeklapt)
             {
-                float naamBreedte = bar.x + 16f + Mathf.Min(176f, Mathf.Max(Stijl.Breedte(t.Naam, Stijl.Titel), Stijl.Breedte(t.CashRegel, Stijl.KleinRegel))) + MeldingDuur;
+                float naamBreedte = bar.x + 16f + Mathf.Min(176f, Mathf.Max(Stijl.Breedte(t.Naam, Stijl.Titel), Stijl.Breedte(t.CashRegel, Stijl.KleinRegel))) + 12f;
                 TekenKortToestand(bar, naamBreedte, TekenBovenknoppen(bar, ik), ik);
                 return;
             }
@@ -418,20 +418,20 @@ namespace VeltaVan.Ui
             float x = bar.x + 352f;
             GUI.Label(new Rect(x, bar.y + 2, 100, 18), t.CashKop, Stijl.KleinRegel);
             GUI.Label(new Rect(x, bar.y + 18, t.CashB, 30), t.Cash, Stijl.Titel);
-            x += Mathf.Max(100f, t.CashB) + Rand;
+            x += Mathf.Max(100f, t.CashB) + 22f;
 
             GUI.Label(new Rect(x, bar.y + 2, 100, 18), t.BankKop, Stijl.KleinRegel);
-            GUI.Label(new Rect(x, bar.y + Rand, t.BankB, Rand), t.Bank, Stijl.Kop);
+            GUI.Label(new Rect(x, bar.y + 22, t.BankB, 22), t.Bank, Stijl.Kop);
             // rechts marks where the short status may begin: the end of the last amount shown, the
             // bank amount or the crypto amount when crypto is present, plus 26.
-            float rechts = x + Mathf.Max(Boven, t.BankB) + 26f;
+            float rechts = x + Mathf.Max(70f, t.BankB) + 26f;
 
             if (ik.crypto > 0)
             {
-                x += Mathf.Max(Boven, t.BankB) + Rand;
+                x += Mathf.Max(70f, t.BankB) + 22f;
                 GUI.Label(new Rect(x, bar.y + 2, 100, 18), t.CryptoKop, Stijl.KleinRegel);
-                GUI.Label(new Rect(x, bar.y + Rand, t.CryptoB, Rand), t.Crypto, Stijl.Kop);
-                rechts = x + Mathf.Max(Boven, t.CryptoB) + 26f;
+                GUI.Label(new Rect(x, bar.y + 22, t.CryptoB, 22), t.Crypto, Stijl.Kop);
+                rechts = x + Mathf.Max(70f, t.CryptoB) + 26f;
             }
             TekenKortToestand(bar, rechts, TekenBovenknoppen(bar, ik), ik);
         }

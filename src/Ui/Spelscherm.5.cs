@@ -154,7 +154,7 @@ namespace VeltaVan.Ui
                 {
                     GUI.Label(new Rect(vak.xMax - 14f - regel.StandB, y + 2f, regel.StandB, 18f), regel.Stand, Stijl.KleinRechts);
                 }
-                y += Rand;
+                y += 22f;
                 GUI.Label(new Rect(vak.x + 14f, y, binnen, regel.HintH), regel.Hint, Stijl.Klein);
                 y += regel.HintH + 2f;
                 Stijl.Balk(new Rect(vak.x + 14f, y, binnen, 3f), regel.Voortgang, regel.Klaar ? Stijl.Groen : Stijl.Goud);
@@ -207,9 +207,9 @@ namespace VeltaVan.Ui
                     regel.Hint = d.hint ?? "";
                 }
                 regel.HintH = Stijl.Hoogte(regel.Hint, Stijl.Klein, binnen);
-                // The height adds up exactly the steps that TekenDoelen takes for each row: Rand,
+                // The height adds up exactly the steps that TekenDoelen takes for each row: 22,
                 // the hint, 2 and 10. Change the two together.
-                h += Rand + regel.HintH + 2f + 10f;
+                h += 22f + regel.HintH + 2f + 10f;
                 _doelRijen.Add(regel);
             }
             _doelTitel = null;
@@ -263,7 +263,7 @@ namespace VeltaVan.Ui
             float y = links.y + 10f;
             float breedte = links.width - 28f - SluitTabB;   // ruimte voor de sluittab
             GUI.Label(new Rect(links.x + 14f, y, breedte, 18f), "<size=11>" + Taal.T("je_plek").ToUpperInvariant() + "</size>", Stijl.Klein); y += 17f;
-            GUI.Label(new Rect(links.x + 14f, y, breedte, Rand), ik.locatie?.wijk_naam + (string.IsNullOrEmpty(ik.locatie?.bekend) ? "" : " <size=12><color=#9c9488>· " + ik.locatie.bekend + "</color></size>"), Stijl.Kop); y += 21f;
+            GUI.Label(new Rect(links.x + 14f, y, breedte, 22f), ik.locatie?.wijk_naam + (string.IsNullOrEmpty(ik.locatie?.bekend) ? "" : " <size=12><color=#9c9488>· " + ik.locatie.bekend + "</color></size>"), Stijl.Kop); y += 21f;
             string regio = ik.locatie == null ? "" : ik.locatie.stad + ", " + ik.locatie.provincie + ", " + ik.locatie.land;
             GUI.Label(new Rect(links.x + 14f, y, breedte, 18f), regio, Stijl.Klein); y += 18f;
             GUI.Label(new Rect(links.x + 14f, y, links.width - 28f, 18f), Taal.T("plek_regel", ik.specialiteit, ik.toezicht, ik.anonimiteit), Stijl.Klein); y += 17f;
@@ -410,9 +410,9 @@ namespace VeltaVan.Ui
                 rij.RechtsB = Mathf.Max(rechtsB, onderB) + 2f;
                 // The name sits beside the big right-hand figure and the second line beside the
                 // smaller pair, so each line gets its own width. Both subtract the 90 pixels
-                // reserved earlier and the Rand margin.
-                rij.NaamB = linksBreedte - rechtsB - Rand;
-                rij.OnderB = linksBreedte - onderB - Rand;
+                // reserved earlier and a 22-pixel margin.
+                rij.NaamB = linksBreedte - rechtsB - 22f;
+                rij.OnderB = linksBreedte - onderB - 22f;
                 bool verleid = k.verleiding || Familiascherm.VoorClan(k.id);
                 if (verleid)
                 {

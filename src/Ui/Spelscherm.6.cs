@@ -23,7 +23,7 @@ namespace VeltaVan.Ui
             }).ToList();
             // The height must match the drawing loop below: button row, a 2 px gap, the wrapped
             // text, and an 8 px gap for each variant.
-            float hoogte = 40f + rh + MeldingDuur +
+            float hoogte = 40f + rh + 12f +
                            regels.Sum(r => rh + 2f + Stijl.Klein.CalcHeight(new GUIContent(r.r), breed - 28f) + 8f);
             // The card is clamped between the panel top and the bottom limit; Max stops the range
             // from inverting when the card is taller than the room.
@@ -32,8 +32,8 @@ namespace VeltaVan.Ui
             Stijl.PaneelVlak(vak, Stijl.PaneelVol);
             Stijl.Vlak(new Rect(vak.x, vak.y, 3f, vak.height), Stijl.Goud);
             float vy = vak.y + 8f;
-            GUI.Label(new Rect(vak.x + 14f, vy, vak.width - 28f, Rand), Stijl.Afkappen(kl.Groep, Stijl.KopRegel, vak.width - 28f), Stijl.KopRegel);
-            vy += Rand;
+            GUI.Label(new Rect(vak.x + 14f, vy, vak.width - 28f, 22f), Stijl.Afkappen(kl.Groep, Stijl.KopRegel, vak.width - 28f), Stijl.KopRegel);
+            vy += 22f;
             GUI.Label(new Rect(vak.x + 14f, vy, vak.width - 28f, 16f), Taal.T("variant_titel"), Stijl.KleinRegel);
             vy += 20f;
             foreach (var (v, kop, r) in regels)
@@ -83,7 +83,7 @@ namespace VeltaVan.Ui
                 // Het uitsteeksel wijst naar de rij waarop geklikt is.
                 Stijl.Vlak(new Rect(vak.xMax, Mathf.Clamp(y + 28f, vak.y + 6f, vak.yMax - 8f), 8f, 2f), Stijl.Goud);
             float vy = vak.y + 8f;
-            GUI.Label(new Rect(vak.x + 14f, vy, vak.width - 28f, Rand), Taal.T("tekort_titel"), Stijl.KopRegel);
+            GUI.Label(new Rect(vak.x + 14f, vy, vak.width - 28f, 22f), Taal.T("tekort_titel"), Stijl.KopRegel);
             vy += 26f;
             foreach (string t in regels)
             {
@@ -137,10 +137,10 @@ namespace VeltaVan.Ui
 
         private void TekenKlussen(float breedte, Ik ik)
         {
-            Rect kol = new Rect(breedte - RechtsB - MeldingDuur, Boven,
+            Rect kol = new Rect(breedte - RechtsB - 12f, Boven,
                 RechtsB, Stijl.Basishoogte - Boven - 12f - StatusRuimte);
             Stijl.PaneelVlak(kol, null);
-            Rect lijstKol = new Rect(kol.x + 6f, 0, kol.width - MeldingDuur, 0);
+            Rect lijstKol = new Rect(kol.x + 6f, 0, kol.width - 12f, 0);
             BouwRijen(ik, lijstKol.width - 18f);
 
             // Het venster sluit via het tabje zelf, niet via een losse knop.
@@ -220,7 +220,7 @@ namespace VeltaVan.Ui
             GUI.Label(new Rect(kol.x + 14f, zy, kol.width - 28f, 16f), _telling, Stijl.KleinRegel);
             zy += 18f;
 
-            Rect zone = new Rect(kol.x + 6f, zy + 2f, kol.width - MeldingDuur, kol.yMax - zy - 10f);
+            Rect zone = new Rect(kol.x + 6f, zy + 2f, kol.width - 12f, kol.yMax - zy - 10f);
             int n = _rijen.Count;
             // The load-more button appears only while fewer rows are loaded than the server total;
             // it adds 40 px to the scroll height.
@@ -240,7 +240,7 @@ namespace VeltaVan.Ui
                 var bijKleur = GUI.color;
                 if (r.HierNiet) GUI.color = new Color(1f, 1f, 1f, 0.45f);
                 Stijl.RijVlak(rij, i);
-                GUI.Label(new Rect(rij.x + 10, rij.y + 4, r.NaamB, Rand), r.Naam, Stijl.KopRegel);
+                GUI.Label(new Rect(rij.x + 10, rij.y + 4, r.NaamB, 22), r.Naam, Stijl.KopRegel);
                 GUI.Label(new Rect(rij.x + 10, rij.y + 25, r.OnderB, 18), r.Onder, Stijl.KleinRegel);
                 GUI.Label(new Rect(rij.x + 10, rij.y + 42, r.OnderB, 18), r.Regel3, Stijl.KleinRegel);
                 float rgt = rij.xMax - 90 - r.RechtsB;
@@ -325,8 +325,8 @@ namespace VeltaVan.Ui
         private void ToonUitslag(bool naBreuk)
         {
             // After a bust the notice waits 1.2 s before appearing, then stays for 6 s.
-            _uitslagVan = Time.realtimeSinceStartup + (naBreuk ? 1.2f : 0f);
-            _uitslagTot = _uitslagVan + 6f;
+            _uitslagVan = Time.realtimeSinceStartup + (naBreuk ? UitslagNaBreuk : 0f);
+            _uitslagTot = _uitslagVan + UitslagDuur;
             _uitslagOpen = false;
         }
 
@@ -395,18 +395,18 @@ namespace VeltaVan.Ui
             // Only the width is used here; the height passed in is a placeholder until the real
             // height has been measured.
             float inner = UitslagVak(breedte, 10f).width - 30f;
-            float kortH = Mathf.Max(Rand, _toastRegel.CalcHeight(new GUIContent(kort), inner));
+            float kortH = Mathf.Max(22f, _toastRegel.CalcHeight(new GUIContent(kort), inner));
             float detH = _uitslagOpen ? _toastDetail.CalcHeight(new GUIContent(details), inner) + 10f : 0f;
             Rect vakken = UitslagVak(breedte, 30f + kortH + detH + 6f);
             _uitslagVak = vakken;
             // It fades in over 0.3 s; while closed it fades out over the last 1.2 s before
             // _uitslagTot.
             float vervlag = Mathf.Clamp01((t - _uitslagVan) / 0.3f);
-            float sterk = vervlag * (_uitslagOpen ? 1f : Mathf.Clamp01((_uitslagTot - t) / 1.2f));
+            float sterk = vervlag * (_uitslagOpen ? 1f : Mathf.Clamp01((_uitslagTot - t) / UitslagUit));
             // Hovering with a mouse keeps the closed notice at least 1.7 s away from its end, so
             // it does not vanish while being read.
             if (!_uitslagOpen && Aanraak.Toetsenbord && vakken.Contains(Event.current.mousePosition))
-                _uitslagTot = Mathf.Max(_uitslagTot, t + 1.2f + 0.5f);
+                _uitslagTot = Mathf.Max(_uitslagTot, t + UitslagUit + 0.5f);
             // De melding rolt omhoog in, zoals de rest van dit spel: ze komt gewoon aanlopen.
             vakken.y += 6f * (1f - vervlag);
             var bij = GUI.color;
@@ -451,7 +451,7 @@ namespace VeltaVan.Ui
             {
                 BeeldBank.TekenOfLetter(new Rect(x, y, 19f, 19f), BeeldBank.Icoon(ids[i]),
                     namen != null && i < namen.Length ? namen[i] : ids[i], false);
-                x += Rand;
+                x += 22f;
             }
             // A 4 px gap follows only when at least one icon was drawn.
             return x + (ids.Length > 0 ? 4 : 0);

@@ -279,7 +279,7 @@ namespace VeltaVan.Ui
             }
             GUI.matrix = matrix;
 
-            var paneel = new Rect(MeldingDuur, 10, breedte - 24, 52);
+            var paneel = new Rect(12, 10, breedte - 24, 52);
             Stijl.PaneelVlak(paneel);
             GUI.Label(new Rect(paneel.x + 16, paneel.y + 4, 400, 28), _straat.WijkNaam, Stijl.Titel);
             GUI.Label(new Rect(paneel.x + 16, paneel.y + 30, 600, 18),
@@ -308,7 +308,7 @@ namespace VeltaVan.Ui
             GUI.Label(new Rect(0, Stijl.Basishoogte - 26, breedte, 20), Aanraak.Toetsenbord ? Taal.T(string.IsNullOrEmpty(_straat.Vervoer) ? "straat_uitleg" : "straat_uitleg_vervoer") : "", Stijl.Klein);
 
             // De melding houdt zijn ruimte vrij voor de straat.
-            var melding = TekenMelding(new Rect(MeldingDuur, Boven, breedte - 24, Stijl.Basishoogte - Boven), Stijl.Basishoogte - 32, _straat.Voorrang);
+            var melding = TekenMelding(new Rect(12, Boven, breedte - 24, Stijl.Basishoogte - Boven), Stijl.Basishoogte - 32, _straat.Voorrang);
             // The message rect is added only when a message was drawn, so an empty one reserves no
             // room.
             if (melding.width > 0) _straat.Voorrang.Add(melding);

@@ -362,7 +362,7 @@ namespace VeltaVan.Ui
 		void TekenBreuk(Rect o, Uitslag u)
 		{
 			// Het balkje krimpt in korte tijd van het vorige deel naar de breuk.
-			var loop = 4f - (_breukTot - Time.realtimeSinceStartup);
+			var loop = BreukDuur - (_breukTot - Time.realtimeSinceStartup);
 			var t = Mathf.SmoothStep(0, 1, Mathf.Clamp01(loop / 0.35f));
 			// Starts from the larger of the previous fill and the break, so the bar only shrinks
 			// toward u.breuk and never grows.
@@ -375,7 +375,7 @@ namespace VeltaVan.Ui
 			Stijl.Vlak(balk, new Color(1, 1, 1, 0.06f));
 			Stijl.Vlak(new Rect(balk.x, balk.y, balk.width * deel, balk.height), new Color(0.55f, 0.16f, 0.11f));
 			// Een knipperend randje markeert waar de breuk ligt.
-			var glans = 0.6f + 0.4f * Mathf.Abs(Mathf.Sin(loop * 9)) * (1 - Mathf.Clamp01(loop / KlusVerversen));
+			var glans = 0.6f + 0.4f * Mathf.Abs(Mathf.Sin(loop * 9)) * (1 - Mathf.Clamp01(loop / 1.5f));
 			// Three pixels wide and centred on the fill edge, reaching 4 px above and below the
 			// bar.
 			Stijl.Vlak(new Rect(balk.x + balk.width * deel - 1, balk.y - 4, 3, balk.height + 8), new Color(Stijl.Rood.r, Stijl.Rood.g, Stijl.Rood.b, glans));

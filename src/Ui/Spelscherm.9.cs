@@ -90,7 +90,7 @@ namespace VeltaVan.Ui
             // With a full panel the message strip spans the width less margins on both sides.
             // Otherwise it sits between the left and right side bars.
             var melding = PaneelVol
-                ? new Rect(MeldingDuur, Stijl.Basishoogte - 100f, breedte - MeldingDuur * 2, 88f)
+                ? new Rect(12f, Stijl.Basishoogte - 100f, breedte - 12f * 2, 88f)
                 : new Rect(LB + 24f, Stijl.Basishoogte - 100f, breedte - LB - RB - 48f, 88f);
             Stijl.PaneelVlak(melding);
             var tijd = Timer();
@@ -108,7 +108,7 @@ namespace VeltaVan.Ui
                 // clamp keeps it in 0..1 if the clock runs past the total time.
                 _balkDeel = 1f - Mathf.Clamp01(KlokOver() / Mathf.Max(1, tijd.Value.Item2));
                 Stijl.Balk(new Rect(melding.x + 16, melding.y + 40, melding.width - 150, 10f), _balkDeel, Stijl.Goud);
-                GUI.Label(new Rect(melding.x + 16, melding.y + 54, 200, Rand), _statusOnder, Stijl.Tekst);
+                GUI.Label(new Rect(melding.x + 16, melding.y + 54, 200, 22), _statusOnder, Stijl.Tekst);
 
                 // Cancelling is disabled while another action is running or a refresh is still
                 // pending.
@@ -148,7 +148,7 @@ namespace VeltaVan.Ui
                 var bst = Aanraak.Tik(36);
                 // Buttons are laid out from right to left; rechts moves left by each button's
                 // width so the heading width (kbreed) takes only what is left.
-                var rechts = melding.xMax - MeldingDuur;
+                var rechts = melding.xMax - 12f;
                 if (_statusBericht != null)
                 {
                     // The close button is never narrower than 36 pixels, even if the tap size is
@@ -160,7 +160,7 @@ namespace VeltaVan.Ui
                     if (_statusErheen && ik.aanbod is Net.Aanbod ab && ab.aanwezig)
                     {
                         var el = Taal.T("aanbod_erheen");
-                        var eb = Stijl.KnopBreedte(el) + MeldingDuur;
+                        var eb = Stijl.KnopBreedte(el) + 12f;
                         rechts -= eb + 6f;
                         GUI.enabled = !ActieBezig;
                         if (GUI.Button(new Rect(rechts, melding.y + (melding.height - bst) / 2, eb, bst), el, Stijl.Knop))
@@ -171,7 +171,7 @@ namespace VeltaVan.Ui
                         }
                         GUI.enabled = true;
                     }
-                    rechts -= MeldingDuur;
+                    rechts -= 12f;
                 }
                 var kbreed = rechts - melding.x - 16f;
                 var kinhoud = new GUIContent(_statusKop);
@@ -183,7 +183,7 @@ namespace VeltaVan.Ui
                 var kop = _statusKop;
                 // If even the smaller style does not fit the panel minus its padding, a shortened
                 // heading is drawn and the label is given the full inner height.
-                if (kh > melding.height - MeldingDuur)
+                if (kh > melding.height - 12f)
                 {
                     // The shortened heading is cached and recomputed only when the heading text or
                     // the available width changes, because each search step calls CalcHeight
@@ -199,7 +199,7 @@ namespace VeltaVan.Ui
                         while (goed < fout)
                         {
                             var mid = (goed + fout + 1) / 2;
-                            if (kstijl.CalcHeight(new GUIContent(Stijl.KnipRijk(_statusKop, mid)), kbreed) <= melding.height - MeldingDuur) goed = mid; else fout = mid - 1;
+                            if (kstijl.CalcHeight(new GUIContent(Stijl.KnipRijk(_statusKop, mid)), kbreed) <= melding.height - 12f) goed = mid; else fout = mid - 1;
                         }
                         _statusKopKort = Stijl.KnipRijk(_statusKop, goed);
                     }
@@ -227,7 +227,7 @@ namespace VeltaVan.Ui
         private void TekenGroteKaart(float breedte)
         {
             var p = PaneelVol
-                ? new Rect(MeldingDuur, 78f, breedte - MeldingDuur * 2, Stijl.Basishoogte - Boven - 20f)
+                ? new Rect(12f, 78f, breedte - 12f * 2, Stijl.Basishoogte - Boven - 20f)
                 : new Rect(LB + 24, 78f, breedte - LB - 36, Stijl.Basishoogte - Boven - 20f);
             Stijl.PaneelVlak(p, Stijl.PaneelVol);
 
@@ -248,7 +248,7 @@ namespace VeltaVan.Ui
             GUI.Label(new Rect(p.x + 16, p.y + 38, p.width - 32f, 18f),
                 "<color=#8f877a>" + Taal.T("kaart_uitleg") + "</color>", Stijl.KleinRegel);
 
-            _straat.TekenPlaatskaart(new Rect(p.x + MeldingDuur, p.y + 62f, p.width - 24f, p.height - 74f), true);
+            _straat.TekenPlaatskaart(new Rect(p.x + 12f, p.y + 62f, p.width - 24f, p.height - 74f), true);
         }
     }
 }

@@ -491,22 +491,19 @@ namespace VeltaVan.Ui
 
             float ry = r.y + 52f;
             string motto = "<i>" + T("motto") + "</i>";
-            // Verversen is the refresh interval in seconds (20), so as an x offset the motto, tabs
-            // and message sit 20 px in from the window edge; changing the interval also shifts
-            // this layout.
-            ry += Regel(r.x + Verversen, ry, r.width - 40f, motto) + 4f;
+            ry += Regel(r.x + 20f, ry, r.width - 40f, motto) + 4f;
 
             string[] namen = Tabs.Select(T).ToArray();
             int getoond = Tab;
-            // Stijl.Tabs takes a right edge here (r.xMax - Verversen), not a width, unlike the
+            // Stijl.Tabs takes a right edge here (r.xMax - 20), not a width, unlike the
             // calls inside the scroll view that pass w - 12.
-            Tab = Stijl.Tabs(r.x + Verversen, ref ry, r.xMax - Verversen, namen, Tab, 28f);
+            Tab = Stijl.Tabs(r.x + 20f, ref ry, r.xMax - 20f, namen, Tab, 28f);
             // The content height and scroll position belong to the previous tab, so switching tabs
             // resets the scroll to the top instead of leaving the view far down a shorter list.
             if (Tab != getoond) _scroll = Vector2.zero;
 
             if (!string.IsNullOrEmpty(_melding))
-                ry += Regel(r.x + Verversen, ry, r.width - 40f, Goud(_melding), Stijl.Tekst) + 4f;
+                ry += Regel(r.x + 20f, ry, r.width - 40f, Goud(_melding), Stijl.Tekst) + 4f;
 
             var body = new Rect(r.x + 10f, ry, r.width - 20f, r.yMax - ry - 10f);
             if (_data == null)

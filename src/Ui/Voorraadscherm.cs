@@ -287,14 +287,12 @@ namespace VeltaVan.Ui
             if (Time.realtimeSinceStartup - _opgehaald > Verversen && !_bezig) Laad();
 
             Verduister(breedte);
-            // Verversen is reused here as a 20-pixel margin: with a screen 900 wide the panel is
-            // min(1000, 880) = 880 wide. Changing the refresh interval would also change this
-            // width and the left offsets below.
-            var panel = VensterVak(breedte, Mathf.Min(1000f, breedte - Verversen), Hulp.HoofdstukVan("voorraad"));
+            // With a screen 900 wide the panel is min(1000, 880) = 880 wide.
+            var panel = VensterVak(breedte, Mathf.Min(1000f, breedte - 20f), Hulp.HoofdstukVan("voorraad"));
             PaneelVlak(panel, PaneelVol);
 
             float knopBreedte = Mathf.Max(94f, KnopBreedte(T("sluiten")));
-            GUI.Label(new Rect(panel.x + Verversen, panel.y + 12f, panel.width - knopBreedte - 80f, 32f), T("titel"), Titel);
+            GUI.Label(new Rect(panel.x + 20f, panel.y + 12f, panel.width - knopBreedte - 80f, 32f), T("titel"), Titel);
             if (GUI.Button(new Rect(panel.xMax - 16f - knopBreedte, panel.y + 14f, knopBreedte, 30f), T("sluiten"), Knop))
             {
                 Open = false;
@@ -302,7 +300,7 @@ namespace VeltaVan.Ui
             }
 
             float y = panel.y + 50f;
-            GUI.Label(new Rect(panel.x + Verversen, y, panel.width - 40f, 18f), "<i>" + T("motto") + "</i>", Klein);
+            GUI.Label(new Rect(panel.x + 20f, y, panel.width - 40f, 18f), "<i>" + T("motto") + "</i>", Klein);
             y += 22f;
 
             Tab = Tabs(panel.x + 16f, ref y, panel.xMax - 16f,
@@ -311,11 +309,11 @@ namespace VeltaVan.Ui
             if (!string.IsNullOrEmpty(_melding))
             {
                 float h = Mathf.Max(22f, Hoogte(_melding, Tekst, panel.width - 40f));
-                GUI.Label(new Rect(panel.x + Verversen, y, panel.width - 40f, h), "<color=#c9a24f>" + _melding + "</color>", Tekst);
+                GUI.Label(new Rect(panel.x + 20f, y, panel.width - 40f, h), "<color=#c9a24f>" + _melding + "</color>", Tekst);
                 y += h + 4f;
             }
 
-            var lijst = new Rect(panel.x + 10f, y, panel.width - Verversen, panel.yMax - y - 10f);
+            var lijst = new Rect(panel.x + 10f, y, panel.width - 20f, panel.yMax - y - 10f);
             if (_data == null)
             {
                 GUI.Label(new Rect(lijst.x + 10f, lijst.y + 10f, lijst.width - 20f, 24f), T("laden"), Tekst);
@@ -330,7 +328,7 @@ namespace VeltaVan.Ui
             float ry = 4f;
 
             // The cash line appears above every tab.
-            ry = Regel(ry, 10f, w - Verversen, T("geld", Geld(_data.geld, null), _data.wijk_naam), Kop) + 6f;
+            ry = Regel(ry, 10f, w - 20f, T("geld", Geld(_data.geld, null), _data.wijk_naam), Kop) + 6f;
 
             // Any tab value other than 0 or 1 shows the dealers tab.
             switch (Tab)
