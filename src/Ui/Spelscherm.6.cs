@@ -228,7 +228,7 @@ namespace VeltaVan.Ui
             var sicht = new Rect(0, 0, zone.width - 18f, n * RijH + (meer ? 40 : 0));
             _klusScroll = Aanraak.BeginScrollView(zone, _klusScroll, sicht);
             // Only rows inside the scrolled window are drawn; with RijH per row, a scroll of 250
-            // and RijH 64 starts at row 3.
+            // and RijH 66 starts at row 3.
             int van = Mathf.Max(0, (int)(_klusScroll.y / RijH));
             // The last visible row index is clamped to n - 1, so an empty list gives tot = -1 and
             // the loop draws nothing.
