@@ -102,7 +102,7 @@ namespace VeltaVan.Straat
                 uit.Add(new Laan
                 {
                     A = p0.P, B = p0.P + p0.N * (lengte * 0.45f),
-                    C = uit_ - (uit_ - p0.P).normalized * (lengte * 0.2f) + new Vector2(p0.N.y, -p0.N.x) * ((float)(rng.NextDouble() - 0.5) * ZoomMax),
+                    C = uit_ - (uit_ - p0.P).normalized * (lengte * 0.2f) + new Vector2(p0.N.y, -p0.N.x) * ((float)(rng.NextDouble() - 0.5) * 14f),
                     D = uit_, Breed = breed, Soort = soort, Lus = lus > 0 ? lus : breed * 1.2f,
                 });
                 return;

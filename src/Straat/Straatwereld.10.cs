@@ -176,7 +176,7 @@ namespace VeltaVan.Straat
                     Rond(pos, 5.5f, Color.black);
                     Rond(pos, 2.5f, Stijl.GoudLicht);
                 } else {
-                    float straal = _kzZoom >= TerugNa ? 13f : 10f;
+                    float straal = _kzZoom >= 2.5f ? 13f : 10f;
                     Rond(pos, straal * 0.75f, new Color(.04f,.035f,.03f, .9f));
                     var kleur = mk.Leeg ? new Color(.45f,.43f,.40f, .8f) : mk.Kleur;
                     RingRond(pos, straal * 0.75f, kleur);

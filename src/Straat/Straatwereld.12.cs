@@ -194,7 +194,7 @@ namespace VeltaVan.Straat
                     Boom(boven, pos, p.Maat, rng);
                     break;
                 case 46:
-                    licht.Gloed(pos, Ren, Alfa(Lamp, .36f), 12);
+                    licht.Gloed(pos, 11f, Alfa(Lamp, .36f), 12);
                     Lantaarnpaal(boven, pos, 4.8f, .34f, 1.5f);
                     break;
                 case 41:
@@ -216,7 +216,7 @@ namespace VeltaVan.Straat
                 case 42:
                     Kist(boven, pos, r, 1.3f, 1.0f, 0f, 2.4f, Hex("2a3a2e"), Hex("223026"));
                     boven.Wand(pos - r * 0.9f - n * 1.02f, pos + r * 0.9f - n * 1.02f, 1f, 2f, Maal(Raam, .7f), Maal(Raam, .9f));
-                    boven.Quad3(pos - r * 1.5f - n * 1.6f, TerugNa, pos + r * 1.5f - n * 1.6f, TerugNa,
+                    boven.Quad3(pos - r * 1.5f - n * 1.6f, 2.5f, pos + r * 1.5f - n * 1.6f, 2.5f,
                         pos + r * 1.5f + n * 1.2f, 2.9f, pos - r * 1.5f + n * 1.2f, 2.9f,
                         Hex("3a5a42"), Hex("3a5a42"), Hex("2a4a32"), Hex("2a4a32"));
                     licht.Gloed(pos - n * 2.2f, 4.5f, Alfa(Raam, .3f), 10);

@@ -118,7 +118,7 @@ namespace VeltaVan.Straat
                         }
                         break;
                     case "pinautomaat":
-                        Kavelplek(b, p, plek, r, 9f, Ren, cb, (vak, langs, n, e) =>
+                        Kavelplek(b, p, plek, r, 9f, 11f, cb, (vak, langs, n, e) =>
                         {
                             var k = Bouw(vak, StijlVan("winkelpand", cb),
                                          cb, r, "handelswijk");
@@ -167,8 +167,8 @@ namespace VeltaVan.Straat
                             k.Plek = type;
                             k.Vorm = 2;
                             // The vault building is 70% of the cell height, but never lower than
-                            // Ren nor higher than 18.
-                            k.Hoogte = Mathf.Clamp(cb.Hoogte * .7f, Ren, 18f);
+                            // 11 nor higher than 18.
+                            k.Hoogte = Mathf.Clamp(cb.Hoogte * .7f, 11f, 18f);
                             k.DakVorm = 2;
                             k.Gevel = Kleur(r, "b8b0a0", "c0b8a6", "a8a090");
                             k.Raam = 0.55f;
@@ -240,7 +240,7 @@ namespace VeltaVan.Straat
                         string soort = ZaakVanType(type);
                         // Types that ZaakVanType does not know get nothing at all.
                         if (soort != null)
-                            Kavelplek(b, p, plek, r, Ren, 12f, cb, (vak, langs, n, e) =>
+                            Kavelplek(b, p, plek, r, 11f, 12f, cb, (vak, langs, n, e) =>
                             {
                                 var k = Bouw(vak, StijlVan("winkelpand", cb),
                                              cb, r, "uitgaanscentrum");
@@ -270,7 +270,7 @@ namespace VeltaVan.Straat
             // De diepte vanaf de rand hangt af van wat er aan die kant ligt.
             float diep = b.Kanten[e] == Kant.Gracht ? 5.7f
                        : b.Kanten[e] == Kant.Steeg  ? 0.85f
-                       : b.Kanten[e] == Kant.Dicht  ? TerugNa
+                       : b.Kanten[e] == Kant.Dicht  ? 2.5f
                                                      : Mathf.Max(1.6f, b.Stoep[e] * 0.5f);
             // Clamping to 6 units inside the inner rect keeps the point away from the block
             // corners.
@@ -309,9 +309,9 @@ namespace VeltaVan.Straat
             }
 
             zet(punt, langs, uit);
-            // The marker point is nudged 0.2 back toward the block and TerugNa along the edge,
+            // The marker point is nudged 0.2 back toward the block and 2.5 along the edge,
             // away from the props that zet just placed.
-            _plekPunt[p.id] = UitRaster(punt - uit * 0.2f + langs * TerugNa);
+            _plekPunt[p.id] = UitRaster(punt - uit * 0.2f + langs * 2.5f);
 
             // The side index is recovered from the outward normal; when no normal matches within a
             // dot product of 0.9, no marker height is set.
@@ -335,8 +335,8 @@ namespace VeltaVan.Straat
                 dak = Mathf.Max(dak, Nok(k));
             }
             // Roofs of 3 units or lower leave the marker at its default height; higher ones lift
-            // it 4 above the roof, capped at DoelwittenVerversen.
-            if (dak > 3f) _plekHoog[p.id] = Mathf.Min(dak + 4, DoelwittenVerversen);
+            // it 4 above the roof, capped at 60.
+            if (dak > 3f) _plekHoog[p.id] = Mathf.Min(dak + 4, 60f);
         }
 
         // Zoekt de dichtstbijzijnde stoep langs een straat, in dit blok of in de buurblokken.

@@ -109,7 +109,7 @@ namespace VeltaVan.Straat
                     // The side flips only when a lamp is actually placed, so placed lamps
                     // alternate even across skips.
                     kant = -kant;
-                    licht.Gloed(lamp, l.Soort == 0 ? Ren : 7f, Alfa(kleur, l.Soort == 0 ? 0.36f : 0.3f), 12);
+                    licht.Gloed(lamp, l.Soort == 0 ? 11f : 7f, Alfa(kleur, l.Soort == 0 ? 0.36f : 0.3f), 12);
                     Lantaarnpaal(boven, lamp, l.Soort == 0 ? 5f : 3.4f, 0.32f, 1.3f);
                 }
                 // Lanes with a loop end get one extra glow, 4 larger than the loop radius, and no
@@ -217,7 +217,7 @@ namespace VeltaVan.Straat
                         Color geel = Hex("b8962a");
                         float hoog = p.Maat;
                         Kist(boven, pos, r, 0.6f, 0.6f, 0f, hoog, Maal(geel, 1.1f), geel);
-                        Vector2 eind = pos + r * ZoomMax;
+                        Vector2 eind = pos + r * 14f;
                         boven.Wand(pos - r * 5f, eind, hoog, hoog + 0.7f, Maal(geel, 0.9f), geel);
                         Kist(boven, pos - r * 4.5f, r, 1f, 0.8f, hoog - 0.8f, hoog + 0.4f, Hex("505050"), Hex("404040"));
                         boven.Wand(eind - z * 0.03f, eind + z * 0.03f, hoog - 9f, hoog, Hex("303030"), Hex("303030"));
@@ -237,12 +237,12 @@ namespace VeltaVan.Straat
                             Kist(boven, pos + z * (kant * 6f), r, 0.5f, 0.5f, 0f, 18f, bak, Maal(bak, 0.85f));
                             Kist(boven, pos + z * (kant * 6f) - r * 8f, r, 0.5f, 0.5f, 0f, 18f, bak, Maal(bak, 0.85f));
                         }
-                        Kist(boven, pos - r * 4f, r, ZoomMax, 6.6f, 18f, 19.6f, Maal(bak, 1.15f), bak);
-                        Kist(boven, pos + r * 4f, r, 1.4f, 1.6f, ZoomMax, 16f, Hex("3a3a3a"), Hex("2a2a2a"));
+                        Kist(boven, pos - r * 4f, r, 14f, 6.6f, 18f, 19.6f, Maal(bak, 1.15f), bak);
+                        Kist(boven, pos + r * 4f, r, 1.4f, 1.6f, 14f, 16f, Hex("3a3a3a"), Hex("2a2a2a"));
                         boven.Z = 19.8f;
                         boven.Gloed(pos + r * 9f, 2.4f, new Color(1f, 0.25f, 0.2f, 0.6f), 8);
                         boven.Z = 0f;
-                        licht.Gloed(pos, ZoomMax, Alfa(Natrium, 0.3f), 12);
+                        licht.Gloed(pos, 14f, Alfa(Natrium, 0.3f), 12);
                         break;
                     }
                     case 11:
@@ -258,7 +258,7 @@ namespace VeltaVan.Straat
                         // Schuurtje met een schuin golfplaatdak.
                         Color golf = p.Kleur.a > 0f ? p.Kleur : Hex("7a2a24");
                         Kist(boven, pos, r, 1.4f, 0.7f, 0f, 0.9f, Hex("5a4a38"), Hex("4a3c2e"));
-                        boven.Quad3(pos - r * 1.6f - z * 1f, 2.1f, pos + r * 1.6f - z * 1f, 2.1f, pos + r * 1.6f + z * 1f, TerugNa, pos - r * 1.6f + z * 1f, TerugNa, Maal(golf, 0.8f), Maal(golf, 0.8f), golf, golf);
+                        boven.Quad3(pos - r * 1.6f - z * 1f, 2.1f, pos + r * 1.6f - z * 1f, 2.1f, pos + r * 1.6f + z * 1f, 2.5f, pos - r * 1.6f + z * 1f, 2.5f, Maal(golf, 0.8f), Maal(golf, 0.8f), golf, golf);
                         boven.Quad3(pos - r * 0.5f - z * 1f, 2.11f, pos + r * 0.5f - z * 1f, 2.11f, pos + r * 0.5f + z * 1f, 2.51f, pos - r * 0.5f + z * 1f, 2.51f, Hex("c8c0b0"), Hex("c8c0b0"), Hex("d8d0c0"), Hex("d8d0c0"));
                         licht.Gloed(pos, 3.4f, Alfa(Lamp, 0.3f), 8);
                         break;
@@ -591,9 +591,9 @@ namespace VeltaVan.Straat
             {
                 var type = plekken.Type(plek.type);
                 if (type == null || !type.VoorMij) continue;
-                // A coarse cut on the raw point, scaled by TerugNa, before the costlier PlekPunt.
+                // A coarse cut on the raw point, scaled by 2.5, before the costlier PlekPunt.
                 // The final 140 m check uses the exact point.
-                if ((RuwPunt(plek) - _pos).sqrMagnitude > bereik * TerugNa) continue;
+                if ((RuwPunt(plek) - _pos).sqrMagnitude > bereik * 2.5f) continue;
                 Vector2 punt = PlekPunt(plek);
                 if ((punt - _pos).sqrMagnitude <= bereik) _plekkenHier.Add((plek, type, punt));
             }

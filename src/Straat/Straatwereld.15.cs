@@ -301,9 +301,9 @@ namespace VeltaVan.Straat
         {
             _doel = punt;
             _route = Plan(_pos, punt, InVoertuig);
-            // No route found: the route state is cleared and a message is shown until TerugNa
+            // No route found: the route state is cleared and a message is shown until 2.5
             // seconds from now.
-            if (_route == null) { StopRoute(); _melding = Straattekst.T("geen_weg"); _meldingTot = Time.realtimeSinceStartup + TerugNa; return; }
+            if (_route == null) { StopRoute(); _melding = Straattekst.T("geen_weg"); _meldingTot = Time.realtimeSinceStartup + 2.5f; return; }
             _melding = null;
             _routeIdx = 0; _vast = 0f; _herberekend = false;
             RouteMeters = Lengte();
@@ -377,7 +377,7 @@ namespace VeltaVan.Straat
             // The last point ends the route when it is close enough, or when the car has driven
             // past it (positive dot product with the last leg). Without the second check a car
             // that overshoots would circle back.
-            if (laatste && (nd < TerugNa || Vector2.Dot(_pos - doel, doel - pdv) > 0f)) { StopRoute(); return true; }
+            if (laatste && (nd < 2.5f || Vector2.Dot(_pos - doel, doel - pdv) > 0f)) { StopRoute(); return true; }
             // In het midden van de baan rijden, niet op de middenlijn: de volgende bocht is naar rechts
             // en een auto die dáárop stuurde lag in tegenliggershoek zodra het stuur draaide.
             var ri = Inhalen(doel, pdv, Time.deltaTime) - _pos;
@@ -481,11 +481,11 @@ namespace VeltaVan.Straat
                 if (d2 < beste && WegTussen(k, k + Vector2Int.right, out _, out _, out _)) { beste = d2; best = new Wegpunt { K1 = k, K2 = k + Vector2Int.right, Punt = ph }; }
             }
             int ring = -1;
-            // Search grows in square rings around the own cell, up to LosMax/Cel rings. Once a
+            // Search grows in square rings around the own cell, up to 2500/Cel rings. Once a
             // road is found at ring n, ring n+1 is still checked, because a segment in the next
-            // ring can lie closer than the first hit. Example: Cel 10 and LosMax 35 give at most 4
+            // ring can lie closer than the first hit. Example: Cel 10 and a reach of 35 give at most 4
             // rings.
-            for (int max = Mathf.CeilToInt(LosMax / Cel), reeks = 0; reeks <= max && (ring < 0 || reeks <= ring + 1); reeks++)
+            for (int max = Mathf.CeilToInt(2500f / Cel), reeks = 0; reeks <= max && (ring < 0 || reeks <= ring + 1); reeks++)
                 { for (int a = -reeks; a <= reeks; a++) for (int b = -reeks; b <= reeks; b++) if (Mathf.Max(Mathf.Abs(a), Mathf.Abs(b)) == reeks) Kijk(new Vector2Int(i + a, j + b)); if (ring < 0 && beste < float.MaxValue) ring = reeks; }
             uit = best;
             return beste < float.MaxValue;

@@ -80,9 +80,9 @@ namespace VeltaVan.Straat
         bool Looppad(Vector2 a, Vector2 b)
         {
             var lengte = (b - a).magnitude;
-            // Lines longer than PlekStraal are rejected outright, which keeps the shortcuts in
+            // Lines longer than 140 are rejected outright, which keeps the shortcuts in
             // Strak local.
-            if (lengte > PlekStraal) return false;
+            if (lengte > 140f) return false;
             // Samples every 0.8 units. When a and b coincide, Lerp uses 1 so it does not divide by
             // zero.
             for (float s = 0f; s <= lengte; s += 0.8f)
@@ -360,7 +360,7 @@ namespace VeltaVan.Straat
                     // The number of storeys falls from vd[0] to vd[1] with distance from the
                     // centre, at 3.2 units per storey, and is averaged half and half with the
                     // model height.
-                    var echt = Mathf.Lerp(vd[0], vd[1], Mathf.Exp(-cb.Ligging * TerugNa)) * 3.2f;
+                    var echt = Mathf.Lerp(vd[0], vd[1], Mathf.Exp(-cb.Ligging * 2.5f)) * 3.2f;
                     cb.Hoogte = Mathf.Lerp(cb.Hoogte, echt, 0.5f);
                 }
                 cb.Dicht = StraatStadsbeeld.Dichtheid(plaats.Type, plaats.Grootte, cb.Ligging);

@@ -280,9 +280,9 @@ namespace VeltaVan.Straat {
             b.Quad3(P(ri, dm - 0.13f), hk + 0.03f, P(re, dm - 0.13f), hk + 0.03f, P(re, dm + 0.13f), hk + 0.03f, P(ri, dm + 0.13f), hk + 0.03f,
                 okerregel, okerregel, okerregel, okerregel);
 
-            // A dormer window is only tried when the ridge is longer than TerugNa and the half
+            // A dormer window is only tried when the ridge is longer than 2.5 and the half
             // depth exceeds 2, so it fits on the slope.
-            if (rng.NextDouble() < 0.22 && re - ri > TerugNa && half > 2f) {
+            if (rng.NextDouble() < 0.22 && re - ri > 2.5f && half > 2f) {
                 // The dormer is placed within the middle 60% of the ridge length, away from the
                 // hips.
                 float punt = Mathf.Lerp(ri, re, (float)rng.NextDouble() * 0.6f + 0.2f);
@@ -312,9 +312,9 @@ namespace VeltaVan.Straat {
             if (Past(binnen, 1.4f)) {
                 RechthoekG(b, In(binnen, 1.4f), Maal(basis, 1.07f));
             }
-            // Flat roofs lower than 30 and below ZoomMax get stripes only; taller ones go to the
+            // Flat roofs lower than 30 and below 14 get stripes only; taller ones go to the
             // else branch for rooftop fixtures and corner beacons.
-            if (k.Hoogte < 30f && k.Hoogte < ZoomMax) {
+            if (k.Hoogte < 30f && k.Hoogte < 14f) {
                 bool horizontaal = binnen.width >= binnen.height;
                 float len = horizontaal ? binnen.height : binnen.width;
                 // Stripe count is the short side divided by 6.5, rounded down, so a short side of
@@ -326,8 +326,8 @@ namespace VeltaVan.Straat {
                     UnityEngine.Color stipjin = rng.NextDouble() < 0.35 ? Alfa(Hex("f3d9a0"), 0.7f)
                                                                       : Maal(basis, 1.35f);
                     Rect stipje = horizontaal
-                        ? Rect.MinMaxRect(binnen.xMin + TerugNa, pos - 0.6f, binnen.xMax - TerugNa, pos + 0.6f)
-                        : Rect.MinMaxRect(pos - 0.6f, binnen.yMin + TerugNa, pos + 0.6f, binnen.yMax - TerugNa);
+                        ? Rect.MinMaxRect(binnen.xMin + 2.5f, pos - 0.6f, binnen.xMax - 2.5f, pos + 0.6f)
+                        : Rect.MinMaxRect(pos - 0.6f, binnen.yMin + 2.5f, pos + 0.6f, binnen.yMax - 2.5f);
                     if (stipje.width > 1f && stipje.height > 1f) RechthoekG(b, stipje, stipjin);
                 }
             } else {
@@ -359,7 +359,7 @@ namespace VeltaVan.Straat {
                             y0 = binnen.yMin + 1 + (float)rng.NextDouble() * (binnen.height - loodrecht - 2);
                         Rect buis = new Rect(x0, y0, scherm, loodrecht);
                         RechthoekG(b, buis, new UnityEngine.Color(0f, 0f, 0f, 0.35f), SchaduwWereld * 0.8f);
-                        float opstand = b.Z + 1f + (float)rng.NextDouble() * (toren ? TerugNa : 1.2f);
+                        float opstand = b.Z + 1f + (float)rng.NextDouble() * (toren ? 2.5f : 1.2f);
                         UnityEngine.Color buisLicht = Maal(basis, 1.45f), buisDonker = Maal(basis, 0.9f);
                         KistUv(b, buis, b.Z, opstand, buisLicht, buisDonker);
                     }

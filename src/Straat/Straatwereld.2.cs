@@ -20,28 +20,28 @@ namespace VeltaVan.Straat
             {
                 case "rijtjeshuis":  st = new Bouwstijl
                 {
-                    W0 = 5f, W1 = 6.5f, D0 = 9, D1 = Ren, H0 = 6, H1 = 8.5f,
+                    W0 = 5f, W1 = 6.5f, D0 = 9, D1 = 11f, H0 = 6, H1 = 8.5f,
                     Gap = 0, Voor = cb.Ligging > 0.5f ? 3f : 0.5f, Dicht = true, Dak = 1,
                     Tuin = true, Zaak = .03f
                 }; break;
                 case "grachtenpand": st = new Bouwstijl
                 {
-                    W0 = 4.6f, W1 = 7, D0 = Ren, D1 = ZoomMax, H0 = Ren, H1 = 16f,
+                    W0 = 4.6f, W1 = 7, D0 = 11f, D1 = 14f, H0 = 11f, H1 = 16f,
                     Gap = 0, Voor = 0, Dicht = true, Dak = 1, Zaak = .10f
                 }; break;
                 case "stadsblok":    st = new Bouwstijl
                 {
                     W0 = 10f, W1 = 17f, D0 = 12f, D1 = 15f, H0 = Mathf.Clamp(h * .7f, 9, 26),
-                    H1 = Mathf.Clamp(h * 1.1f, Ren, 30f), Gap = 0, Dicht = true, Dak = 0, Zaak = .14f
+                    H1 = Mathf.Clamp(h * 1.1f, 11f, 30f), Gap = 0, Dicht = true, Dak = 0, Zaak = .14f
                 }; break;
                 case "vrijstaand":   st = new Bouwstijl
                 {
-                    W0 = 8f, W1 = Ren, D0 = 8, D1 = 10, H0 = 5, H1 = 7,
+                    W0 = 8f, W1 = 11f, D0 = 8, D1 = 10, H0 = 5, H1 = 7,
                     Gap = 7f, Voor = 6, Dak = 1, Tuin = true, Zaak = .01f
                 }; break;
                 case "villa":        st = new Bouwstijl
                 {
-                    W0 = 13f, W1 = 18f, D0 = Ren, D1 = 15f,
+                    W0 = 13f, W1 = 18f, D0 = 11f, D1 = 15f,
                     H0 = 6, H1 = 8, Gap = 12f, Voor = 9f, Dak = 0, Tuin = true, Zaak = 0
                 }; break;
                 case "houten_huis": case "paalwoning":
@@ -49,31 +49,31 @@ namespace VeltaVan.Straat
                                         Gap = 4f, Voor = 4, Dak = 1, Tuin = true }; break;
                 case "flat":         st = new Bouwstijl
                 {
-                    W0 = 16f, W1 = 32, D0 = Ren, D1 = ZoomMax, H0 = Mathf.Clamp(h * .8f, 12, 40),
-                    H1 = Mathf.Clamp(h * 1.3f, ZoomMax, SchuinIn), Gap = 9f, Voor = 6, Dak = 2, Tuin = true,
+                    W0 = 16f, W1 = 32, D0 = 11f, D1 = 14f, H0 = Mathf.Clamp(h * .8f, 12, 40),
+                    H1 = Mathf.Clamp(h * 1.3f, 14f, 50f), Gap = 9f, Voor = 6, Dak = 2, Tuin = true,
                     Zaak = .05f
                 }; break;
                 case "plattenbau":   st = new Bouwstijl
                 {
-                    W0 = 36f, W1 = 56f, D0 = Ren, D1 = 13f, H0 = Mathf.Clamp(h, 15, 45f),
-                    H1 = Mathf.Clamp(h * 1.4f, 18f, SchuinIn), Gap = ZoomMax, Voor = 8f, Dak = 2,
+                    W0 = 36f, W1 = 56f, D0 = 11f, D1 = 13f, H0 = Mathf.Clamp(h, 15, 45f),
+                    H1 = Mathf.Clamp(h * 1.4f, 18f, 50f), Gap = 14f, Voor = 8f, Dak = 2,
                     Tuin = true
                 }; break;
                 case "kantoor":      st = new Bouwstijl
                 {
-                    W0 = 18f, W1 = 28f, D0 = ZoomMax, D1 = 20, H0 = Mathf.Clamp(h, ZoomMax, 40f),
-                    H1 = Mathf.Clamp(h * 1.4f, 16f, DoelwittenVerversen), Gap = 6f, Voor = 4f,
+                    W0 = 18f, W1 = 28f, D0 = 14f, D1 = 20, H0 = Mathf.Clamp(h, 14f, 40f),
+                    H1 = Mathf.Clamp(h * 1.4f, 16f, 60f), Gap = 6f, Voor = 4f,
                     Dak = 2, Zaak = .05f
                 }; break;
                 case "toren":        st = new Bouwstijl
                 {
                     W0 = 18f, W1 = 26f, D0 = 18f, D1 = 26f,
-                    H0 = Mathf.Clamp(h * 1.2f, 40f, 120), H1 = Mathf.Clamp(h * 2, SchuinIn, 200),
+                    H0 = Mathf.Clamp(h * 1.2f, 40f, 120), H1 = Mathf.Clamp(h * 2, 50, 200),
                     Gap = 12f, Voor = 6f, Dak = 2
                 }; break;
                 case "winkelpand":   st = new Bouwstijl
                 {
-                    W0 = 7f, W1 = Ren, D0 = 10f, D1 = ZoomMax, H0 = 4.5f, H1 = 8f,
+                    W0 = 7f, W1 = 11f, D0 = 10f, D1 = 14f, H0 = 4.5f, H1 = 8f,
                     Gap = 0, Dicht = true, Dak = 2, Zaak = .35f, Vorm = 8
                 }; break;
                 case "pakhuis":      st = new Bouwstijl
@@ -510,7 +510,7 @@ namespace VeltaVan.Straat
             var os = StijlVan("pakhuis", cb);
             var pak = Bouw(t, in os, cb, r, spec);
             pak.Vorm = 3;
-            pak.Hoogte = cb.Type == Stadstype.Europees ? Ren : 15;
+            pak.Hoogte = cb.Type == Stadstype.Europees ? 11f : 15;
             pak.DakVorm = 1; pak.Zaak = null;
             pak.Gevel = Kleur(r, "8a8478", "7d7468", "9a8e7c");
             pak.Dak = Kleur(r, "3a3e44", "40444a");

@@ -34,9 +34,9 @@ namespace VeltaVan.Straat
                     // Steering is proportional to the heading error and saturates at 25 degrees,
                     // e.g. a 10 degree error gives 0.4 steer, 40 degrees gives full lock.
                     stuur = Mathf.Clamp(Mathf.DeltaAngle(_hoek, doelHoek) / 25f, -1f, 1f);
-                    // Speeding up uses ZoomMax as the acceleration rate and slowing down a fixed
-                    // 24 per second, so braking for a turn does not depend on ZoomMax.
-                    _snelheid = Mathf.MoveTowards(_snelheid, doelSnelheid, (doelSnelheid > _snelheid ? ZoomMax : 24f) * dt);
+                    // Speeding up uses 14 per second as the acceleration rate and slowing down a fixed
+                    // 24 per second, so braking for a turn does not depend on the acceleration rate.
+                    _snelheid = Mathf.MoveTowards(_snelheid, doelSnelheid, (doelSnelheid > _snelheid ? 14f : 24f) * dt);
                 }
                 else
                 {
@@ -44,7 +44,7 @@ namespace VeltaVan.Straat
                     stuur = -invoer.x;
                     // No throttle applies a drag of 6 against the current direction of travel;
                     // reverse throttle brakes or backs up at 22.
-                    _snelheid += (gas > 0f ? ZoomMax : gas < 0f ? -22f : -6f * Mathf.Sign(_snelheid)) * dt;
+                    _snelheid += (gas > 0f ? 14f : gas < 0f ? -22f : -6f * Mathf.Sign(_snelheid)) * dt;
                     // Without this snap the drag would keep overshooting zero and the car would
                     // jitter back and forth while parked.
                     if (gas == 0f && Mathf.Abs(_snelheid) < 0.5f) _snelheid = 0f;
@@ -54,7 +54,7 @@ namespace VeltaVan.Straat
                 // Turning fades in over the first 6 units of speed so a stationary car cannot spin
                 // in place, and flips sign when reversing the way a real car steers; at zero speed
                 // the sign is taken as forward.
-                _hoek += stuur * PlekStraal * dt * Mathf.Clamp01(Mathf.Abs(_snelheid) / 6f) * Mathf.Sign(_snelheid == 0f ? 1f : _snelheid);
+                _hoek += stuur * 140f * dt * Mathf.Clamp01(Mathf.Abs(_snelheid) / 6f) * Mathf.Sign(_snelheid == 0f ? 1f : _snelheid);
                 stap = new Vector2(Mathf.Cos(_hoek * Mathf.Deg2Rad), Mathf.Sin(_hoek * Mathf.Deg2Rad)) * (_snelheid * dt);
             }
             else
@@ -318,7 +318,7 @@ namespace VeltaVan.Straat
         float VrijeWeg(int zelf, in Npc n, bool negeerAutos = false)
         {
             float vrij = 30f;
-            float breed = InVoertuig ? 2.3f : LaanStoep;
+            float breed = InVoertuig ? 2.3f : 1.8f;
             Vector2 d = _pos - n.Pos;
             float voor = Vector2.Dot(d, n.Richting);
             // The player blocks only when ahead within the look distance and within the lateral
@@ -339,7 +339,7 @@ namespace VeltaVan.Straat
                 bool mee = Vector2.Dot(ander.Richting, n.Richting) > 0.7f;
                 // Traffic in the same direction blocks within lane width; oncoming cars only when
                 // close and nearly in line.
-                if (mee && zij < LaanStoep || !mee && voor < 8f && zij < 1.6f)
+                if (mee && zij < 1.8f || !mee && voor < 8f && zij < 1.6f)
                     vrij = voor - 2.3f;
             }
             return vrij;
@@ -350,8 +350,8 @@ namespace VeltaVan.Straat
             Vector2 uv = NaarRaster(_pos);
             bool liggend = _rng.NextDouble() < 0.5;
             // The street line is chosen randomly near the player, one of the two axes at random,
-            // with a spread of PlekStraal; the position along it lies within 150 units.
-            int lijn = Mathf.RoundToInt(((liggend ? uv.y : uv.x) + (float)(_rng.NextDouble() * 2d - 1d) * PlekStraal) / Cel);
+            // with a spread of 140; the position along it lies within 150 units.
+            int lijn = Mathf.RoundToInt(((liggend ? uv.y : uv.x) + (float)(_rng.NextDouble() * 2d - 1d) * 140f) / Cel);
             int kant = _rng.NextDouble() < 0.5 ? -1 : 1;
             float langs = (liggend ? uv.x : uv.y) + (float)(_rng.NextDouble() * 2d - 1d) * 150f;
             int vak = Mathf.FloorToInt(langs / Cel);

@@ -426,7 +426,7 @@ namespace VeltaVan.Straat
                                         new BendeKeuze { id = "vechten" }
                                     })
                                 },
-                            OntmoetingTot = Time.realtimeSinceStartup + DoelwittenVerversen
+                            OntmoetingTot = Time.realtimeSinceStartup + 60f
                         };
                     // Gives the panel 0.4 seconds of real time to appear before the photo.
                     this.huidig = new WaitForSecondsRealtime(0.4f);
@@ -984,7 +984,7 @@ namespace VeltaVan.Straat
                 {
                     kruis = new Vector2(hart.x, hart.y) * (float)straatwereld.Cel;
                 }
-                huidig = straatwereld.Kijk(straatwereld.UitRaster(kruis + new Vector2(-straatwereld.Cel * 0.35f, -straatwereld.Cel * 0.1f)), 45f, TerugNa);
+                huidig = straatwereld.Kijk(straatwereld.UitRaster(kruis + new Vector2(-straatwereld.Cel * 0.35f, -straatwereld.Cel * 0.1f)), 45f, 2.5f);
                 staat = 2;
                 return true;
             }

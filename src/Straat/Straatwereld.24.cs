@@ -137,7 +137,7 @@ namespace VeltaVan.Straat
             _zoomNu = 16f;
             _camVorig = new Vector2(1e6f, 1e6f);
             GaNaar(UitRaster(start + strook + new Vector2(Cel * 2f, 0f)));
-            yield return new WaitForSecondsRealtime(TerugNa);
+            yield return new WaitForSecondsRealtime(2.5f);
             foto("la-scooter");
             yield return null;
 
@@ -190,7 +190,7 @@ namespace VeltaVan.Straat
                 {
                     Halte(start + new Vector2(Cel * 0.5f, 0f), 0),
                     Halte(start + new Vector2(Cel * 1.5f, 0f), 1),
-                    Halte(start + new Vector2(Cel * TerugNa, 0f), 2)
+                    Halte(start + new Vector2(Cel * 2.5f, 0f), 2)
                 },
                 klussen = new DoelwitKlusInfo[]
                 {
@@ -401,7 +401,7 @@ namespace VeltaVan.Straat
                 _npcs.Clear();
                 LogStad(naam);
                 Vector2Int hart = HartCel();
-                yield return Kijk(UitRaster(new Vector2((hart.x + 0.5f) * Cel, (hart.y + 0.5f) * Cel)), 45f, TerugNa);
+                yield return Kijk(UitRaster(new Vector2((hart.x + 0.5f) * Cel, (hart.y + 0.5f) * Cel)), 45f, 2.5f);
                 Foto("centrum", stadMap);
                 yield return null;
                 float plekkenTot = Time.realtimeSinceStartup + 8f;
@@ -410,7 +410,7 @@ namespace VeltaVan.Straat
                 foreach (string type in TourPlekken)
                 {
                     if (!SpringNaarPlekType(type)) continue;
-                    yield return new WaitForSecondsRealtime(TerugNa);
+                    yield return new WaitForSecondsRealtime(2.5f);
                     Foto(type, stadMap);
                     yield return null;
                 }

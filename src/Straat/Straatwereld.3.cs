@@ -356,9 +356,9 @@ namespace VeltaVan.Straat {
 			ZetPlafond();
 		}
 		void VolgCamera() {
-			// At speed 30 and above the zoom is fully _zoom * LaanStoep; standing still it is
+			// At speed 30 and above the zoom is fully _zoom * 1.8; standing still it is
 			// plain _zoom.
-			float stoep = Mathf.Lerp(_zoom, _zoom * LaanStoep,
+			float stoep = Mathf.Lerp(_zoom, _zoom * 1.8f,
 				Mathf.Clamp01(Mathf.Abs(_snelheid) / 30f));
 			float zoom = Mathf.Lerp(_zoomNu, stoep,
 				1f - Mathf.Exp(-3f * Time.deltaTime));

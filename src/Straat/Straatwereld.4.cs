@@ -237,8 +237,8 @@ namespace VeltaVan.Straat
                 // Penanten
                 b.Wand(mid - r_ * 1.2f + nw * 0.08f, mid + r_ * 1.2f + nw * 0.08f, 0.5f, 3.6f, Hex("2a1e10"), Hex("3a2a14"));
                 b.Z = 3.2f;
-                b.Gloed(mid + nw * 1.6f - r_ * LaanStoep, 2.4f, Alfa(Lamp, 0.55f), 8);
-                b.Gloed(mid + nw * 1.6f + r_ * LaanStoep, 2.4f, Alfa(Lamp, 0.55f), 8);
+                b.Gloed(mid + nw * 1.6f - r_ * 1.8f, 2.4f, Alfa(Lamp, 0.55f), 8);
+                b.Gloed(mid + nw * 1.6f + r_ * 1.8f, 2.4f, Alfa(Lamp, 0.55f), 8);
                 b.Z = 0.02f; b.Gloed(mid + nw * 4, 9, Alfa(Lamp, 0.22f), 12);
             }
             else if (k.Vorm == 4)
@@ -368,7 +368,7 @@ namespace VeltaVan.Straat
                         KistUv(b, new Rect(p.x - dik, p.y - dik, dik * 2, dik * 2), z, z + 2.65f, beton, Maal(beton, 0.8f));
                     }
                 // Koud licht onder elk dek.
-                float zz = b.Z; b.Z = z + TerugNa;
+                float zz = b.Z; b.Z = z + 2.5f;
                 for (int i = 0; i < zuilen; i++) b.Gloed(G(new Vector2(Mathf.Lerp(R.xMin, R.xMax, (i + 0.5f) / zuilen), R.center.y)), 4.5f, Alfa(Koel, 0.22f), 8);
                 b.Z = zz;
             }
@@ -403,7 +403,7 @@ namespace VeltaVan.Straat
             if (k.Hoogte < 2) { KistUv(b, R, 0, 0.6f, Maal(noord, 1.1f), Maal(noord, 0.85f)); Color ij = Nacht(Hex("7a4a30"), 0.6f);
                 for (int i = 1; i <= 3; i++) for (int j = 1; j <= 3; j++)
                     { Vector2 p = new Vector2(Mathf.Lerp(R.xMin, R.xMax, i / 4f), Mathf.Lerp(R.yMin, R.yMax, j / 4f));
-                      KistUv(b, new Rect(p.x - 0.08f, p.y - 0.08f, 0.16f, 0.16f), 0.6f, LaanStoep, ij, ij); } return; }
+                      KistUv(b, new Rect(p.x - 0.08f, p.y - 0.08f, 0.16f, 0.16f), 0.6f, 1.8f, ij, ij); } return; }
             int verd = Mathf.Max(2, Mathf.FloorToInt(h / 3.2f));
             float dikB = 0.35f;
             for (int v = 1; v <= verd; v++)

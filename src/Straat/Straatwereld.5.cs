@@ -391,22 +391,22 @@ namespace VeltaVan.Straat
             float deck = Mathf.Max(18f, dp * 0.36f);
             gv.Kavels.Add(new Kavel { R = Vak(f, por, -6, len + 6, 0, deck), Soort = StraatBotsing.Water });
             P(gv, PropSchip, Pt(f, por, len * 0.5f, deck * 0.5f), Langs(por),
-                Mathf.Min(len * 0.62f, PlekStraal), Kleur(r, "2a3a5a", "5a2a2a", "2a4a3a"));
+                Mathf.Min(len * 0.62f, 140f), Kleur(r, "2a3a5a", "5a2a2a", "2a4a3a"));
             for (float x = 22; x < len - 14; x += 34)
                 P(gv, PropHavenkraan, Pt(f, por, x, deck + 2), Naar(por), 1f,
                     Kleur(r, "a8742a", "8a3a2a", "3a5a7a"));
 
             float eerste = deck + 7;
             float einde = Mathf.Min(dp - 22, eerste + Mathf.Max(10f, dp * 0.3f));
-            // Container rows are 3.2 apart and each is TerugNa deep. About 18% of the slots stay
+            // Container rows are 3.2 apart and each is 2.5 deep. About 18% of the slots stay
             // empty.
-            for (float d0 = eerste; d0 + TerugNa < einde; d0 += 3.2f)
+            for (float d0 = eerste; d0 + 2.5f < einde; d0 += 3.2f)
                 for (float t = 4; t + 12.2f < len - 4; t += 13.6f)
                 {
                     if (r.NextDouble() < 0.18) continue;
                     gv.Kavels.Add(new Kavel
                     {
-                        R = Vak(f, por, t, t + 12.2f, d0, d0 + TerugNa), Soort = 0,
+                        R = Vak(f, por, t, t + 12.2f, d0, d0 + 2.5f), Soort = 0,
                         Vorm = VormContainer, DakVorm = DakPlat, Hoogte = 2.6f * r.Next(1, 4),
                         Dak = Kleur(r, "8a2a22", "2a5a8a", "3a7a4a", "a8742a", "6a6a6a", "7a3a6a"),
                         Raam = 0.001f, Plek = "haven"
@@ -459,7 +459,7 @@ namespace VeltaVan.Straat
                 else                                                        // perron
                 {
                     for (float x = 0; x < len; x += 12)
-                        P(gv, PropPerronkap, Pt(f, per, Mathf.Min(x + 6, len - 6), d0 + LaanStoep),
+                        P(gv, PropPerronkap, Pt(f, per, Mathf.Min(x + 6, len - 6), d0 + 1.8f),
                             Langs(per), 12);
                     if (treinen < 2 && r.NextDouble() < 0.6)                // soms een trein langs het perron
                     {
@@ -469,7 +469,7 @@ namespace VeltaVan.Straat
                         // Carriages are 18 long, 19 apart, and stop before the far end.
                         float tt = 6f + (float)r.NextDouble() * Mathf.Max(1, len - 90);
                         for (int s = 0; s < 4 && tt + s * 19 + 18 < len - 2; s++)
-                            P(gv, PropTrein, Pt(f, per, tt + s * 19 + 9, d0 + LaanStoep), Langs(per), 18, t);
+                            P(gv, PropTrein, Pt(f, per, tt + s * 19 + 9, d0 + 1.8f), Langs(per), 18, t);
                     }
                     d0 += 3.6f;
                 }
@@ -515,13 +515,13 @@ namespace VeltaVan.Straat
             bool links = th > len - (th + toren);
             float sl = links ? Mathf.Max(4f, th - 44) : th + toren + 8;
             float sr = links ? th - 8 : Mathf.Min(len - 4, th + toren + 44f);
-            if (sr - sl > ZoomMax)
+            if (sr - sl > 14)
                 Hal(gv, Vak(f, e, sl, sr, 12, 12 + Mathf.Min(20, dp * 0.35f)), 20f, "3e5a6e", 0.6f, 0, DakPlat, "3a4048");
 
             Hal(gv, Vak(f, opp, 6, Mathf.Min(len - 6, 46), 5, 5 + Mathf.Min(16, dp * 0.25f)),
                 7f, "50565c", 0.001f, 0, DakPlat, "4a4e52");
 
-            if (dp > DoelwittenVerversen)                                   // water aan de achterkant
+            if (dp > 60)                                   // water aan de achterkant
                 gv.Kavels.Add(new Kavel
                 {
                     R = Vak(f, opp, len * 0.6f, len * 0.6f + 20, 6, 18), Soort = StraatBotsing.Water

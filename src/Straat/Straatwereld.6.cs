@@ -114,7 +114,7 @@ namespace VeltaVan.Straat
             Hal(gv, Vak(rc, p, 5, lang - 5, 4f, 4f + hoog), 12f,
                 "8a8e92", 0.04f, 1, 2, "7a7e82");
             // de containers in een rij voor de hal
-            for (float k = 10; k < lang - 8; k += Ren)
+            for (float k = 10; k < lang - 8; k += 11)
                 P(gv, 71, Pt(rc, p, k, 4f + hoog + 8), Naar(p), 1, Kleur(r, new[] { "c8c4b8", "3a4a6a", "6a2a2a", "2a5a3a" }));
             P(gv, 21, Pt(rc, v, raak - 3, 2), Langs(v), 1);
             Marker(gv, "laaddock", raak);

@@ -240,10 +240,10 @@ namespace VeltaVan.Straat
         }
         static void Sloot(Blok b, Rect veld, int kant)
         {
-            var r = kant switch { 0 => Rect.MinMaxRect(veld.xMin, veld.yMin + 10, veld.xMin + TerugNa, veld.yMax - 10),
-                1 => Rect.MinMaxRect(veld.xMax - TerugNa, veld.yMin + 10, veld.xMax, veld.yMax - 10),
-                2 => Rect.MinMaxRect(veld.xMin + 10, veld.yMin, veld.xMax - 10, veld.yMin + TerugNa),
-                _ => Rect.MinMaxRect(veld.xMin + 10, veld.yMax - TerugNa, veld.xMax - 10, veld.yMax) };
+            var r = kant switch { 0 => Rect.MinMaxRect(veld.xMin, veld.yMin + 10, veld.xMin + 2.5f, veld.yMax - 10),
+                1 => Rect.MinMaxRect(veld.xMax - 2.5f, veld.yMin + 10, veld.xMax, veld.yMax - 10),
+                2 => Rect.MinMaxRect(veld.xMin + 10, veld.yMin, veld.xMax - 10, veld.yMin + 2.5f),
+                _ => Rect.MinMaxRect(veld.xMin + 10, veld.yMax - 2.5f, veld.xMax - 10, veld.yMax) };
             if (r.width > 1 && r.height > 1) b.Kavels.Add(new Kavel { R = r, Soort = 2 });
         }
         static void Bos(Blok b, Rect veld, System.Random r)
@@ -304,7 +304,7 @@ namespace VeltaVan.Straat
                 if (k.Soort == 5)
                     for (int n = Mathf.Min(60, Mathf.RoundToInt(k.R.width * k.R.height / 45f) + 1), t = 0; t < n; t++)
                     {
-                        float rb = 2f + (float)r.NextDouble() * LaanStoep;
+                        float rb = 2f + (float)r.NextDouble() * 1.8f;
                         bomen.Add((new Vector2(k.R.xMin + (float)r.NextDouble() * k.R.width, k.R.yMin + (float)r.NextDouble() * k.R.height), rb));
                     }
             foreach (var (pos, rb) in bomen)

@@ -183,7 +183,7 @@ namespace VeltaVan.Straat
                         _liveSeq = m.seq;
                         ToepassenBericht(m);
                     },
-                    (code, t) => { _livePollBezig = false; _livePollWacht = code == 404 ? DoelwittenVerversen : 10f; }));
+                    (code, t) => { _livePollBezig = false; _livePollWacht = code == 404 ? 60f : 10f; }));
             }
 
             _live.Stap(dt);

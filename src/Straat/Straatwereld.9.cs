@@ -185,10 +185,10 @@ break;
 }
 _zoom = 26f;
 Debug.Log($"[Straat zaak] {z.naam} ({z.soort}, {z.sfeer}, {z.eigenaar}) drukte {z.drukte}, open {z.open}; zaken van de server: {System.Linq.Enumerable.Sum(_zaakOp.Values, l => l.Count)}");
-yield return new WaitForSecondsRealtime(TerugNa);
+yield return new WaitForSecondsRealtime(2.5f);
 ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(_fotomap, "zz-8-zaak.png"));
 yield return null;
-_zoom = DoelwittenVerversen;
+_zoom = 60f;
 yield return new WaitForSecondsRealtime(2f);
 ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(_fotomap, "zz-8b-zaken.png"));
 yield return null;
@@ -216,7 +216,7 @@ _pos = PlekPunt(dp) + new Vector2(1.5f, 1.5f);
 // refresh on the next update.
 _camVorig = new Vector2(1e6f, 1e6f); _plekkenHierTijd = 0f;
 _zoom = 24f;
-yield return new WaitForSecondsRealtime(TerugNa);
+yield return new WaitForSecondsRealtime(2.5f);
 Debug.Log($"[Straat plek] {dp.id} ({dt.naam}) voorraad {dp.voorraad}/{dp.max}; " +
 $"plekken in de buurt {_plekkenHier.Count}, paneel {_plekBij != null}; plekken van de server: {plekData.plekken.Length}");
 ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(_fotomap, "zz-9-klusplek.png"));
@@ -225,7 +225,7 @@ _zoom = 75f;
 yield return new WaitForSecondsRealtime(2f);
 ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(_fotomap, "zz-9b-klusplekken.png"));
 yield return null;
-_zoom = ZoomMax; _testToets = new Vector2(0f, 1f);
+_zoom = 14f; _testToets = new Vector2(0f, 1f);
 yield return new WaitForSecondsRealtime(1.2f);
 ScreenCapture.CaptureScreenshot(System.IO.Path.Combine(_fotomap, "zz-9c-poppetje.png"));
 yield return null; _testToets = null;
@@ -425,7 +425,7 @@ if (geklikt)
 // 1.6 and 0.625 are reciprocals, so one zoom in followed by one zoom out returns to the same zoom.
 if (kn.Id == 1) Zoom(1.6f, r.center, r);
 else if (kn.Id == 2) Zoom(0.625f, r.center, r);
-else if (kn.Id == 3) { _kzVolgt = true; _kzZoom = Mathf.Max(_kzZoom, TerugNa); }
+else if (kn.Id == 3) { _kzVolgt = true; _kzZoom = Mathf.Max(_kzZoom, 2.5f); }
 else KaartVergroten?.Invoke();
 }
 }

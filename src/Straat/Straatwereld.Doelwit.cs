@@ -99,7 +99,7 @@ namespace VeltaVan.Straat
                 _volgDoelwit = null;
                 CameraTerug();
                 _melding = Straattekst.T("doelwit_weg");
-                _meldingTot = Time.realtimeSinceStartup + TerugNa;
+                _meldingTot = Time.realtimeSinceStartup + 2.5f;
             }
         }
 

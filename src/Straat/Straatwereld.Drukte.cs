@@ -20,7 +20,7 @@ namespace VeltaVan.Straat
 				// The list is capped at 80 trees for the whole block, so lots visited later may
 				// get none once that cap is reached.
 				for (int i = 0; i < n * 3 && uit.Count < 80; i++) {
-					float straal = park ? 2.4f + (float)r.NextDouble() * 2.2f : 1.4f + (float)r.NextDouble() * LaanStoep;
+					float straal = park ? 2.4f + (float)r.NextDouble() * 2.2f : 1.4f + (float)r.NextDouble() * 1.8f;
 					// The Max with 0.1 keeps the random range positive when the lot is narrower
 					// than the crown. In that case the point sits near xMin + straal and may lie
 					// past the lot edge.
@@ -233,7 +233,7 @@ namespace VeltaVan.Straat
 		void Loper(Bouwer b, Bouwer licht, Npc n)
 		{
 			if (n.Rivaal)
-				licht.Gloed(n.Pos, LaanStoep, new Color(0.85f, 0.2f, 0.15f, 0.4f), 10);
+				licht.Gloed(n.Pos, 1.8f, new Color(0.85f, 0.2f, 0.15f, 0.4f), 10);
 			var kraag = n.Rivaal ? Hex("c0392b") : Maal(n.Kleur, 1.25f);
 			Figuur(b, n.Pos, n.Richting, 1f, Maal(n.Kleur, 0.55f), kraag, 1f, Time.time * 7f + n.Pos.x);
 		}
@@ -384,7 +384,7 @@ namespace VeltaVan.Straat
 				} else sokkels.Add(bld);
 			}
 			// Straatmeubilair om het blok heen, buiten de sokkels.
-			var buis = Krimp(veld, TerugNa);
+			var buis = Krimp(veld, 2.5f);
 			const int stap = 12;
 			int n2 = 0;
 			void Plant(Vector2 p) {
@@ -392,7 +392,7 @@ namespace VeltaVan.Straat
 				foreach (var o in sokkels) { var ok = Krimp(o, -2.5f); if (ok.Contains(p)) return; }
 				// Every third placed prop is kind 46, and the rest are kind 40.
 				b.Props.Add(new Prop { Soort = (n2++ % 3 == 2) ? (byte)46 : (byte)40, P = p,
-					R = Vector2.right, Maat = LaanStoep + (float)r.NextDouble() * 0.7f }); }
+					R = Vector2.right, Maat = 1.8f + (float)r.NextDouble() * 0.7f }); }
 			// de boven- en onderrand
 			for (float x = buis.xMin + 4f; x < buis.xMax - 2f; x += stap) { Plant(new Vector2(x, buis.yMin)); Plant(new Vector2(x, buis.yMax)); }
 			// de linker- en rechterrand
@@ -400,11 +400,11 @@ namespace VeltaVan.Straat
 		}
 
 		/// <summary>
-		/// Stored heights are compressed toward ZoomMax by a factor of 0.62 and then clamped
+		/// Stored heights are compressed toward 14 by a factor of 0.62 and then clamped
 		/// between 30 and 330. Very tall and very low towers therefore differ less on screen than
 		/// in floors.
 		/// </summary>
-		static float TorenHoogte(Kavel k) => Mathf.Clamp(ZoomMax + (k.Hoogte - ZoomMax) * 0.62f, 30f, 330f);
+		static float TorenHoogte(Kavel k) => Mathf.Clamp(14f + (k.Hoogte - 14f) * 0.62f, 30f, 330f);
 
 		/// <summary>Geeft de shaders het plafond en het verval dat bij de huidige camerahoogte hoort.</summary>
 		void ZetPlafond()

@@ -147,7 +147,7 @@ namespace VeltaVan.Straat
                         // position.
                         _schuif += a - b;
                         // Met vrije camera ver weg, anders niet verder dan de zoom toelaat.
-                        float max = _vrijeCamera ? LosMax : Mathf.Max(DoelwittenVerversen, _zoomNu * TerugNa);
+                        float max = _vrijeCamera ? LosMax : Mathf.Max(60f, _zoomNu * 2.5f);
                         if (_schuif.magnitude > max) _schuif = _schuif.normalized * max;
                     }
                 }

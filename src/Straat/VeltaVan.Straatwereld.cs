@@ -37,9 +37,9 @@ namespace VeltaVan.Straat
         {
             if (Api == null || _offerteBezig) return;
             // Skip a new quote while the target moved less than 5 m (25 = 5²) and the last request
-            // is younger than DoelwittenVerversen, so dragging the target does not flood the
+            // is younger than 60 seconds, so dragging the target does not flood the
             // server.
-            if ((doel - _offerteVoor).sqrMagnitude < 25f && Time.realtimeSinceStartup - _offerteTijd < DoelwittenVerversen) return;
+            if ((doel - _offerteVoor).sqrMagnitude < 25f && Time.realtimeSinceStartup - _offerteTijd < 60f) return;
             _offerteVoor = doel;
             _offerteTijd = Time.realtimeSinceStartup;
             // The old quote is cleared before the distance check, so a target that is now too
@@ -139,9 +139,9 @@ namespace VeltaVan.Straat
 
         private void TaxiKomt(float dt)
         {
-            // The approach speed is tied to ZoomMax per second, independent of the ride speed
+            // The approach speed is tied to 14 per second, independent of the ride speed
             // factor.
-            float stap = ZoomMax * dt;
+            float stap = 14f * dt;
             // The loop spends the whole frame's distance across several waypoints, so a fast frame
             // never stops short at a corner.
             while (stap > 0 && _taxiIdx < _taxiRoute.Count)
@@ -175,7 +175,7 @@ namespace VeltaVan.Straat
                 // leaving the player stuck in the car.
                 if (!OpRoute) { StopRit(); return; }
                 _melding = Straattekst.T("taxi_rit", new object[] { string.IsNullOrEmpty(_ritLabel) ? "…" : _ritLabel });
-                _meldingTot = Time.realtimeSinceStartup + TerugNa;
+                _meldingTot = Time.realtimeSinceStartup + 2.5f;
             }
         }
 
@@ -190,7 +190,7 @@ namespace VeltaVan.Straat
                 _fadeDoel = 1f;
                 // The jump waits until the screen is at least 99% black so the teleport is never
                 // seen; the fade then returns to clear.
-                if (_fade >= 0.99f) { SpringLangsRoute(PlekStraal); _ritGesprongen = true; _fadeDoel = 0f; }
+                if (_fade >= 0.99f) { SpringLangsRoute(140f); _ritGesprongen = true; _fadeDoel = 0f; }
             }
             // Leaving the route ends the ride only once the screen is nearly clear, so the player
             // is not dropped out mid-fade.
@@ -435,9 +435,9 @@ namespace VeltaVan.Straat
                         Color blauw = Hex("1e3a8a");
                         b.Wand(pos + voor * (L * 0.98f) + zijkant * (B + 0.01f), pos - voor * (L * 0.98f) + zijkant * (B + 0.01f), 0.55f, 0.75f, blauw, blauw);
                         b.Wand(pos + voor * (L * 0.98f) - zijkant * (B + 0.01f), pos - voor * (L * 0.98f) - zijkant * (B + 0.01f), 0.55f, 0.75f, blauw, blauw);
-                        // Lights alternate at a rate set by TerugNa cycles per second; half of
+                        // Lights alternate at a rate of 2.5 cycles per second; half of
                         // each cycle is blue.
-                        bool blauwAan = Mathf.Repeat(Time.time * TerugNa, 1.0f) < 0.5f;
+                        bool blauwAan = Mathf.Repeat(Time.time * 2.5f, 1.0f) < 0.5f;
                         Vector2 kap = pos - voor * (L * 0.08f);
                         Kist(b, kap + zijkant * 0.3f, voor, 0.14f, 0.28f, 1.5f, 1.66f, blauwAan ? Hex("5a8aff") : Hex("1e2a6a"), Hex("2a4ab8"));
                         Kist(b, kap - zijkant * 0.3f, voor, 0.14f, 0.28f, 1.5f, 1.66f, !blauwAan ? Hex("ff4a3a") : Hex("6a1e1a"), Hex("b82a20"));
