@@ -358,9 +358,9 @@ namespace VeltaVan.Straat {
 		void VolgCamera() {
 			// At speed 30 and above the zoom is fully _zoom * 1.8; standing still it is
 			// plain _zoom.
-			float stoep = Mathf.Lerp(_zoom, _zoom * 1.8f,
+			float doelZoom = Mathf.Lerp(_zoom, _zoom * 1.8f,
 				Mathf.Clamp01(Mathf.Abs(_snelheid) / 30f));
-			float zoom = Mathf.Lerp(_zoomNu, stoep,
+			float zoom = Mathf.Lerp(_zoomNu, doelZoom,
 				1f - Mathf.Exp(-3f * Time.deltaTime));
 			ZetCamera(_pos, zoom);
 			var vak = Beeld.width > 10f ? Beeld : new Rect(0, 0, Screen.width, Screen.height);
