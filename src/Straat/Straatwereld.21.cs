@@ -62,7 +62,7 @@ namespace VeltaVan.Straat
                 // A walking route takes over from key input; only the direction is used, its
                 // length is normalised away below.
                 Vector2 richting = RouteLopen(out Vector2 route) ? route : invoer;
-                float vaart = Input.GetKey(KeyCode.LeftShift) ? Ren : 7f;
+                float vaart = Input.GetKey(KeyCode.LeftShift) ? Ren : Loop;
                 // Heading is kept when standing still so the figure does not snap to angle zero.
                 if (richting != Vector2.zero) _hoek = Mathf.Atan2(richting.y, richting.x) * Mathf.Rad2Deg;
                 _snelheid = richting == Vector2.zero ? 0f : vaart;
