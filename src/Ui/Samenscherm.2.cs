@@ -3,7 +3,7 @@ using VeltaVan.Net;
 
 namespace VeltaVan.Ui {
   public sealed partial class Spelscherm : UnityEngine.MonoBehaviour {
-  private sealed partial class Fototour: System.Collections.Generic.IEnumerator<object>, System.Collections.IEnumerator, System.IDisposable {
+  private sealed partial class Schermtour: System.Collections.Generic.IEnumerator<object>, System.Collections.IEnumerator, System.IDisposable {
     /// <summary>
     /// Hand-written coroutine state machine for the screenshot tour: stap holds the step to run on
     /// the next MoveNext, and each step sets the yield instruction in huidig and the next step number
@@ -22,7 +22,7 @@ namespace VeltaVan.Ui {
         // Clearing the token before Verbind forces a fresh connection, so the tour always starts
         // as a new anonymous player instead of reusing a stored session.
         hulp.n = 0; b._api.Token = ""; b.Verbind(); huidig = new UnityEngine.WaitUntil(new System.Func<bool>(hulp.VerbondenEnVrij)); stap = 1; return true; 
-        case 1: stap = -1; huidig = hulp.Foto("menu", KlusVerversen); stap = 2; return true; 
+        case 1: stap = -1; huidig = hulp.Foto("menu", 1.5f); stap = 2; return true; 
         case 2: stap = -1; b._account.Openen(false, "", Accountscherm.Deel.IkSpeelAl); huidig = hulp.Foto("ik-speel-al", 0.5f); stap = 3; return true; 
         // The random street name lies in 1000 to 9999, for example "Foto4821", so repeated runs
         // against the same server rarely clash on a name; it is logged so the run can be traced in
@@ -60,7 +60,7 @@ namespace VeltaVan.Ui {
           // them the offer is accepted directly through the API and the tour waits for the moment
           // instead.
           if (b._ik.aanbod.doel != null && b._ik.aanbod.doel.Bestaat && b._straat.Actief) {
-            b.AanbodErheen(b._ik.aanbod); huidig = eersteKlus.hulp.Foto("aanbod-erheen", KlusVerversen); stap = 16; return true; 
+            b.AanbodErheen(b._ik.aanbod); huidig = eersteKlus.hulp.Foto("aanbod-erheen", 1.5f); stap = 16; return true; 
           }
           b.Actie("/api/aanbod/aannemen"); return WachtOpMoment(); }
         return NaarSpel();
@@ -75,7 +75,7 @@ namespace VeltaVan.Ui {
         eersteKlus.mTot = UnityEngine.Time.realtimeSinceStartup + 90f; huidig = new UnityEngine.WaitUntil(new System.Func<bool>(eersteKlus.MomentVoorbij)); stap = 20; return true; 
         case 20: stap = -1; huidig = eersteKlus.hulp.Foto("eerste-uitslag", 0.6f); stap = 21; return true; 
         case 21: stap = -1; b._uitslagOpen = true; huidig = eersteKlus.hulp.Foto("eerste-uitslag-open", 0.4f); stap = 22; return true; 
-        case 22: stap = -1; b.SluitUitslag(); huidig = eersteKlus.hulp.Foto("na-eerste-klus", KlusVerversen); stap = 23; return true; 
+        case 22: stap = -1; b.SluitUitslag(); huidig = eersteKlus.hulp.Foto("na-eerste-klus", 1.5f); stap = 23; return true; 
         case 23: stap = -1; eersteKlus = null; return NaarSpel();
         // With the -straattour argument the account, panel and map steps are skipped entirely and
         // the tour jumps to the street view; straattour also lengthens the street wait later, 1500
@@ -84,12 +84,12 @@ namespace VeltaVan.Ui {
         if (straattour) {
           return Straat(b); }
         b.OpenMenu(true); b._account.Openen(true, b._ik?.straatnaam, Accountscherm.Deel.Koppelen); b._account.MaakKoppelcode();
-        huidig = hulp.Foto("account-koppelen", KlusVerversen); stap = 25; return true; 
+        huidig = hulp.Foto("account-koppelen", 1.5f); stap = 25; return true; 
         case 25: stap = -1; b._account.Huidig = Accountscherm.Deel.IkSpeelAl; huidig = hulp.Foto("account-ik-speel-al", 0.5f); stap = 26; return true; 
         case 26: stap = -1; b._account.Huidig = Accountscherm.Deel.Herstelcode; huidig = hulp.Foto("account-herstelcode", 0.5f); stap = 27; return true; 
-        case 27: stap = -1; b._account.MaakHerstelcode(); huidig = hulp.Foto("account-herstelcode-nieuw", KlusVerversen);
+        case 27: stap = -1; b._account.MaakHerstelcode(); huidig = hulp.Foto("account-herstelcode-nieuw", 1.5f);
         stap = 28; return true; 
-        case 28: stap = -1; b._account.Huidig = Accountscherm.Deel.Apparaten; huidig = hulp.Foto("account-apparaten", KlusVerversen); stap = 29; return true; 
+        case 28: stap = -1; b._account.Huidig = Accountscherm.Deel.Apparaten; huidig = hulp.Foto("account-apparaten", 1.5f); stap = 29; return true; 
         // MeetGc both waits and records garbage-collection figures into the output folder under
         // the given label, so these steps double as rough allocation checks on the job list.
         case 29: stap = -1; b._account.Sluit(); b.OpenMenu(false); huidig = b.MeetGc(hulp.map, "spel met klussenlijst", 6f); stap = 30; return true; 
@@ -127,7 +127,7 @@ namespace VeltaVan.Ui {
         // Pushing the next refresh 30 seconds out keeps a server refresh from overwriting the
         // sample offer and messages while the shots are taken; step 41 sets it back to 0 to allow
         // a refresh at once.
-        b._volgendeVerversing = UnityEngine.Time.realtimeSinceStartup + 30f; huidig = hulp.Foto("indeling-plek-aanbod-bezig", KlusVerversen); stap = 39; return true; 
+        b._volgendeVerversing = UnityEngine.Time.realtimeSinceStartup + 30f; huidig = hulp.Foto("indeling-plek-aanbod-bezig", 1.5f); stap = 39; return true; 
         case 39: stap = -1; b._melding = Taal.Huidig == "nl" ? "Bezig met een klus" : "Busy with a job"; huidig = hulp.Foto("melding-kort", 0.6f); stap = 40;
         return true; 
         case 40: stap = -1; b._melding = Taal.Huidig == "nl" ? "Dat kan nu niet: je hebt te weinig cash bij je en de heler wil eerst zien wat je meebrengt. Kom later terug, of haal geld van de bank en probeer het dan opnieuw." : "You can't do that now: you're short on cash and the fence wants to see what you bring first. Come back later, or get money from the bank and try again.";
@@ -142,7 +142,7 @@ namespace VeltaVan.Ui {
         // Jumping to a place type returns false when no such place is near; the shot is then
         // skipped and the tour moves on to the next place type.
         if (b._straat.SpringNaarPlekType("parkeerplaats")) {
-          huidig = hulp.Foto("plek-parkeerplaats", KlusVerversen); stap = 45; return true; }
+          huidig = hulp.Foto("plek-parkeerplaats", 1.5f); stap = 45; return true; }
         return NaarKapper(b);
         case 45: stap = -1; return NaarKapper(b);
         case 46: stap = -1; return Loopbanen(b);
@@ -186,12 +186,12 @@ namespace VeltaVan.Ui {
         // The garage data needs time to load before a purchase, hence the fixed real-time wait
         // instead of a screenshot.
         case 67: stap = -1; b._spullen.Tab = 2; b._spullen.Garage.Laad(); huidig = new UnityEngine.WaitForSecondsRealtime(1.2f); stap = 68; return true; 
-        case 68: stap = -1; b._spullen.Garage.Koop("barrel", "heler"); huidig = new UnityEngine.WaitForSecondsRealtime(KlusVerversen); stap = 69; return true; 
+        case 68: stap = -1; b._spullen.Garage.Koop("barrel", "heler"); huidig = new UnityEngine.WaitForSecondsRealtime(1.5f); stap = 69; return true; 
         case 69: stap = -1; var voertuigen = b._spullen.Garage.Data?.voertuigen;
         // A vehicle is only chosen when the garage has at least one; an empty or missing list
         // skips the choice and just shows the garage.
         if (voertuigen != null && voertuigen.Length > 0) {
-          b._spullen.Garage.Kies(voertuigen[0].id); huidig = new UnityEngine.WaitForSecondsRealtime(KlusVerversen); stap = 70; return true; 
+          b._spullen.Garage.Kies(voertuigen[0].id); huidig = new UnityEngine.WaitForSecondsRealtime(1.5f); stap = 70; return true; 
         }
         return Garage();
         case 70: stap = -1; return Garage();
@@ -230,7 +230,7 @@ namespace VeltaVan.Ui {
         case 88: stap = -1; b._imperium.ScrollNaar(4000f); huidig = hulp.Foto("imperium-elders", 0.5f); stap = 89; return true; 
         case 89: stap = -1; b._imperium.ScrollNaar(0f); b._imperium.ToonSloop(); huidig = hulp.Foto("imperium-verbouw", 0.5f);
         stap = 90; return true; 
-        case 90: stap = -1; b._imperium.Tab = 1; huidig = hulp.Foto("imperium-personeel", KlusVerversen); stap = 91; return true; 
+        case 90: stap = -1; b._imperium.Tab = 1; huidig = hulp.Foto("imperium-personeel", 1.5f); stap = 91; return true; 
         case 91: stap = -1; b._imperium.Tab = 2; huidig = hulp.Foto("imperium-organisatie", 1f); stap = 92; return true; 
         case 92: stap = -1; b._imperium.Tab = 3; huidig = hulp.Foto("imperium-straat", 1f); stap = 93; return true; 
         case 93: stap = -1; b._imperium.Tab = 4; huidig = hulp.Foto("imperium-projecten", 2f); stap = 94; return true; 
@@ -248,7 +248,7 @@ namespace VeltaVan.Ui {
         // Only the first invitation is used, and only in an active street view; otherwise the
         // lobby steps are skipped and the panel is shown as is.
         if (uitnodiging != null && b._straat.Actief) {
-          b._straat.ZetDoelLonLat(uitnodiging.x, uitnodiging.y, uitnodiging.klus, "vrij"); b._straat.SpringNaarDoel(); huidig = new UnityEngine.WaitForSecondsRealtime(KlusVerversen); stap = 102; return true;
+          b._straat.ZetDoelLonLat(uitnodiging.x, uitnodiging.y, uitnodiging.klus, "vrij"); b._straat.SpringNaarDoel(); huidig = new UnityEngine.WaitForSecondsRealtime(1.5f); stap = 102; return true;
         }
         UnityEngine.Debug.Log("[Samen] geen uitnodiging in de tour (een server zonder nep-spelers)");
         return Samen(b);
@@ -258,7 +258,7 @@ namespace VeltaVan.Ui {
         case 105: stap = -1; b._samen.Sluit(); huidig = hulp.Foto("samen-chip", 1f); stap = 106; return true; 
         case 106: stap = -1; return Samen(b);
         case 107: stap = -1; b._samen.Sluit(); b._familia.Wissel(); huidig = hulp.Foto("familia", 2f); stap = 108; return true; 
-        case 108: stap = -1; b._familia.Tab = 1; huidig = hulp.Foto("familie-kluis", KlusVerversen); stap = 109; return true; 
+        case 108: stap = -1; b._familia.Tab = 1; huidig = hulp.Foto("familie-kluis", 1.5f); stap = 109; return true; 
         case 109: stap = -1; b._familia.Tab = 2; huidig = hulp.Foto("familie-bondgenoten", 1f); stap = 110; return true; 
         case 110: stap = -1; b._familia.Tab = 0; b._familia.Wissel(); b._prikbord.Tab = 0; b._prikbord.Wissel(); huidig = hulp.Foto("prikbord", 2f); stap = 111; return true;
         case 111: stap = -1; b._prikbord.Tab = 1; huidig = hulp.Foto("prikbord-mijn", 1f); stap = 112; return true; 
@@ -332,7 +332,7 @@ namespace VeltaVan.Ui {
       // once either holds, the offer shot is taken.
       if ((b._ik.aanbod == null || !b._ik.aanbod.aanwezig) && UnityEngine.Time.realtimeSinceStartup < aanbodTot) {
         b.Haal("/api/ik"); huidig = new UnityEngine.WaitForSecondsRealtime(3f); stap = 14; return true; }
-      huidig = hulp.Foto("eerste-aanbod", KlusVerversen); stap = 15; return true; }
+      huidig = hulp.Foto("eerste-aanbod", 1.5f); stap = 15; return true; }
 
     bool WachtOpMoment() {
       huidig = new UnityEngine.WaitUntil(new System.Func<bool>(eersteKlus.hulp.MomentOfUitslag)); stap = 18; return true; }
@@ -352,7 +352,7 @@ namespace VeltaVan.Ui {
 
     bool NaarKapper(Spelscherm b) {
       if (b._straat.SpringNaarPlekType("kapper")) {
-        huidig = hulp.Foto("plek-kapper", KlusVerversen); stap = 46; return true; }
+        huidig = hulp.Foto("plek-kapper", 1.5f); stap = 46; return true; }
       return Loopbanen(b); }
 
     bool Loopbanen(Spelscherm b) {
@@ -384,15 +384,15 @@ namespace VeltaVan.Ui {
 
 namespace VeltaVan.Ui {
   public sealed partial class Spelscherm : UnityEngine.MonoBehaviour {
-  // The photo tour for -fotos or -kaartfoto; its steps are the states of Fototour.
-  private System.Collections.IEnumerator Fotos(string map) => new Fototour(0) { scherm = this, map = map };
+  // The photo tour for -fotos or -kaartfoto; its steps are the states of Schermtour.
+  private System.Collections.IEnumerator Fotos(string map) => new Schermtour(0) { scherm = this, map = map };
 
-  private sealed partial class Fototour {
+  private sealed partial class Schermtour {
     private int stap; private object huidig; public Spelscherm scherm; public string map;
     private Tourhulp hulp; private EersteKlus eersteKlus; private WijkVorm startWijk; private float aanbodTot; private bool straattour;
     private Aanbod echtAanbodIndeling, echtAanbodStatus; private bool linksWasDicht, rechtsWasDicht; private string[] echteBerichtenStatus, teKopen;
     private Samenscherm.Uitnodiging uitnodiging; private int koopIndex; private Uitslag echteUitslag;
-    [System.Diagnostics.DebuggerHidden] public Fototour(int stap) { this.stap = stap; }
+    [System.Diagnostics.DebuggerHidden] public Schermtour(int stap) { this.stap = stap; }
     [System.Diagnostics.DebuggerHidden] void System.IDisposable.Dispose() { }
     object System.Collections.Generic.IEnumerator<object>.Current => huidig;
     [System.Diagnostics.DebuggerHidden] void System.Collections.IEnumerator.Reset() { throw new System.NotSupportedException(); }
