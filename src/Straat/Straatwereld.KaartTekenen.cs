@@ -15,7 +15,7 @@ namespace VeltaVan.Straat
             // hovered district, district count, selected place, whether land data exists, and the
             // large-area count. Any input that changes the picture must be in this key, or the
             // texture goes stale.
-            string sleutel = string.Format("{0}x{1}|{2:F1},{3:F1}|{4:F1}|{5}|{6}|{7}|{8}|{9}|{10}", new object[] { w, h, _kaartMidden.x, _kaartMidden.y, _kaartHalf, WijkId, _kzHoverWijk?.Wijk.id, _wijken.Count, _kzPlaats, _land != null, _grootLijst.Count });
+            string sleutel = string.Format("{0}x{1}|{2:F1},{3:F1}|{4:F1}|{5}|{6}|{7}|{8}|{9}|{10}", w, h, _kaartMidden.x, _kaartMidden.y, _kaartHalf, WijkId, _kzHoverWijk?.Wijk.id, _wijken.Count, _kzPlaats, _land != null, _grootLijst.Count);
             // Redraw is skipped only when the texture still exists and the key is unchanged.
             // IsCreated guards against the GPU copy being lost while the key stays the same.
             if (_kzRt != null && _kzRt.IsCreated() && sleutel == _kzRtSleutel)

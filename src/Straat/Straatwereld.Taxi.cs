@@ -132,7 +132,7 @@ namespace VeltaVan.Straat
             _taxiRichting = _taxiRoute.Count > 1 ? (_taxiRoute[1] - _taxiRoute[0]).normalized : Vector2.right;
             _rit = Rit.Komt;
             _melding = _ritChauffeur
-                ? Straattekst.T("chauffeur_komt", new object[] { _ritInfo?.naam ?? "" })
+                ? Straattekst.T("chauffeur_komt", _ritInfo?.naam ?? "")
                 : Straattekst.T("taxi_komt");
             _meldingTot = Time.realtimeSinceStartup + 3f;
         }
@@ -174,7 +174,7 @@ namespace VeltaVan.Straat
                 // If no route to the destination can be found the ride ends immediately instead of
                 // leaving the player stuck in the car.
                 if (!OpRoute) { StopRit(); return; }
-                _melding = Straattekst.T("taxi_rit", new object[] { string.IsNullOrEmpty(_ritLabel) ? "…" : _ritLabel });
+                _melding = Straattekst.T("taxi_rit", string.IsNullOrEmpty(_ritLabel) ? "…" : _ritLabel);
                 _meldingTot = Time.realtimeSinceStartup + 2.5f;
             }
         }
@@ -254,7 +254,7 @@ namespace VeltaVan.Straat
             // Only taxi rides show a fare; the chauffeur is not billed here.
             if (_ritInfo != null && !_ritChauffeur)
             {
-                _melding = Straattekst.T("taxi_betaald", new object[] { Mathf.RoundToInt(_ritInfo.prijs) })
+                _melding = Straattekst.T("taxi_betaald", Mathf.RoundToInt(_ritInfo.prijs))
                     + (_ritInfo.praat ? " " + Straattekst.T("taxi_praat") : "");
                 _meldingTot = Time.realtimeSinceStartup + 4f;
             }
@@ -284,7 +284,7 @@ namespace VeltaVan.Straat
             var knopR = new Rect(r.x, y, 0, h);
             if (taxi)
             {
-                string lbl = _offerte.prijs > 0 ? Straattekst.T("taxi_prijs", new object[] { Mathf.RoundToInt(_offerte.prijs) }) : Straattekst.T("taxi");
+                string lbl = _offerte.prijs > 0 ? Straattekst.T("taxi_prijs", Mathf.RoundToInt(_offerte.prijs)) : Straattekst.T("taxi");
                 knopR.width = Ui.Stijl.Breedte(lbl, Ui.Stijl.KnopKlein) + 22f;
                 bool was = GUI.enabled;
                 // The taxi button is shown but disabled while the quote carries a reason.
@@ -293,7 +293,7 @@ namespace VeltaVan.Straat
                 GUI.enabled = was;
                 if (reden != "")
                 {
-                    string uitleg = Straattekst.T(reden, new object[] { Mathf.RoundToInt(_offerte.prijs) });
+                    string uitleg = Straattekst.T(reden, Mathf.RoundToInt(_offerte.prijs));
                     GUI.Label(new Rect(knopR.xMax + 8f, y + (h - 20f) / 2f, Ui.Stijl.Breedte(uitleg, Ui.Stijl.KleinRegel) + 4f, 20f),
                         "<color=#9c9488>" + uitleg + "</color>", Ui.Stijl.KleinRegel);
                 }
@@ -305,7 +305,7 @@ namespace VeltaVan.Straat
                 // When a reason label follows the taxi button, the chauffeur button is pushed past
                 // its width; the width is measured with a price of 0, so it may differ slightly
                 // from the shown text.
-                float x = taxi ? knopR.xMax + 8 + (reden != "" ? Ui.Stijl.Breedte(Straattekst.T(reden, new object[] { 0 }), Ui.Stijl.KleinRegel) + 12f : 0f) : r.x;
+                float x = taxi ? knopR.xMax + 8 + (reden != "" ? Ui.Stijl.Breedte(Straattekst.T(reden, 0), Ui.Stijl.KleinRegel) + 12f : 0f) : r.x;
                 var cr = new Rect(x, y, Ui.Stijl.Breedte(lbl, Ui.Stijl.KnopKlein) + 22f, h);
                 if (GUI.Button(cr, lbl, Ui.Stijl.KnopKlein)) BelChauffeur();
                 samen = taxi ? Rect.MinMaxRect(knopR.xMin, knopR.yMin, cr.xMax, cr.yMax) : cr;
