@@ -400,10 +400,10 @@ namespace VeltaVan.Straat
             float h = VisHoogte(k);
             Color noord = Nacht(Hex("8a8680"), 0.55f);
             // A site lower than 2 m is only a foundation slab with a 3x3 grid of rebar posts.
-            if (k.Hoogte < 2) { KistUv(b, R, 0, 0.6f, Maal(noord, 1.1f), Maal(noord, 0.85f)); Color ij = Nacht(Hex("7a4a30"), 0.6f);
+            if (k.Hoogte < 2) { KistUv(b, R, 0, 0.6f, Maal(noord, 1.1f), Maal(noord, 0.85f)); Color roest = Nacht(Hex("7a4a30"), 0.6f);
                 for (int i = 1; i <= 3; i++) for (int j = 1; j <= 3; j++)
                     { Vector2 p = new Vector2(Mathf.Lerp(R.xMin, R.xMax, i / 4f), Mathf.Lerp(R.yMin, R.yMax, j / 4f));
-                      KistUv(b, new Rect(p.x - 0.08f, p.y - 0.08f, 0.16f, 0.16f), 0.6f, 1.8f, ij, ij); } return; }
+                      KistUv(b, new Rect(p.x - 0.08f, p.y - 0.08f, 0.16f, 0.16f), 0.6f, 1.8f, roest, roest); } return; }
             int verd = Mathf.Max(2, Mathf.FloorToInt(h / 3.2f));
             float dikB = 0.35f;
             for (int v = 1; v <= verd; v++)
