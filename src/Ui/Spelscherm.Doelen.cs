@@ -270,8 +270,8 @@ namespace VeltaVan.Ui
             GUI.Label(new Rect(links.x + 14f, y, links.width - 28f, 18f), Stijl.Afkappen(Taal.T("rivaliteit_regel", ik.rivaliteit, ik.gewond_kans), Stijl.KleinRegel, links.width - 28f), Stijl.KleinRegel); y += 17f;
             if (!string.IsNullOrEmpty(ik.bendes?.regel))
             {
-                string bgr = Stijl.Afkappen(ik.bendes.regel, Stijl.KleinRegel, links.width - 28f);
-                GUI.Label(new Rect(links.x + 14f, y, links.width - 28f, 18f), new GUIContent(ik.bendes.niveau >= 3 ? "<color=#e0705e>" + bgr + "</color>" : bgr, ik.bendes.uitleg), Stijl.KleinRegel); y += 17f;
+                string bendeRegel = Stijl.Afkappen(ik.bendes.regel, Stijl.KleinRegel, links.width - 28f);
+                GUI.Label(new Rect(links.x + 14f, y, links.width - 28f, 18f), new GUIContent(ik.bendes.niveau >= 3 ? "<color=#e0705e>" + bendeRegel + "</color>" : bendeRegel, ik.bendes.uitleg), Stijl.KleinRegel); y += 17f;
             }
             if (ik.bezoekers > 1.05f)
             {
