@@ -70,9 +70,13 @@ namespace VeltaVan.Kaart
             _cam = Camera.main;
             if (_cam != null)
             {
-                _oudeCamera = _cam.transform.position;
-                _oudeGrootte = _cam.orthographicSize;
-                _oudeAchtergrond = _cam.backgroundColor;
+                // Staat de kaart al open (Vernieuw), dan blijft de camera van voor het openen bewaard.
+                if (!gameObject.activeSelf)
+                {
+                    _oudeCamera = _cam.transform.position;
+                    _oudeGrootte = _cam.orthographicSize;
+                    _oudeAchtergrond = _cam.backgroundColor;
+                }
                 _cam.backgroundColor = Zee;
             }
             gameObject.SetActive(true);
@@ -111,18 +115,7 @@ namespace VeltaVan.Kaart
             Land = null;
             Provincie = null;
             Stad = null;
-            // Staat de kaart al open, dan blijft de camera van voor het openen bewaard.
-            var wasOpen = gameObject.activeSelf;
-            var oudeCamera = _oudeCamera;
-            var oudeGrootte = _oudeGrootte;
-            var oudeAchtergrond = _oudeAchtergrond;
             Open(_api);
-            if (wasOpen)
-            {
-                _oudeCamera = oudeCamera;
-                _oudeGrootte = oudeGrootte;
-                _oudeAchtergrond = oudeAchtergrond;
-            }
         }
 
         // ----- Laden -------------------------------------------------------
